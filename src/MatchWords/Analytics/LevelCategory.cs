@@ -1,0 +1,11 @@
+namespace MatchWords.Analytics
+{
+    /// <summary>
+    /// Analytics level category; Main is zero, the default value.
+    /// </summary>
+    enum LevelCategory
+    {
+        Main = 0,
+        Daily = 1
+    }
+}

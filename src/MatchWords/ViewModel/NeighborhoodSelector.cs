@@ -1,0 +1,192 @@
+using System;
+using System.Text;
+using NorreTo.PlatformServices;
+using MatchWords.Model.StatisticsRecord;
+
+namespace MatchWords.ViewModel
+{
+    /// <summary>
+    /// Picks the player's current themed area, from 1 to 41. The order is shuffled with a seed made
+    /// from the player id, and more areas unlock as the level rises.
+    /// </summary>
+    internal sealed class NeighborhoodSelector
+    {
+        private const int NoNeighborhood = 0;
+        private const int FirstLockedNeighborhood = 2;
+        internal const int MaxNeighborhood = 41;
+        public static readonly NeighborhoodSelector Instance = new NeighborhoodSelector();
+        
+        private int _current;
+        
+        private NeighborhoodSelector()
+        {
+        }
+        
+        public int Current
+        {
+            get
+            {
+                // A value of 0 means not computed. It is cached until SelectNext or TryUnlockNext
+                // resets it.
+                if (this._current != 0)
+                    return this._current;
+                PlayerStatistics shared = PlayerStatistics.Shared;
+                int lockedNeighborhood1 = this.GetLockedNeighborhood(shared.LevelNumber);
+                // True once every area is unlocked, which is level 1950 and above, where
+                // GetLockedNeighborhood returns 42.
+                bool flag = lockedNeighborhood1 > NeighborhoodSelector.MaxNeighborhood;
+                int num1 = Math.Clamp(shared.Neighborhood, 0, lockedNeighborhood1 - 2);
+                int neighborhood;
+                // Before all areas are unlocked, a saved selection of 0 means the newest area, the
+                // one just below the locked one.
+                if (!flag && num1 == 0)
+                {
+                    neighborhood = lockedNeighborhood1 - 1;
+                }
+                else
+                {
+                    int value = lockedNeighborhood1;
+                    string playerId = Settings.Instance.PlayerId;
+                    if (!string.IsNullOrEmpty(playerId))
+                    {
+                        byte[] bytes1 = System.Text.Encoding.UTF8.GetBytes(playerId);
+                        byte[] bytes2 = BitConverter.GetBytes(lockedNeighborhood1);
+                        using (System.Security.Cryptography.SHA1 shA1 = System.Security.Cryptography.SHA1.Create())
+                        {
+                            // The hash covers the locked count and then the player id, so the
+                            // shuffle is fixed for each player and changes at each unlock.
+                            shA1.TransformBlock(bytes2, 0, bytes2.Length, bytes2, 0);
+                            shA1.TransformFinalBlock(bytes1, 0, bytes1.Length);
+                            value = BitConverter.ToInt32(shA1.Hash, 0);
+                        }
+                    }
+                    int totalCount;
+                    int index;
+                    if (flag)
+                    {
+                        totalCount = lockedNeighborhood1 - 1;
+                        index = num1;
+                    }
+                    else
+                    {
+                        // Without the full set, the newest area is taken by selection 0, so only
+                        // the older areas are shuffled. Selection n maps to slot n - 1.
+                        totalCount = lockedNeighborhood1 - 2;
+                        index = num1 - 1;
+                    }
+                    neighborhood = this.GetShuffledValueAt(value, totalCount, index);
+                }
+                if (neighborhood <= 0)
+                    neighborhood = 1;
+                else if (neighborhood > NeighborhoodSelector.MaxNeighborhood)
+                    neighborhood = NeighborhoodSelector.MaxNeighborhood;
+                this._current = neighborhood;
+                return neighborhood;
+            }
+        }
+        
+        private int GetLockedNeighborhood(int levelNumber)
+        {
+            if (levelNumber < 11)
+                return 2;
+            if (levelNumber < 25)
+                return 3;
+            // Past level 25, one more area unlocks every 50 levels. For example, level 120 gives
+            // 120 / 50 + 4 = 6, so areas 1 to 5 are open.
+            return Math.Clamp(levelNumber / 50 + 2 + 2, 2, 42);
+        }
+        
+        private int GetNextUnlockLevel(int levelNumber)
+        {
+            if (levelNumber < 11)
+                return 11;
+            if (levelNumber < 25)
+                return 25;
+            // Rounds up to the next multiple of 50. Level 100 gives 150, not 100.
+            return levelNumber + (50 - levelNumber % 50);
+        }
+        
+        private int GetPreviousUnlockLevel(int levelNumber)
+        {
+            if (levelNumber < 11)
+                return 0;
+            if (levelNumber < 25)
+                return 11;
+            if (levelNumber < 50)
+                return 25;
+            return levelNumber - levelNumber % 50;
+        }
+        
+        public bool TryGetProgress(int levelNumber, out int currentProgress, out int completeProgress, out int percentComplete)
+        {
+            if (this.GetLockedNeighborhood(levelNumber) <= NeighborhoodSelector.MaxNeighborhood)
+            {
+                int previousUnlockLevel = this.GetPreviousUnlockLevel(levelNumber);
+                int nextUnlockLevel = this.GetNextUnlockLevel(levelNumber);
+                currentProgress = levelNumber - previousUnlockLevel;
+                completeProgress = nextUnlockLevel - previousUnlockLevel;
+                if (completeProgress > 0)
+                {
+                    // Example: level 130 gives previous 100 and next 150, so progress is 30 of 50,
+                    // which is 60 percent.
+                    percentComplete = 100 * (levelNumber - previousUnlockLevel) / completeProgress;
+                    return true;
+                }
+                percentComplete = 0;
+                return false;
+            }
+            currentProgress = 0;
+            completeProgress = 0;
+            percentComplete = 0;
+            return false;
+        }
+        
+        public void SelectNext()
+        {
+            PlayerStatistics shared = PlayerStatistics.Shared;
+            int lockedNeighborhood = this.GetLockedNeighborhood(shared.LevelNumber);
+            int num = Math.Max(0, shared.Neighborhood + 1);
+            // Wraps back to 0, the newest area, after the last older area.
+            if (num >= lockedNeighborhood - 1 || num > NeighborhoodSelector.MaxNeighborhood)
+                num = 0;
+            PlayerStatistics.SetValue(shared, new int?(), new int?(), new int?(), new int?(), new int?(num), new int?(), new int?(), new int?(), new int?(), new int?(), new ulong?(), new int?(), new int?(), new int?());
+            this._current = 0;
+        }
+        
+        public bool TryUnlockNext()
+        {
+            bool flag = false;
+            PlayerStatistics shared = PlayerStatistics.Shared;
+            int lockedNeighborhood = this.GetLockedNeighborhood(shared.LevelNumber);
+            if (lockedNeighborhood > shared.LockedNeighborhood)
+            {
+                // Saves the new locked count and resets the selection to 0, so the area just
+                // unlocked becomes current.
+                PlayerStatistics.SetValue(shared, new int?(), new int?(), new int?(), new int?(), new int?(0), new int?(lockedNeighborhood), new int?(), new int?(), new int?(), new int?(), new ulong?(), new int?(), new int?(), new int?());
+                this._current = 0;
+                flag = true;
+            }
+            return flag;
+        }
+        
+        /// <summary>
+        /// Fills the values 1 to count, shuffles them with the seed and returns the one at index. A
+        /// count of 0 or less gives 1, and an out-of-range index is clamped.
+        /// </summary>
+        private int GetShuffledValueAt(int seed, int count, int index)
+        {
+            if (count <= 0)
+                return 1;
+            if (index < 0)
+                index = 0;
+            else if (index >= count)
+                index = count - 1;
+            int[] items = new int[count];
+            for (int index1 = 0; index1 < items.Length; ++index1)
+                items[index1] = index1 + 1;
+            RandomSequenceGenerator sequenceGenerator = new RandomSequenceGenerator(seed, false);
+            sequenceGenerator.Shuffle<int>(items);
+            return items[index];
+        }
+    }
+}
