@@ -6,6 +6,7 @@ namespace MatchWords.Analytics
     enum LevelCategory
     {
         Main = 0,
+        Default = Main,
         Daily = 1
     }
 }

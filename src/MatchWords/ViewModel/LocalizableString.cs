@@ -40,7 +40,7 @@ namespace MatchWords.ViewModel
             return String.Format(Translation.Current.CultureInfo,  localizable, singular.GetArguments());
         }
 
-        internal static string FormatPlural(string singular, string plural, int count)
+        internal static string FormatPlural(this string singular, string plural, int count)
         {
             var localizable = LocalizePluralString(singular, plural, count);
             // Count is the only argument and goes into {0}.

@@ -1,7 +1,7 @@
 using System;
 using System.Text;
 using NorreTo.PlatformServices;
-using MatchWords.Model.StatisticsRecord;
+using static MatchWords.Model.StatisticsRecord;
 
 namespace MatchWords.ViewModel
 {
@@ -30,7 +30,7 @@ namespace MatchWords.ViewModel
                 // resets it.
                 if (this._current != 0)
                     return this._current;
-                PlayerStatistics shared = PlayerStatistics.Shared;
+                var shared = PlayerStatistics.Shared;
                 int lockedNeighborhood1 = this.GetLockedNeighborhood(shared.LevelNumber);
                 // True once every area is unlocked, which is level 1950 and above, where
                 // GetLockedNeighborhood returns 42.
@@ -143,7 +143,7 @@ namespace MatchWords.ViewModel
         
         public void SelectNext()
         {
-            PlayerStatistics shared = PlayerStatistics.Shared;
+            var shared = PlayerStatistics.Shared;
             int lockedNeighborhood = this.GetLockedNeighborhood(shared.LevelNumber);
             int num = Math.Max(0, shared.Neighborhood + 1);
             // Wraps back to 0, the newest area, after the last older area.
@@ -156,7 +156,7 @@ namespace MatchWords.ViewModel
         public bool TryUnlockNext()
         {
             bool flag = false;
-            PlayerStatistics shared = PlayerStatistics.Shared;
+            var shared = PlayerStatistics.Shared;
             int lockedNeighborhood = this.GetLockedNeighborhood(shared.LevelNumber);
             if (lockedNeighborhood > shared.LockedNeighborhood)
             {

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using NorreTo.Diagnostics;
-using MatchWords.Model.StatisticsRecord;
+using static MatchWords.Model.StatisticsRecord;
 
 namespace MatchWords.ViewModel
 {
