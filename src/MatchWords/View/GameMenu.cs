@@ -97,7 +97,7 @@ namespace MatchWords.View
 
             // Returning from a child page such as the handbook keeps the caption already set, so
             // only a fresh push reads LevelDescription.
-            if (e.NavigationMode == NavigationMode.Push)
+            if (e.NavigationMode == NavigationMode.New)
             {
                 _levelCaption.Text = LevelDescription;
             }

@@ -118,7 +118,7 @@ public sealed class SwitchAccountScene : Scene
 	{
 		base.OnNavigatedTo(e);
 
-		if (e.NavigationMode == NavigationMode.Forward)
+		if (e.NavigationMode == NavigationMode.New)
 			SoundService.Instance.Play(Theme.MenuPopupSound);
 
 		_codeTextbox!.BeginEdit();

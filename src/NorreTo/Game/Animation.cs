@@ -146,7 +146,7 @@ namespace NorreTo.Game
 		/// </summary>
 		/// <param name="loop">Indicates if the animation should repeat othre than when <see cref="Stop"/> is called.</param>
 		/// <returns></returns>
-		public Animation Loop(bool loop)
+		public Animation Loop(bool loop = true)
 		{
 			_loop = loop;
 			return this;
