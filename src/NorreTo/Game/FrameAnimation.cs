@@ -1,4 +1,5 @@
 using System;
+using Microsoft.Xna.Framework;
 
 namespace NorreTo.Game
 {
@@ -104,6 +105,36 @@ namespace NorreTo.Game
             // Dropping the action means a stopped animation reports no completion until it is
             // started again.
             _completionAction = null;
+        }
+
+        /// <summary>
+        /// Advances the animation by the elapsed time. At the last frame a repeating animation goes
+        /// back to the repeat start frame; any other stops there and invokes its completion action.
+        /// </summary>
+        public void Update(GameTime gameTime)
+        {
+            if (!IsAnimating)
+                return;
+
+            _nextFrameTimer -= gameTime.ElapsedGameTime;
+            while (_nextFrameTimer <= TimeSpan.Zero)
+            {
+                _nextFrameTimer += _frameTimeSpan;
+                if (FrameIndex + 1 < _frameCount)
+                {
+                    ++FrameIndex;
+                }
+                else if (IsRepeating)
+                {
+                    FrameIndex = _repeatStartFrame;
+                }
+                else
+                {
+                    IsAnimating = false;
+                    OnCompletion();
+                    return;
+                }
+            }
         }
 
         /// <summary>
