@@ -1,0 +1,195 @@
+using System;
+using System.Collections.Concurrent;
+using System.Runtime.ExceptionServices;
+using System.Threading;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Media;
+using NorreTo.Game;
+using NorreTo.Game.Graphics;
+using Xunit;
+
+namespace MatchWords.Tests
+{
+	public class AssetTests
+	{
+		[Fact]
+		public void SpriteSheetIsRegisteredThenYieldsNamedFramesAndInsets()
+		{
+			OnGameThread(assets =>
+			{
+				var sheet = SpriteSheet.Create(assets, "Textures/spritesheet");
+				var icon = sheet.CreateSprite("icon_shuffle");
+				var popover = sheet.CreateScale9Texture("popover_background", new Thickness(82, 280, 326, 80));
+				Assert.Equal((64, 64), (icon.Width, icon.Height));
+				Assert.Null(icon.Texture2D);
+				Assert.Throws<Exception>(() => sheet.CreateSprite("no_such_frame"));
+
+				assets.LoadContent();
+
+				Assert.NotNull(icon.Texture2D);
+				Assert.Same(icon.Texture2D, popover.Texture2D);
+				Assert.Equal(new Rectangle(0, 0, 64, 64), icon.SourceRectangle);
+				Assert.Equal(new Rectangle(0, 0, 408, 360), popover.SourceRectangle);
+				Assert.Equal(new Thickness(82, 280, 326, 80), popover.CapInsets);
+				assets.UnloadContent();
+				Assert.Null(icon.Texture2D);
+			});
+		}
+
+		[Fact]
+		public void FontMeasuresAndDrawsFromItsGlyphs()
+		{
+			OnGameThread(assets =>
+			{
+				var effect = assets.AddBitmapFontEffect("Effects/msdf");
+				var font = assets.AddBitmapFont("Fonts/basefont", effect.CreateInstance(5, new Size(256), 0f));
+				var normal = font.CreateScale("normal", 2f);
+				assets.LoadContent();
+
+				// basefont: 16 px lines, 10 px advance, 8x12 glyphs 1 px in and 2 down; a space advances 5.
+				Assert.Equal(new Vector2(25, 16), font.MeasureString("X y"));
+				Assert.Equal(new Vector2(50, 32), normal.MeasureString("X y"));
+				Assert.Equal(font.MeasureString("a?b"), font.MeasureString("a\u4E00b"));
+				Assert.Equal(font.MeasureString("a?b"), font.MeasureString("a\U0001F600b"));
+				Assert.Equal(new Vector2(20, 32), font.MeasureString("ab\nc"));
+				Assert.Equal(Vector2.Zero, font.MeasureString((string)null));
+
+				var device = assets.GraphicsDevice;
+				using (var target = new RenderTarget2D(device, 64, 64))
+				using (var batch = new SpriteBatch(device))
+				{
+					device.SetRenderTarget(target);
+					device.Clear(Color.Transparent);
+					batch.Begin();
+					normal.DrawString(batch, "X", new Vector2(10, 10), Color.White, 0f, Vector2.Zero, Vector2.One, SpriteEffects.None, 0f);
+					batch.End();
+					device.SetRenderTarget(null);
+					var pixels = new Color[64 * 64];
+					target.GetData(pixels);
+					// At scale 2 the glyph covers (12, 14) to (27, 37).
+					Assert.Equal(Color.White, pixels[14 * 64 + 12]);
+					Assert.Equal(Color.White, pixels[37 * 64 + 27]);
+					Assert.Equal(Color.Transparent, pixels[13 * 64 + 11]);
+					Assert.Equal(Color.Transparent, pixels[38 * 64 + 28]);
+				}
+
+				assets.UnloadContent();
+			});
+		}
+
+		[Fact]
+		public void SoundsLoadOnDemandPlayFromAnOffsetAndFadeOut()
+		{
+			OnGameThread(assets =>
+			{
+				var loop = assets.AddSoundEffect("Sound/factory_loop", true, false);
+				var song = assets.AddSong("Music/opening");
+				assets.LoadContent();
+				Assert.False(loop.IsLoaded);
+				Assert.True(song.IsLoaded);
+
+				loop.Load();
+				Assert.Equal(TimeSpan.FromSeconds(1), loop.Duration);
+				loop.Play(1f, false, TimeSpan.FromSeconds(0.5));
+				Assert.True(loop.IsPlaying);
+				loop.Stop(TimeSpan.FromSeconds(1));
+				Assert.True(loop.IsFading);
+				SoundService.Instance.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(0.5)));
+				Assert.True(loop.IsFading);
+				SoundService.Instance.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(0.5)));
+				Assert.False(loop.IsPlaying);
+
+				Sound.Enabled = false;
+				SoundService.Instance.Play(loop);
+				SoundService.Instance.Play(null);
+				Assert.False(loop.IsPlaying);
+				Sound.Enabled = true;
+
+				MusicService.Instance.Play(song);
+				Assert.Equal(MediaState.Playing, MediaPlayer.State);
+				MusicService.Instance.Stop();
+				assets.UnloadContent();
+				Assert.False(loop.IsLoaded);
+			});
+		}
+
+		[Fact]
+		public void FrameAnimationLoopsFromItsRepeatFrameOrCompletes()
+		{
+			var animation = new FrameAnimation(3, 10, repeatStartFrame: 1);
+			var step = new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(0.1));
+			animation.StartAnimation(repeat: true);
+			animation.Update(step);
+			animation.Update(step);
+			animation.Update(step);
+			Assert.Equal(1, animation.FrameIndex);
+
+			var completed = 0;
+			animation.StartAnimation(completionAction: () => completed++);
+			animation.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(0.25)));
+			Assert.Equal((2, 0), (animation.FrameIndex, completed));
+			animation.Update(step);
+			Assert.Equal((2, 1, false), (animation.FrameIndex, completed, animation.IsAnimating));
+		}
+
+		private sealed class TestGame : Microsoft.Xna.Framework.Game
+		{
+			public TestGame()
+			{
+				new GraphicsDeviceManager(this);
+				Content.RootDirectory = "Content";
+			}
+		}
+
+		private static readonly BlockingCollection<Action> _work = StartGameThread();
+
+		private static Microsoft.Xna.Framework.Game _game;
+
+		private static Exception _startError;
+
+		/// <summary>
+		/// Runs <paramref name="test"/> on the one thread that owns the game and its graphics device.
+		/// </summary>
+		private static void OnGameThread(Action<AssetManager> test)
+		{
+			ExceptionDispatchInfo error = null;
+			using (var done = new ManualResetEventSlim())
+			{
+				_work.Add(() =>
+				{
+					try { test(new AssetManager(_game ?? throw new InvalidOperationException("The game did not start.", _startError))); }
+					catch (Exception e) { error = ExceptionDispatchInfo.Capture(e); }
+					done.Set();
+				});
+				done.Wait();
+			}
+
+			error?.Throw();
+		}
+
+		private static BlockingCollection<Action> StartGameThread()
+		{
+			var work = new BlockingCollection<Action>();
+			new Thread(() =>
+			{
+				try
+				{
+					var game = new TestGame();
+					game.RunOneFrame();
+					_game = game;
+				}
+				catch (Exception e)
+				{
+					_startError = e;
+				}
+
+				foreach (var action in work.GetConsumingEnumerable())
+				{
+					action();
+				}
+			}) { IsBackground = true }.Start();
+			return work;
+		}
+	}
+}

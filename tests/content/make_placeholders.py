@@ -1,0 +1,122 @@
+#!/usr/bin/env python3
+"""Writes the blank placeholder content under src/MatchWords/Content (not Data/): plain images,
+sprite-sheet and animation frame lists, bitmap fonts as the XNB files NorreTo's BitmapFontReader
+reads, silent sounds and songs. Needs python3, sox (for .ogg) and ImageMagick (for .jpg).
+Run from the repository root: python3 tests/content/make_placeholders.py"""
+import os, struct, subprocess, zlib
+
+ROOT = 'src/MatchWords/Content'
+
+def path(name):
+    p = os.path.join(ROOT, name)
+    os.makedirs(os.path.dirname(p), exist_ok=True)
+    return p
+
+def png(name, w, h, rgb):
+    def chunk(tag, data):
+        return struct.pack('>I', len(data)) + tag + data + struct.pack('>I', zlib.crc32(tag + data))
+    rows = (b'\0' + bytes(rgb) * w) * h
+    with open(path(name), 'wb') as f:
+        f.write(b'\x89PNG\r\n\x1a\n' + chunk(b'IHDR', struct.pack('>IIBBBBB', w, h, 8, 2, 0, 0, 0))
+                + chunk(b'IDAT', zlib.compress(rows, 9)) + chunk(b'IEND', b''))
+
+def jpg(name, w, h, rgb):
+    subprocess.run(['/usr/bin/convert', '-size', f'{w}x{h}', 'xc:rgb(%d,%d,%d)' % rgb, '-strip', path(name)], check=True)
+
+def wav(name, seconds, rate=8000):
+    data = bytes(2 * int(seconds * rate))
+    fmt = struct.pack('<HHIIHH', 1, 1, rate, 2 * rate, 2, 16)
+    with open(path(name + '.wav'), 'wb') as f:
+        f.write(b'RIFF' + struct.pack('<I', 36 + len(data)) + b'WAVE' + b'fmt ' + struct.pack('<I', 16) + fmt
+                + b'data' + struct.pack('<I', len(data)) + data)
+
+def ogg(name, seconds):
+    subprocess.run(['sox', '-n', '-r', '22050', '-c', '1', path(name + '.ogg'), 'trim', '0', str(seconds)], check=True)
+
+def text(name, lines):
+    with open(path(name), 'w') as f:
+        f.write(''.join(line + '\n' for line in lines))
+
+def xnb(name, readers, body):
+    def string(s):
+        b = s.encode()
+        return bytes([len(b)]) + b  # every string here is shorter than 128 bytes
+    payload = bytes([len(readers)]) + b''.join(string(r) + struct.pack('<i', 0) for r in readers) + b'\0\1' + body
+    with open(path(name + '.xnb'), 'wb') as f:
+        f.write(b'XNBd\5\0' + struct.pack('<i', 10 + len(payload)) + payload)
+
+# Every character the game draws: printable ASCII, Latin-1 (no-break space, currency signs), the euro
+# sign, typographic quotes, dashes, ellipsis and the narrow no-break space of some number formats.
+CHARS = list(range(32, 127)) + list(range(160, 256)) + [0x2013, 0x2014, 0x2018, 0x2019, 0x201C, 0x201D, 0x2026, 0x202F, 0x20AC]
+
+def font(name, line_height, glyph_w, glyph_h, advance):
+    # One white page; every glyph is a block of it. Spaces draw nothing.
+    page = name + '_0'
+    xnb('Fonts/' + page, ['Microsoft.Xna.Framework.Content.Texture2DReader'],
+        struct.pack('<iIIii', 0, glyph_w, glyph_h, 1, 4 * glyph_w * glyph_h) + b'\xff' * (4 * glyph_w * glyph_h))
+    body = struct.pack('<i', 1) + bytes([len(page) + 4]) + (page + '.png').encode() + struct.pack('<ii', line_height, len(CHARS))
+    y = (line_height - glyph_h) // 2
+    for c in CHARS:
+        blank = c in (32, 160, 0x202F)
+        size = (0, 0) if blank else (glyph_w, glyph_h)
+        body += struct.pack('<9i', c, 0, 0, 0, size[0], size[1], (advance - glyph_w) // 2, y, advance // 2 if blank else advance)
+    xnb('Fonts/' + name, ['NorreTo.Game.Fonts.BitmapFontReader, NorreTo'], body)
+
+font('basefont', 16, 8, 12, 10)
+font('screenfont', 16, 8, 12, 10)
+font('cardfont', 24, 12, 18, 14)
+font('titlefont', 48, 24, 36, 28)
+
+# The sprite sheet is white (the game tints it); every frame is a region at its top-left corner.
+SPRITES = dict(
+    wheel_background=(440, 440), icon_shuffle=(64, 64), selectedletter_background=(96, 96), icon_help=(64, 64),
+    badge_background=(40, 40), icon_hint=(64, 64), progressbutton_background=(128, 128), progress_arc=(128, 128),
+    roundbutton_background=(112, 112), roundbutton_off=(112, 112), icon_menu=(64, 64), gameover_star=(96, 96),
+    icon_checkmark=(48, 48), icon_plus=(48, 48), rating_bar=(400, 40), rating_star_empty=(64, 64),
+    rating_star_filled=(64, 64), title_logo=(560, 240), icon_arrow=(64, 64), icon_hand=(96, 96), line_dashed=(16, 8),
+    hint_background=(96, 96), touchpoint=(64, 64), icon_gift=(64, 64), icon_store=(64, 64), icon_settings=(64, 64),
+    icon_back=(64, 64), icon_leaderboard=(64, 64), flipview_selected=(20, 20), flipview_unselected=(20, 20),
+    icon_add=(48, 48), icon_remove=(48, 48), icon_social=(64, 64), icon_profile=(64, 64), icon_report=(64, 64),
+    icon_news=(64, 64), icon_highfive=(64, 64), icon_history=(64, 64), icon_history_off=(64, 64), console=(720, 420),
+    console_base=(720, 200), console_still=(720, 420), fuelpipe=(60, 300), monitor=(480, 300), monitor_pipe=(60, 200),
+    icon_daily=(96, 96), icon_daily_2=(96, 96), rating_background=(480, 120), selection_background=(400, 80),
+    hintmeter_background=(200, 40), hintmeter_bar=(200, 40), button_connector=(40, 60), card_background=(140, 180),
+    nextmeter_background=(400, 40), nextmeter_progress=(400, 40), star_holder=(96, 96), grape_collected=(48, 48),
+    console_button=(160, 100), console_button_off=(160, 100), store_glass=(400, 300), store_controls=(400, 160),
+    store_change=(160, 80), monitor_location=(400, 200), icon_promozone=(64, 64), icon_demozone=(64, 64),
+    icon_award=(64, 64), progress_screen=(480, 300), card_length=(140, 180), card_exact=(140, 180), icon_exact=(48, 48),
+    card_plus=(140, 180), card_corner=(140, 180), card_pair=(140, 180), card_firstlast=(140, 180),
+    # Nine-slice regions: each holds its cap insets.
+    roundedlabel_background=(80, 80), popover_background=(408, 360), textbutton_background=(176, 96),
+    button_monitor=(489, 140), leaderboard=(424, 540), console_textbutton=(176, 110), store=(432, 453),
+    store_item=(336, 234), activity=(372, 266), dialog_screen=(370, 160), dialog_background=(364, 300),
+    menu_background=(356, 350))
+png('Textures/spritesheet.png', max(w for w, h in SPRITES.values()), max(h for w, h in SPRITES.values()), (255, 255, 255))
+text('Textures/spritesheet.txt', ['$ name,x,y,w,h,offsetX,offsetY,fullWidth,fullHeight']
+     + ['%s,0,0,%d,%d,0,0,%d,%d' % (n, w, h, w, h) for n, (w, h) in SPRITES.items()])
+
+for n in ['idle0', 'idle1', 'touch', 'push', 'look', 'celebration']:
+    png('Animations/bingo_%s.png' % n, 240, 270, (200, 140, 255))
+    text('Animations/bingo_%s.txt' % n, ['0,0,240,270,0,0'] * 30)
+
+SCENE = (64, 96, 128)
+png('Backgrounds/background_title.png', 36, 64, SCENE)
+jpg('Backgrounds/background_001.jpg', 36, 64, SCENE)
+for i in range(1, 42):
+    if i > 1:
+        with open(path('Backgrounds/background_001.jpg'), 'rb') as f, open(path('Backgrounds/background_%03d.jpg' % i), 'wb') as g:
+            g.write(f.read())
+    png('Backgrounds/thumbnail_%03d.png' % i, 64, 64, SCENE)
+
+SOUNDS = (['select_%d' % i for i in range(1, 9)] + ['unselect_%d' % i for i in range(1, 9)]
+          + ['combo_%d' % i for i in range(1, 5)] + ['bingo_%d' % i for i in range(1, 5)]
+          + ['menu_popup', 'menu_select', 'shuffle', 'deselect_word', 'incorrect_word', 'page_turn', 'page_flip',
+             'level_start', 'daily_countdown', 'score', 'high_five', 'vending_button', 'vending_complete',
+             'vending_confirm', 'victory_grape_1', 'victory_grape_2', 'quota_met', 'factory_announcement']
+          + ['%s_%d' % (s, i) for s in ['bingo_tickle', 'bingo_start', 'bingo_bingo', 'bingo_grapes', 'grape_chimes'] for i in range(1, 4)])
+for s in SOUNDS:
+    wav('Sound/' + s, 0.05)
+wav('Sound/factory_loop', 1.0)
+
+for s in ['opening', 'level_complete_1', 'level_complete_2', 'level_complete_3']:
+    ogg('Music/' + s, 1.0)
