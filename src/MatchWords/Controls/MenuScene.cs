@@ -134,7 +134,7 @@ namespace MatchWords.Controls
 			}
 		}
 
-		protected override bool HandlePointerEvent(PointerEventArgs e)
+		public override bool HandlePointerEvent(PointerEventArgs e)
 		{
 			var handled = base.HandlePointerEvent(e);
 

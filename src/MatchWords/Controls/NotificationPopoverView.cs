@@ -261,7 +261,7 @@ namespace MatchWords.Controls
             // Scale is set to zero before the animation starts, so that during a delay the popover
             // does not appear at full size, and Visible is set only when the animation plays.
             this.Scale = Vector2.Zero;
-            this.ScaleFrom(Vector2.Zero, Vector2.One, delay ?? TimeSpan.Zero, TimeSpan.FromMilliseconds(350), play: () =>
+            this.ScaleFrom(Vector2.Zero, Vector2.One, delay ?? TimeSpan.Zero, TimeSpan.FromMilliseconds(350), enter: () =>
             {
                 this.Visible = true;
 
@@ -301,7 +301,7 @@ namespace MatchWords.Controls
                 }
             }
 
-            return base.HandlePointerPressed(e);
+            return base.HandlePointerEvent(e);
         }
 
         public bool PreviewPointerEvent(PointerEventArgs e)

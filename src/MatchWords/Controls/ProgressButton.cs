@@ -120,8 +120,7 @@ namespace MatchWords.Controls
 			if (Visible) return;
 
 			ScaleFrom(Vector2.Zero, Vector2.One, TimeSpan.Zero, TimeSpan.FromMilliseconds(250), null, null, new CubicEase(EasingMode.EaseIn));
-			// Visible only becomes true when the fade completes, so Draw returns early during the
-			// fade-in.
+			// Visible becomes true when the fade starts, so the fade-in is drawn.
 			FadeFrom(0, 1, TimeSpan.Zero, TimeSpan.FromMilliseconds(250), () => Visible = true);
 		}
 

@@ -195,7 +195,7 @@ public sealed class TextButton : Control
 
     public void OnBeginGesture(PointerEventArgs e)
     {
-        _innerButton.ScaleTo(new Vector2(0.9f), TimeSpan.Zero, TimeSpan.FromMilliseconds(100), easingFunction: new CubicEase(EasingMode.EaseOut));
+        _innerButton.ScaleTo(new Vector2(0.9f), TimeSpan.Zero, TimeSpan.FromMilliseconds(100), ease: new CubicEase(EasingMode.EaseOut));
     }
 
     public void OnEndGesture(PointerEventArgs e)

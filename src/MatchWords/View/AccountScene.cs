@@ -272,7 +272,7 @@ namespace MatchWords.View
             return this.popoverView.PreviewPointerEvent(e);
         }
 
-        protected override bool HandlePointerEvent(PointerEventArgs e)
+        public override bool HandlePointerEvent(PointerEventArgs e)
         {
             var result = base.HandlePointerEvent(e);
             if (!result)

@@ -247,7 +247,7 @@ namespace MatchWords.View
 			return _popoverView.PreviewPointerEvent(e);
 		}
 
-		protected override bool HandlePointerEvent(PointerEventArgs e)
+		public override bool HandlePointerEvent(PointerEventArgs e)
 		{
 			bool handled = base.HandlePointerEvent(e);
 

@@ -126,7 +126,7 @@ namespace MatchWords.View
         /// Children get the event first, so swipes on the FlipView never close the scene; only an
         /// unhandled touch that begins outside its bounds does.
         /// </summary>
-        protected override bool HandlePointerEvent(PointerEventArgs e)
+        public override bool HandlePointerEvent(PointerEventArgs e)
         {
             var handled = base.HandlePointerEvent(e);
 

@@ -160,7 +160,7 @@ namespace MatchWords.View
         /// <summary>
         /// Any touch the children leave unhandled, even inside the dialog, dismisses it with null.
         /// </summary>
-        protected override bool HandlePointerEvent(PointerEventArgs e)
+        public override bool HandlePointerEvent(PointerEventArgs e)
         {
             bool handled = base.HandlePointerEvent(e);
             if (!handled)

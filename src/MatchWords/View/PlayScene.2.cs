@@ -1507,10 +1507,10 @@ namespace MatchWords.View
 
             var floatDuration = TimeSpan.FromMilliseconds(500);
             _bonusView.TranslateFromDelta(Vector2.Zero, new Vector2(0f, -120f), floatDuration, TimeSpan.FromMilliseconds(750), 
-                setupAction: () => _bonusView.Visible = true, 
+                enter: () => _bonusView.Visible = true, 
                 ease: new CubicEase(EasingMode.EaseOut));
             _bonusView.FadeFrom(1f, 0, floatDuration + TimeSpan.FromMilliseconds(1000), TimeSpan.FromMilliseconds(250), 
-                teardownAction: () => _bonusView.Visible = false, 
+                exit: () => _bonusView.Visible = false, 
                 ease: new CubicEase(EasingMode.None));
 
             // The total is the 500 ms float plus a 1250 ms fade, so this registers 1750 ms of
@@ -1528,10 +1528,10 @@ namespace MatchWords.View
             // NOTE: Change here to go longer or shorter
             var timeMultiplier = 1;
             _bonusView.TranslateFromDelta(Vector2.Zero, new Vector2(0f, -120f), floatDuration, TimeSpan.FromMilliseconds(750 * timeMultiplier),
-                setupAction: () => _bonusView.Visible = true,
+                enter: () => _bonusView.Visible = true,
                 ease: new CubicEase(EasingMode.EaseOut));
             _bonusView.FadeFrom(1f, 0, floatDuration + TimeSpan.FromMilliseconds(1000 * timeMultiplier), TimeSpan.FromMilliseconds(250 * timeMultiplier),
-                teardownAction: () => _bonusView.Visible = false,
+                exit: () => _bonusView.Visible = false,
                 ease: new CubicEase(EasingMode.None));
 
             this.RegisterAnimationDuration(floatDuration + TimeSpan.FromMilliseconds(1250 * timeMultiplier));

@@ -324,7 +324,7 @@ public sealed class RemoveAdsScene : Scene
 		Dismiss(false);
 	}
 
-	protected override bool HandlePointerEvent(PointerEventArgs e)
+	public override bool HandlePointerEvent(PointerEventArgs e)
 	{
 		bool result = base.HandlePointerEvent(e);
 

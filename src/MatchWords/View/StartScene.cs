@@ -301,7 +301,7 @@ namespace MatchWords.View
             // window's bottom, covering extra height on tall screens.
             context.DrawTexture(
                 Theme.ConsoleBaseTexture,
-                position: new Vector2(360, this.Size.Height + 20),
+                destination: new Vector2(360, this.Size.Height + 20), color: Color.White, rotation: Angle.Zero,
                 scale: new Vector2(1, this.WindowBounds.Bottom - this.Size.Height),
                 origin: Origin.TopCenter);
         }

@@ -150,7 +150,7 @@ namespace MatchWords.View
         /// Scrolling inside the view is handled by children; only a touch beginning outside the
         /// frame closes the popup.
         /// </summary>
-        protected override bool HandlePointerEvent(PointerEventArgs e)
+        public override bool HandlePointerEvent(PointerEventArgs e)
         {
             var handled = base.HandlePointerEvent(e);
 

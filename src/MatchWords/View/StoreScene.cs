@@ -356,7 +356,7 @@ namespace MatchWords.View
 				Navigation.NavigateBack();
 		}
 
-		protected override bool HandlePointerEvent(PointerEventArgs e)
+		public override bool HandlePointerEvent(PointerEventArgs e)
 		{
 			if (e.State == PointerEventState.Began)
 			{

@@ -210,7 +210,7 @@ public sealed class SwitchAccountScene : Scene
 		return sb.ToString();
 	}
 
-	protected override bool HandlePointerEvent(PointerEventArgs e)
+	public override bool HandlePointerEvent(PointerEventArgs e)
 	{
 		bool result = base.HandlePointerEvent(e);
 
