@@ -8,15 +8,6 @@ namespace NorreTo.Serialization
     /// </summary>
     public interface IObjectWriter
     {
-        /// <summary>
-        /// Receives every byte written, when set.
-        /// </summary>
-        ISerializationInspector Inspector
-        {
-            get;
-            set;
-        }
-
         void WriteStartObject();
 
         void WriteEndObject();

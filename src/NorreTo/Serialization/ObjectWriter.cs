@@ -9,8 +9,6 @@ namespace NorreTo.Serialization
     /// </summary>
     public abstract class ObjectWriter : IObjectWriter
     {
-        public abstract ISerializationInspector Inspector { get; set; }
-
         public abstract void WriteStartObject();
 
         public abstract void WriteEndObject();

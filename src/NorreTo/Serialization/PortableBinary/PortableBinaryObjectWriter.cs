@@ -26,7 +26,10 @@ namespace NorreTo.Serialization.PortableBinary
             _stream = stream;
         }
 
-        public override ISerializationInspector Inspector { get; set; }
+        /// <summary>
+        /// Receives every byte written, when set.
+        /// </summary>
+        public ISerializationInspector Inspector { get; set; }
 
         public override void WriteStartObject()
         {
