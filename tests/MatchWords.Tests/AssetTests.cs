@@ -115,6 +115,34 @@ namespace MatchWords.Tests
 		}
 
 		[Fact]
+		public void BackgroundsAndAnimationsLoadAtOnceAndAreReleased()
+		{
+			OnGameThread(assets =>
+			{
+				var source = new TextureSource(assets);
+				source.Load("Backgrounds/background_041.jpg");
+				var background = source.Texture;
+				Assert.Equal((36, 64), (background.Width, background.Height));
+				source.Load("Backgrounds/thumbnail_041.png");
+				Assert.False(background.IsLoaded);
+				Assert.True(source.Texture.IsLoaded);
+
+				var bingo = new AnimatedSpritesheet(assets, "Animations/bingo_look", new Size(240, 270), 30);
+				bingo.Load();
+				var played = bingo.PlayAnimationAsync();
+				for (var i = 0; i < 30; ++i)
+				{
+					bingo.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(1 / 30.0)));
+				}
+
+				Assert.True(played.IsCompleted);
+				bingo.Unload();
+				source.Unload();
+				Assert.False(bingo.IsLoaded);
+			});
+		}
+
+		[Fact]
 		public void FrameAnimationLoopsFromItsRepeatFrameOrCompletes()
 		{
 			var animation = new FrameAnimation(3, 10, repeatStartFrame: 1);
