@@ -35,6 +35,7 @@ namespace NorreTo.Game.Controls
 		/// </summary>
 		internal ScrollView(Control content)
 		{
+			HitTestVisible = true;
 			Clip = true;
 			ShowScrollbars = true;
 			ShowTouchScrollbars = true;
