@@ -60,6 +60,13 @@ namespace MatchWords.Tests
 			Assert.Equal(new[] { "Began 20,20", "Began 50,50", "Moved -90,-90 captured", "Ended -90,-90 captured" }, above.Events);
 			Assert.Equal(new[] { "Began 50,50", "Began 10,10" }, below.Events);
 
+			// A control that passed the pointer on loses it when the control below captures it.
+			var watcher = new RecordingControl { Size = new Size(400, 400), Handles = false };
+			scene.AddChild(watcher);
+			scene.DispatchPointerEvent(Pointer(PointerEventState.Began, 7, 150, 150));
+			Assert.Equal(1, watcher.LostCount);
+			Assert.Equal("Began 50,50", above.Events[^1]);
+
 			// A modal control takes every event, wherever it is; those it leaves are hidden from the rest.
 			var modal = new RecordingControl { Size = new Size(10, 10), Position = new Vector2(300, 300), Handles = false };
 			scene.AddChild(modal);
@@ -68,6 +75,7 @@ namespace MatchWords.Tests
 			Assert.Equal(new[] { "Began -250,-250" }, modal.Events);
 			Assert.Equal(2, below.Events.Count);
 			scene.ModalControl = null;
+			watcher.Visible = false;
 			scene.DispatchPointerEvent(Pointer(PointerEventState.Began, 6, 50, 50));
 			Assert.Equal(3, below.Events.Count);
 		}
@@ -162,6 +170,7 @@ namespace MatchWords.Tests
 			public readonly List<string> Events = new List<string>();
 			public bool CaptureOnBegan;
 			public bool Handles = true;
+			public int LostCount;
 
 			public RecordingControl()
 			{
@@ -183,6 +192,8 @@ namespace MatchWords.Tests
 
 				return Handles;
 			}
+
+			public override void HandlePointerLost() => LostCount++;
 		}
 
 		private sealed class CenteringPanel : Control

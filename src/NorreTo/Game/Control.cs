@@ -312,7 +312,8 @@ namespace NorreTo.Game
 		}
 
 		/// <summary>
-		/// Called when the control loses a pointer it had captured.
+		/// Called when another control, not inside this one, captures a pointer that this control
+		/// captured or was handed.
 		/// </summary>
 		public virtual void HandlePointerLost()
 		{
@@ -492,9 +493,13 @@ namespace NorreTo.Game
 			for (var i = _children.Count - 1; i >= 0; i--)
 			{
 				var child = _children[i];
-				if (child.Visible && child.Enabled && child.HitTestVisible && child.HitTest(e) && child.HandlePointerEvent(e))
+				if (child.Visible && child.Enabled && child.HitTestVisible && child.HitTest(e))
 				{
-					return true;
+					child.Scene?.AddPointerRecipient(e.PointerId, child);
+					if (child.HandlePointerEvent(e))
+					{
+						return true;
+					}
 				}
 			}
 

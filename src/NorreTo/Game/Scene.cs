@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Microsoft.Xna.Framework;
 
 namespace NorreTo.Game
@@ -213,6 +214,11 @@ namespace NorreTo.Game
 				return true;
 			}
 
+			if (e.State == PointerEventState.Began)
+			{
+				_pointerRecipients[e.PointerId] = new List<Control>();
+			}
+
 			bool handled;
 			if (_capturedControls.TryGetValue(e.PointerId, out var captured))
 			{
@@ -233,22 +239,62 @@ namespace NorreTo.Game
 			if (e.State == PointerEventState.Ended)
 			{
 				_capturedControls.Remove(e.PointerId);
+				_pointerRecipients.Remove(e.PointerId);
 			}
 
 			return handled;
 		}
 
 		/// <summary>
-		/// Sends the later events of a pointer to a control.
+		/// Notes a control that was handed an event of a pointer.
+		/// </summary>
+		internal void AddPointerRecipient(int pointerId, Control control)
+		{
+			if (_pointerRecipients.TryGetValue(pointerId, out var recipients))
+			{
+				recipients.Add(control);
+			}
+		}
+
+		/// <summary>
+		/// Sends the later events of a pointer to a control. The controls that were handed the
+		/// pointer before, other than those that hold the control, lose it.
 		/// </summary>
 		internal void CapturePointer(Control control, int pointerId)
 		{
+			var losers = new List<Control>();
 			if (_capturedControls.TryGetValue(pointerId, out var previous) && previous != control)
 			{
-				previous.HandlePointerLost();
+				losers.Add(previous);
+			}
+
+			if (_pointerRecipients.TryGetValue(pointerId, out var recipients))
+			{
+				losers.AddRange(recipients);
+				recipients.Clear();
 			}
 
 			_capturedControls[pointerId] = control;
+			foreach (var loser in losers.Distinct())
+			{
+				if (!IsSelfOrAncestor(loser, control))
+				{
+					loser.HandlePointerLost();
+				}
+			}
+		}
+
+		private static bool IsSelfOrAncestor(Control ancestor, Control control)
+		{
+			for (; control != null; control = control.Parent)
+			{
+				if (control == ancestor)
+				{
+					return true;
+				}
+			}
+
+			return false;
 		}
 
 		/// <summary>
@@ -263,6 +309,7 @@ namespace NorreTo.Game
 		}
 
 		private readonly Dictionary<int, Control> _capturedControls = new Dictionary<int, Control>();
+		private readonly Dictionary<int, List<Control>> _pointerRecipients = new Dictionary<int, List<Control>>();
 		private Control _modalControl;
 		private bool _isModalBackgroundBlurred;
 		private bool _isModalTouchHidden = true;
