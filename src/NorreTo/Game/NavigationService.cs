@@ -44,6 +44,7 @@ namespace NorreTo.Game
 			}
 
 			scene.IsLayoutValid = false;
+			StopTransitions();
 			_entries.Add(new Entry { Scene = scene, Transition = transition });
 
 			sceneOut?.OnNavigatedFrom(new NavigationEventArgs(NavigationMode.New));
@@ -71,6 +72,7 @@ namespace NorreTo.Game
 				return;
 			}
 
+			StopTransitions();
 			_entries.RemoveAt(_entries.Count - 1);
 			var sceneIn = CurrentScene;
 			sceneIn.IsLayoutValid = false;
@@ -110,6 +112,17 @@ namespace NorreTo.Game
 				{
 					entry.Transition.InternalUpdate(gameTime);
 				}
+			}
+		}
+
+		/// <summary>
+		/// Stops the transitions that are still running, before another one starts.
+		/// </summary>
+		private void StopTransitions()
+		{
+			foreach (var entry in _entries)
+			{
+				entry.Transition.InternalStop();
 			}
 		}
 

@@ -70,6 +70,18 @@ namespace NorreTo.Game
 		}
 
 		/// <summary>
+		/// Stops the transition if it is still running.
+		/// </summary>
+		internal void InternalStop()
+		{
+			if (IsRunning)
+			{
+				IsRunning = false;
+				Stop();
+			}
+		}
+
+		/// <summary>
 		/// Advances the transition while it runs.
 		/// </summary>
 		internal void InternalUpdate(GameTime gameTime)
