@@ -213,9 +213,16 @@ namespace NorreTo.Game
 				VirtualSize = new Size(_graphics.PreferredBackBufferWidth, _graphics.PreferredBackBufferHeight);
 			}
 
-			_graphics.IsFullScreen = IsFullScreen;
-			_graphics.HardwareModeSwitch = false;
-			if (!IsFullScreen)
+			if (IsFullScreen)
+			{
+				// A borderless window over the whole display, which needs no window manager.
+				var displayMode = GraphicsAdapter.DefaultAdapter.CurrentDisplayMode;
+				_graphics.PreferredBackBufferWidth = displayMode.Width;
+				_graphics.PreferredBackBufferHeight = displayMode.Height;
+				Window.IsBorderless = true;
+				Window.Position = Point.Zero;
+			}
+			else
 			{
 				// A window with the shape of the canvas, at half its size.
 				_graphics.PreferredBackBufferWidth = VirtualSize.Width / 2;
