@@ -257,9 +257,9 @@ namespace NorreTo.Game
 
 			_gameThreadContext.RunPending();
 			SoundService.Instance.Update(gameTime);
-			UpdateSceneBounds();
 			HandleInput();
 			Navigation.Update(gameTime);
+			UpdateSceneBounds();
 
 			foreach (var scene in Navigation.Scenes)
 			{
@@ -277,6 +277,8 @@ namespace NorreTo.Game
 		protected override void Draw(GameTime gameTime)
 		{
 			GraphicsDevice.Clear(LetterboxColor);
+			// Scenes shown since the update are placed before they are drawn.
+			UpdateSceneBounds();
 
 			foreach (var scene in Navigation.Scenes)
 			{

@@ -18,6 +18,10 @@ namespace NorreTo.Game
 		{
 			Game = game;
 			HitTestVisible = true;
+			if (game != null)
+			{
+				Size = game.VirtualSize;
+			}
 		}
 
 		/// <summary>
