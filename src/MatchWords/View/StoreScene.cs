@@ -317,7 +317,7 @@ namespace MatchWords.View
 				// Any result other than Completed, such as a cancel, re-enables the scene and tile
 				// so the user can try again.
 				var handled = await InAppPurchaseManager.Instance.PurchaseProductAsync(tileView.Product);
-				if (handled == PurchaseProductResult.Completed)
+				if (handled == InAppPurchaseResult.InProgress)
 				{
 					SoundService.Instance.Play(Theme.VendingCompleteSound);
 
