@@ -1,0 +1,111 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Android.App;
+using Android.BillingClient.Api;
+using Android.OS;
+using MatchWords.Analytics;
+using MatchWords.Android;
+using MatchWords.Store;
+using Microsoft.Xna.Framework;
+using NorreTo.Diagnostics;
+using Xunit;
+
+namespace MatchWords.Tests
+{
+	public class StoreAdsTests
+	{
+		static readonly ConcurrentQueue<string> Credited = new ConcurrentQueue<string>();
+
+		static StoreAdsTests()
+		{
+			// The game's activity, and a main thread that runs the main looper's messages.
+			if (Game.Activity == null)
+				new Instrumentation().CallActivityOnCreate(new AndroidGameActivity(), null);
+			var ready = new ManualResetEventSlim();
+			new Thread(() =>
+			{
+				bool isMain = false;
+				try
+				{
+					Looper.PrepareMainLooper();
+					isMain = true;
+				}
+				catch (InvalidOperationException)
+				{
+				}
+				ready.Set();
+				if (isMain)
+					Looper.Loop();
+			}) { IsBackground = true }.Start();
+			ready.Wait();
+
+			InAppPurchaseManager.Instance.Initialize(new[] { "matchwords_hints_1" }, new[] { "matchwords_remove_ads" }, purchase => Credited.Enqueue(purchase.ProductId));
+		}
+
+		static async Task Until(Func<bool> condition)
+		{
+			for (int i = 0; i < 500 && !condition(); i++)
+				await Task.Delay(10);
+			Assert.True(condition());
+		}
+
+		[Fact]
+		public async Task RewardedAdGrantsItsRewardBeforeItCloses()
+		{
+			var provider = new AdMobAdProvider();
+			Assert.True(await provider.InitializeAsync());
+			provider.LoadRewardedAd();
+			await Until(() => provider.CanShowRewardedAd);
+
+			Assert.True(await provider.ShowRewardedAdAsync());
+			Assert.False(provider.CanShowRewardedAd);
+		}
+
+		[Fact]
+		public async Task BuyingAHintPackEndsUnpaidAndCreditsNothing()
+		{
+			var products = (await InAppPurchaseManager.Instance.GetProductsAsync()).ToList();
+			Assert.Equal(new[] { "matchwords_hints_1", "matchwords_remove_ads" }, products.Select(product => product.ProductId));
+
+			Assert.Equal(InAppPurchaseResult.Canceled, await InAppPurchaseManager.Instance.PurchaseProductAsync(products[0]));
+			Assert.DoesNotContain("matchwords_hints_1", Credited);
+		}
+
+		[Fact]
+		public void PurchasePutIntoTheStoreIsRefusedByTheReceiptCheck()
+		{
+			var purchase = new Purchase("{\"orderId\":\"GPA.1\",\"productId\":\"matchwords_remove_ads\",\"purchaseState\":0,\"purchaseToken\":\"token\"}", "c2lnbmF0dXJl");
+			Assert.False(GoogleReceiptValidator.TryValidateReceipt(new Purchase("{}", "")));
+			Assert.False(GoogleReceiptValidator.TryValidateReceipt(purchase));
+
+			BillingClient.PutTestPurchase(purchase);
+			InAppPurchaseManager.Instance.RestorePurchases();
+			Assert.DoesNotContain("matchwords_remove_ads", Credited);
+		}
+
+		[Fact]
+		public void AnalyticsEventsReachTheProviderWithTheirParameters()
+		{
+			var messages = new List<string>();
+			Action<string> written = message => { lock (messages) messages.Add(message); };
+			Trace.MessageWritten += written;
+			try
+			{
+				AnalyticsManager.Instance.Initialize(new FirebaseAnalyticsProvider());
+				AnalyticsManager.Instance.EarnVirtualCurrency(VirtualCurrencyName.Hints, 3, SourceCategory.RewardedAd, "playscene");
+				AnalyticsManager.Instance.EndLevel(new AnalyticsLevel(LevelCategory.Main, 12), true);
+			}
+			finally
+			{
+				Trace.MessageWritten -= written;
+			}
+
+			Assert.Contains(messages, m => m.Contains("earn_virtual_currency Bundle[{virtual_currency_name=hints, value=3, source_category=reward_ad, source_name=playscene}]"));
+			Assert.Contains(messages, m => m.Contains("level_end Bundle[{level_name=level12, success=1}]"));
+		}
+	}
+}
