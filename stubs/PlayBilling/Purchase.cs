@@ -38,8 +38,8 @@ namespace Android.BillingClient.Api
 
                 PurchaseToken = root.TryGetProperty("purchaseToken", out JsonElement token) ? token.GetString() : null;
                 OrderId = root.TryGetProperty("orderId", out JsonElement orderId) ? orderId.GetString() : null;
-                if (root.TryGetProperty("purchaseState", out JsonElement state))
-                    PurchaseState = state.GetInt32() == 0 ? PurchaseState.Purchased : state.GetInt32() == 4 ? PurchaseState.Pending : PurchaseState.UnspecifiedState;
+                int state = root.TryGetProperty("purchaseState", out JsonElement stateElement) ? stateElement.GetInt32() : -1;
+                PurchaseState = state == 0 ? PurchaseState.Purchased : state == 4 ? PurchaseState.Pending : PurchaseState.UnspecifiedState;
                 IsAcknowledged = root.TryGetProperty("acknowledged", out JsonElement acknowledged) && acknowledged.GetBoolean();
             }
 
