@@ -1,0 +1,246 @@
+// Stand-in for the game's own server: players, progress, leagues, activity, player messages and reports kept in memory.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.Json;
+using MatchWords.Model;
+using MatchWords.Model.PlayFab;
+using MatchWords.Model.Protocol;
+using NorreTo.Cloud;
+using NorreTo.Messaging;
+using PlayFab.ClientModels;
+using PlayFab.Service;
+
+namespace GameServer
+{
+    public sealed record ModerationReport(string FromPlayFabId, string FromDisplayName, string RegardingPlayFabId, string RegardingDisplayName, ModerationIssueType IssueType);
+
+    /// <summary>
+    /// Answers each message from the state it keeps. Players are known by their access tokens and
+    /// link codes; a message from a player is signed with the app secret and the player's proof
+    /// key. High fives are written into the receiver's PlayFab data, and activity goes to the
+    /// sender's PlayFab friends.
+    /// </summary>
+    public sealed class GameServerState
+    {
+        static readonly byte[] AppSecret = Encoding.UTF8.GetBytes("com.draritia.matchwords");
+        static readonly MessageSignerService Signers = new MessageSignerService();
+
+        public int LeagueSize = 50;
+        public int PromotionRank = 10;
+        public int DemotionRank = 41;
+        public TimeSpan LeaguePeriodLength = TimeSpan.FromDays(7);
+
+        readonly object _sync = new object();
+        readonly Dictionary<string, Player> _playersByAccessToken = new Dictionary<string, Player>();
+        readonly Dictionary<ulong, Player> _playersByLinkCode = new Dictionary<ulong, Player>();
+        readonly List<ActivityMessage> _activity = new List<ActivityMessage>();
+        readonly List<ModerationReport> _reports = new List<ModerationReport>();
+        int _leaguePeriod = 1;
+        DateTime _leaguePeriodEnd;
+
+        sealed class Player
+        {
+            public string UserId;
+            public ulong LinkCode;
+            public byte[] ProofKey;
+            public StatisticsRecord.PlayerStatistics Statistics;
+            public readonly Dictionary<string, StatisticsRecord.DeviceStatistics> Devices = new Dictionary<string, StatisticsRecord.DeviceStatistics>();
+        }
+
+        internal GameServerState()
+        {
+            _leaguePeriodEnd = DateTime.UtcNow + LeaguePeriodLength;
+        }
+
+        public IReadOnlyList<ModerationReport> Reports
+        {
+            get { lock (_sync) return _reports.ToList(); }
+        }
+
+        /// <summary>
+        /// Closes the current league period and opens the next, as the schedule does when a period
+        /// runs out.
+        /// </summary>
+        public void EndLeaguePeriod()
+        {
+            lock (_sync)
+            {
+                _leaguePeriod++;
+                _leaguePeriodEnd = DateTime.UtcNow + LeaguePeriodLength;
+            }
+        }
+
+        internal byte[] Answer(string message, Stream request)
+        {
+            switch (message)
+            {
+            case "RequestSecurityToken":
+                return Answer<RequestSecurityTokenRequest, RequestSecurityTokenResponse>(request, false, IssueToken);
+            case "SyncProgress":
+                return Answer<SyncProgressRequest, SyncProgressResponse>(request, true, SyncProgress);
+            case "League":
+                return Answer<LeagueRequest, LeagueResponse>(request, true, (player, rq, rs) =>
+                {
+                    rs.CurrentLeagueInfo = GetLeagueInfo(rq.LeagueId, _leaguePeriod);
+                    rs.PreviousLeagueInfo = GetLeagueInfo(rq.LeagueId, _leaguePeriod - 1);
+                });
+            case "Moderation":
+                return Answer<ModerationRequest, ModerationResponse>(request, true, (player, rq, rs) =>
+                    _reports.Add(new ModerationReport(rq.FromPlayFabId, rq.FromDisplayName, rq.RegardingPlayFabId, rq.RegardingDisplayName, rq.IssueType)));
+            case "PostActivity":
+                return Answer<PostActivityRequest, PostActivityResponse>(request, true, (player, rq, rs) =>
+                    _activity.Add(new ActivityMessage { SenderId = rq.FromPlayFabId, SenderName = rq.FromDisplayName, MessageId = rq.MessageId, MessageData = rq.MessageData, Timestamp = DateTime.UtcNow.Ticks }));
+            case "QueryActivity":
+                return Answer<QueryActivityRequest, QueryActivityResponse>(request, true, (player, rq, rs) =>
+                {
+                    try
+                    {
+                        var friends = PlayFabService.Instance.GetFriendIds(rq.PlayFabId);
+                        rs.Messages = _activity.Where(m => m.Timestamp > rq.Timestamp && friends.Contains(m.SenderId)).ToList();
+                    }
+                    catch (PlayFabServiceException)
+                    {
+                        rs.ErrorCode = (int)ProtocolErrorCode.Fail;
+                    }
+                });
+            case "SendPlayerMessage":
+                return Answer<SendPlayerMessageRequest, SendPlayerMessageResponse>(request, true, (player, rq, rs) =>
+                {
+                    // One record under a new key, in the form the receiver's PlayerFeed merges.
+                    var feed = JsonSerializer.Serialize(new { feed = new[] { new { fr = rq.FromPlayFabId, nm = rq.FromDisplayName, tx = (int)rq.MessageId, ts = DateTime.UtcNow.Ticks } } });
+                    var data = new Dictionary<string, string> { ["@" + Guid.NewGuid().ToString("N")] = feed };
+                    try
+                    {
+                        PlayFabService.Instance.UpdateUserData(rq.ToPlayFabId, data, null, UserDataPermission.Private);
+                    }
+                    catch (PlayFabServiceException)
+                    {
+                        rs.ErrorCode = (int)ProtocolErrorCode.Fail;
+                    }
+                });
+            default:
+                throw new NotSupportedException(message);
+            }
+        }
+
+        /// <summary>
+        /// Reads the request, checks its signature with the key of the player its access token
+        /// names, answers it, and writes the response signed with the same key.
+        /// </summary>
+        byte[] Answer<TRequest, TResponse>(Stream stream, bool requiresPlayer, Action<Player, TRequest, TResponse> answer)
+            where TRequest : MessageBody, new()
+            where TResponse : MessageBody, new()
+        {
+            var header = new RequestHeader();
+            var request = new TRequest();
+            var response = new TResponse();
+            Player player = null;
+            IMessageSignerFactory signers = null;
+            MessageClient.ReadMessage(stream, header, request, () =>
+            {
+                lock (_sync)
+                {
+                    var accessToken = header.Authorization?.GetBytes();
+                    if (accessToken != null)
+                        _playersByAccessToken.TryGetValue(Convert.ToHexString(accessToken), out player);
+                }
+                signers = player != null ? Signers.Create(AppSecret, player.ProofKey) : Signers.Create(AppSecret);
+                return signers.CreateInstance();
+            });
+            if (requiresPlayer && player == null)
+                throw new UnauthorizedAccessException();
+
+            lock (_sync)
+            {
+                while (DateTime.UtcNow >= _leaguePeriodEnd)
+                    EndLeaguePeriod();
+                answer(player, request, response);
+            }
+
+            var output = new MemoryStream();
+            using (var signer = signers.CreateInstance())
+                MessageClient.WriteMessage(output, new ResponseHeader(), response, signer);
+            return output.ToArray();
+        }
+
+        /// <summary>
+        /// A link code moves the device to the player who owns it. Otherwise a device that proves
+        /// it is the player it names gets a new token for that player, and any other device a new
+        /// player.
+        /// </summary>
+        void IssueToken(Player player, RequestSecurityTokenRequest request, RequestSecurityTokenResponse response)
+        {
+            if (request.LinkCode != 0)
+            {
+                if (!_playersByLinkCode.TryGetValue(request.LinkCode, out player))
+                {
+                    response.ErrorCode = AuthorizationErrorCode.RegistrationNotFound;
+                    return;
+                }
+            }
+            else if (player == null || player.UserId != request.UserId)
+            {
+                player = new Player { UserId = Guid.NewGuid().ToString("N"), ProofKey = RandomNumberGenerator.GetBytes(32) };
+                do
+                    player.LinkCode = (ulong)Random.Shared.NextInt64(1_000_000_000_000_000, 10_000_000_000_000_000);
+                while (!_playersByLinkCode.TryAdd(player.LinkCode, player));
+            }
+
+            var accessToken = RandomNumberGenerator.GetBytes(32);
+            _playersByAccessToken.Add(Convert.ToHexString(accessToken), player);
+            response.AccessToken = accessToken;
+            response.ProofKey = player.ProofKey;
+            response.UserId = player.UserId;
+            response.LinkCode = player.LinkCode;
+        }
+
+        /// <summary>
+        /// Keeps the player's statistics that are furthest along (by total score, then level) and
+        /// each device's latest counters, and returns them with the player's league.
+        /// </summary>
+        void SyncProgress(Player player, SyncProgressRequest request, SyncProgressResponse response)
+        {
+            var statistics = request.PlayerStatistics;
+            var stored = player.Statistics;
+            if (stored == null || statistics.TotalScore > stored.TotalScore || (statistics.TotalScore == stored.TotalScore && statistics.LevelNumber >= stored.LevelNumber))
+                player.Statistics = statistics;
+
+            var deviceKey = Convert.ToHexString(request.DeviceId ?? Array.Empty<byte>());
+            if (!player.Devices.TryGetValue(deviceKey, out var device) || request.DeviceStatistics.SyncVersion >= device.SyncVersion)
+                player.Devices[deviceKey] = device = request.DeviceStatistics;
+
+            response.PlayerStatistics = player.Statistics;
+            response.DeviceStatistics = device;
+            response.CurrentLeagueInfo = GetLeagueInfo(player.Statistics.LeagueId, _leaguePeriod);
+            response.PreviousLeagueInfo = GetLeagueInfo(player.Statistics.LeagueId, _leaguePeriod - 1);
+        }
+
+        /// <summary>
+        /// Each league has its own PlayFab statistic, whose version is the period number; giving out
+        /// the current period opens its version for writes.
+        /// </summary>
+        LeagueInfo GetLeagueInfo(int leagueId, int period)
+        {
+            if (period < 1)
+                return null;
+            var statisticName = "League_" + leagueId;
+            if (period == _leaguePeriod)
+                PlayFabService.Instance.SetStatisticVersion(statisticName, period);
+            return new LeagueInfo
+            {
+                LeagueId = leagueId,
+                LeaguePeriod = period,
+                StatisticName = statisticName,
+                StatisticVersion = period,
+                UtcEndTime = _leaguePeriodEnd - (_leaguePeriod - period) * LeaguePeriodLength,
+                LeagueSize = LeagueSize,
+                PromotionRank = PromotionRank,
+                DemotionRank = DemotionRank
+            };
+        }
+    }
+}
