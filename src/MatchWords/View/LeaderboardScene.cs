@@ -447,7 +447,7 @@ namespace MatchWords.View
 
         private async Task<bool> EnsurePlayerNameAsync()
         {
-            var playerName = await PlayFabClient.Instance.GetPlayerNameAsync(throwOnError: false);
+            var playerName = await PlayFabClient.Instance.GetPlayerNameAsync(generateAnonymousName: false);
             if (!string.IsNullOrEmpty(playerName))
             {
                 return true;

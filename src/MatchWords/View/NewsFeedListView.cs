@@ -152,7 +152,7 @@ namespace MatchWords.View
         /// </summary>
         private async Task<bool> EnsurePlayerNameAsync()
         {
-            var playerName = await PlayFabClient.Instance.GetPlayerNameAsync(ignoreCachedValue: false);
+            var playerName = await PlayFabClient.Instance.GetPlayerNameAsync(generateAnonymousName: false);
             if (string.IsNullOrEmpty(playerName))
             {
                 var changeNameScene = new ChangeNameScene(Scene.Game);
