@@ -11,7 +11,6 @@ using MatchWords.Model.PlayFab;
 using MatchWords.Model.Protocol;
 using NorreTo.Cloud;
 using NorreTo.Messaging;
-using PlayFab.ClientModels;
 using PlayFab.Service;
 
 namespace GameServer
@@ -115,7 +114,7 @@ namespace GameServer
                     var data = new Dictionary<string, string> { ["@" + Guid.NewGuid().ToString("N")] = feed };
                     try
                     {
-                        PlayFabService.Instance.UpdateUserData(rq.ToPlayFabId, data, null, UserDataPermission.Private);
+                        PlayFabService.Instance.UpdateUserData(rq.ToPlayFabId, data, null);
                     }
                     catch (PlayFabServiceException)
                     {

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace PlayFab.ClientModels
 {
     public class LoginWithCustomIDRequest { public string CustomId; public bool? CreateAccount; }
-    public class LoginResult { public string PlayFabId; public bool NewlyCreated; }
+    public class LoginResult { public string PlayFabId; }
 
     public class GetPlayerProfileRequest { public string PlayFabId; }
     public class GetPlayerProfileResult { public PlayerProfileModel PlayerProfile; }
@@ -15,7 +15,7 @@ namespace PlayFab.ClientModels
 
     public class GetPlayerStatisticsRequest { public List<string> StatisticNames; }
     public class GetPlayerStatisticsResult { public List<StatisticValue> Statistics; }
-    public class StatisticValue { public string StatisticName; public int Value; public uint Version; }
+    public class StatisticValue { public string StatisticName; public int Value; }
 
     public class UpdatePlayerStatisticsRequest { public List<StatisticUpdate> Statistics; }
     public class UpdatePlayerStatisticsResult { }
@@ -24,19 +24,19 @@ namespace PlayFab.ClientModels
     public class GetLeaderboardRequest { public string StatisticName; public int? Version; public int StartPosition; public int? MaxResultsCount; }
     public class GetFriendLeaderboardRequest { public string StatisticName; public int? Version; public int StartPosition; public int? MaxResultsCount; public bool? IncludeFacebookFriends; public bool? IncludeSteamFriends; }
     public class GetLeaderboardAroundPlayerRequest { public string StatisticName; public int? Version; public int? MaxResultsCount; }
-    public class GetLeaderboardResult { public List<PlayerLeaderboardEntry> Leaderboard; public int Version; }
-    public class GetLeaderboardAroundPlayerResult { public List<PlayerLeaderboardEntry> Leaderboard; public int Version; }
+    public class GetLeaderboardResult { public List<PlayerLeaderboardEntry> Leaderboard; }
+    public class GetLeaderboardAroundPlayerResult { public List<PlayerLeaderboardEntry> Leaderboard; }
     public class PlayerLeaderboardEntry { public string PlayFabId; public string DisplayName; public int Position; public int StatValue; }
 
     public class AddFriendRequest { public string FriendPlayFabId; }
-    public class AddFriendResult { public bool Created; }
+    public class AddFriendResult { }
     public class RemoveFriendRequest { public string FriendPlayFabId; }
     public class RemoveFriendResult { }
 
-    public enum UserDataPermission { Private, Public }
+    public enum UserDataPermission { Private }
     public class GetUserDataRequest { }
     public class GetUserDataResult { public Dictionary<string, UserDataRecord> Data; }
-    public class UserDataRecord { public string Value; public UserDataPermission? Permission; }
+    public class UserDataRecord { public string Value; }
     public class UpdateUserDataRequest { public Dictionary<string, string> Data; public List<string> KeysToRemove; public UserDataPermission? Permission; }
     public class UpdateUserDataResult { }
 }

@@ -18,10 +18,9 @@ namespace PlayFab
 
     public class PlayFabError
     {
-        public string Error;
         public string ErrorMessage;
 
-        public string GenerateErrorReport() => Error + ": " + ErrorMessage;
+        public string GenerateErrorReport() => ErrorMessage;
     }
 
     public class PlayFabResult<T>
@@ -72,7 +71,7 @@ namespace PlayFab
             => Call(id => new GetLeaderboardAroundPlayerResult { Leaderboard = Service.GetLeaderboardAroundPlayer(id, request.StatisticName, request.Version, request.MaxResultsCount ?? 10) });
 
         public static Task<PlayFabResult<AddFriendResult>> AddFriendAsync(AddFriendRequest request)
-            => Call(id => new AddFriendResult { Created = Service.AddFriend(id, request.FriendPlayFabId) });
+            => Call(id => { Service.AddFriend(id, request.FriendPlayFabId); return new AddFriendResult(); });
 
         public static Task<PlayFabResult<RemoveFriendResult>> RemoveFriendAsync(RemoveFriendRequest request)
             => Call(id => { Service.RemoveFriend(id, request.FriendPlayFabId); return new RemoveFriendResult(); });
@@ -81,7 +80,7 @@ namespace PlayFab
             => Call(id => new GetUserDataResult { Data = Service.GetUserData(id) });
 
         public static Task<PlayFabResult<UpdateUserDataResult>> UpdateUserDataAsync(UpdateUserDataRequest request)
-            => Call(id => { Service.UpdateUserData(id, request.Data, request.KeysToRemove, request.Permission ?? UserDataPermission.Private); return new UpdateUserDataResult(); });
+            => Call(id => { Service.UpdateUserData(id, request.Data, request.KeysToRemove); return new UpdateUserDataResult(); });
 
         /// <summary>
         /// Runs the call off the caller's thread, as a request over the network would, and turns a
@@ -100,7 +99,7 @@ namespace PlayFab
                 }
                 catch (PlayFabServiceException x)
                 {
-                    return new PlayFabResult<T> { Error = new PlayFabError { Error = x.Error, ErrorMessage = x.Message } };
+                    return new PlayFabResult<T> { Error = new PlayFabError { ErrorMessage = x.Error + ": " + x.Message } };
                 }
             });
         }

@@ -41,7 +41,7 @@ namespace PlayFab.Service
             public string PlayFabId;
             public string DisplayName;
             public readonly HashSet<string> Friends = new HashSet<string>();
-            public readonly Dictionary<string, UserDataRecord> Data = new Dictionary<string, UserDataRecord>();
+            public readonly Dictionary<string, string> Data = new Dictionary<string, string>();
             public readonly Dictionary<(string Name, int Version), (int Value, long Order)> Statistics = new Dictionary<(string, int), (int, long)>();
         }
 
@@ -58,7 +58,7 @@ namespace PlayFab.Service
                 var player = new Player { PlayFabId = Guid.NewGuid().ToString("N").Substring(0, 16).ToUpperInvariant() };
                 _players.Add(player.PlayFabId, player);
                 _playFabIdsByCustomId.Add(customId, player.PlayFabId);
-                return new LoginResult { PlayFabId = player.PlayFabId, NewlyCreated = true };
+                return new LoginResult { PlayFabId = player.PlayFabId };
             }
         }
 
@@ -94,7 +94,7 @@ namespace PlayFab.Service
             {
                 return GetPlayer(playFabId).Statistics
                     .Where(s => s.Key.Version == GetVersion(s.Key.Name) && (statisticNames == null || statisticNames.Contains(s.Key.Name)))
-                    .Select(s => new StatisticValue { StatisticName = s.Key.Name, Version = (uint)s.Key.Version, Value = s.Value.Value })
+                    .Select(s => new StatisticValue { StatisticName = s.Key.Name, Value = s.Value.Value })
                     .ToList();
             }
         }
@@ -150,7 +150,7 @@ namespace PlayFab.Service
             }
         }
 
-        public bool AddFriend(string playFabId, string friendPlayFabId)
+        public void AddFriend(string playFabId, string friendPlayFabId)
         {
             lock (_sync)
             {
@@ -159,7 +159,6 @@ namespace PlayFab.Service
                     throw new PlayFabServiceException("InvalidParams", "A player cannot befriend themselves");
                 if (!player.Friends.Add(GetPlayer(friendPlayFabId).PlayFabId))
                     throw new PlayFabServiceException("UsersAlreadyFriends", "Users already friends");
-                return true;
             }
         }
 
@@ -184,14 +183,15 @@ namespace PlayFab.Service
         {
             lock (_sync)
             {
-                return GetPlayer(playFabId).Data.ToDictionary(d => d.Key, d => new UserDataRecord { Value = d.Value.Value, Permission = d.Value.Permission });
+                return GetPlayer(playFabId).Data.ToDictionary(d => d.Key, d => new UserDataRecord { Value = d.Value });
             }
         }
 
         /// <summary>
-        /// Sets the given keys and removes the others named; a null value removes its key too.
+        /// Sets the given keys and removes the others named; a null value removes its key too. All
+        /// data is private to its player.
         /// </summary>
-        public void UpdateUserData(string playFabId, Dictionary<string, string> data, List<string> keysToRemove, UserDataPermission permission)
+        public void UpdateUserData(string playFabId, Dictionary<string, string> data, List<string> keysToRemove)
         {
             lock (_sync)
             {
@@ -203,7 +203,7 @@ namespace PlayFab.Service
                     if (item.Value == null)
                         player.Data.Remove(item.Key);
                     else
-                        player.Data[item.Key] = new UserDataRecord { Value = item.Value, Permission = permission };
+                        player.Data[item.Key] = item.Value;
                 }
             }
         }
