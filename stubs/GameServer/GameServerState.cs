@@ -168,8 +168,8 @@ namespace GameServer
 
         /// <summary>
         /// A link code moves the device to the player who owns it. Otherwise a device that proves
-        /// it is the player it names gets a new token for that player, and any other device a new
-        /// player.
+        /// it is a player, and names that player or none, gets a new token for that player, and any
+        /// other device a new player.
         /// </summary>
         void IssueToken(Player player, RequestSecurityTokenRequest request, RequestSecurityTokenResponse response)
         {
@@ -181,7 +181,7 @@ namespace GameServer
                     return;
                 }
             }
-            else if (player == null || player.UserId != request.UserId)
+            else if (player == null || (request.UserId != null && player.UserId != request.UserId))
             {
                 player = new Player { UserId = Guid.NewGuid().ToString("N"), ProofKey = RandomNumberGenerator.GetBytes(32) };
                 do
