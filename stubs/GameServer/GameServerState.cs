@@ -25,7 +25,7 @@ namespace GameServer
     /// </summary>
     public sealed class GameServerState
     {
-        static readonly byte[] AppSecret = Encoding.UTF8.GetBytes("com.draritia.matchwords");
+        static readonly byte[] AppSecret = Encoding.UTF8.GetBytes("MatchWords");
         static readonly MessageSignerService Signers = new MessageSignerService();
 
         public int LeagueSize = 50;
