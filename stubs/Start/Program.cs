@@ -1,0 +1,47 @@
+// Stand-in for Android starting the game on a phone: the program that the README's start command runs.
+using System.Diagnostics;
+using System.Reflection;
+using Android.OS;
+
+namespace Start
+{
+    internal static class Program
+    {
+        private static void Main()
+        {
+            Looper.PrepareMainLooper();
+            System.Diagnostics.Trace.Listeners.Add(new LogToTrace());
+            NorreTo.Diagnostics.Trace.MessageWritten += System.Console.WriteLine;
+
+            var launcher = new Launcher();
+            launcher.Launch(Assembly.Load("MatchWords"));
+            Looper.Loop();
+            launcher.Destroy();
+        }
+
+        /// <summary>
+        /// Hands the device's log (Android.Util.Log) to the game's trace.
+        /// </summary>
+        private sealed class LogToTrace : TraceListener
+        {
+            [System.ThreadStatic]
+            private static bool _writing;
+
+            public override void Write(string message) => WriteLine(message);
+
+            public override void WriteLine(string message)
+            {
+                if (_writing) return;
+                _writing = true;
+                try
+                {
+                    NorreTo.Diagnostics.Trace.Write(message);
+                }
+                finally
+                {
+                    _writing = false;
+                }
+            }
+        }
+    }
+}
