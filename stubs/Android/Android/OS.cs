@@ -106,8 +106,15 @@ namespace Android.OS
         {
             get
             {
-                if (_mainLooper == null) PrepareMainLooper();
-                return _mainLooper;
+                lock (typeof(Looper))
+                {
+                    if (_mainLooper == null)
+                    {
+                        _mainLooper = _threadLooper ?? (_threadLooper = new Looper(Thread.CurrentThread));
+                    }
+
+                    return _mainLooper;
+                }
             }
         }
 
@@ -123,6 +130,10 @@ namespace Android.OS
             _threadLooper = new Looper(Thread.CurrentThread);
         }
 
+        /// <summary>
+        /// Makes the current thread the main thread. As on Android, work posted to its
+        /// synchronization context then runs on its looper.
+        /// </summary>
         public static void PrepareMainLooper()
         {
             lock (typeof(Looper))
@@ -131,6 +142,8 @@ namespace Android.OS
                 if (_threadLooper == null) Prepare();
                 _mainLooper = _threadLooper;
             }
+
+            SynchronizationContext.SetSynchronizationContext(new LooperSynchronizationContext(_mainLooper));
         }
 
         /// <summary>
@@ -203,6 +216,20 @@ namespace Android.OS
 
             action();
             return true;
+        }
+
+        private sealed class LooperSynchronizationContext : SynchronizationContext
+        {
+            private readonly Looper _looper;
+
+            public LooperSynchronizationContext(Looper looper)
+            {
+                _looper = looper;
+            }
+
+            public override void Post(SendOrPostCallback d, object state) => _looper.Enqueue(() => d(state), 0);
+
+            public override SynchronizationContext CreateCopy() => this;
         }
     }
 

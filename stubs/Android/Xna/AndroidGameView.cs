@@ -35,7 +35,7 @@ namespace Microsoft.Xna.Framework
                 var bounds = Game.Window.ClientBounds;
                 DisplayMetrics.ScreenWidth = bounds.Width;
                 DisplayMetrics.ScreenHeight = bounds.Height;
-                Looper.MainLooper.RunPending();
+                if (Looper.MainLooper.IsCurrentThread) Looper.MainLooper.RunPending();
             }
         }
     }
