@@ -215,9 +215,16 @@ namespace NorreTo.Game
 				VirtualSize = new Size(_graphics.PreferredBackBufferWidth, _graphics.PreferredBackBufferHeight);
 			}
 
-			_graphics.IsFullScreen = IsFullScreen;
-			_graphics.HardwareModeSwitch = false;
-			if (!IsFullScreen)
+			if (IsFullScreen)
+			{
+				// A borderless window over the whole display, which needs no window manager.
+				var displayMode = GraphicsAdapter.DefaultAdapter.CurrentDisplayMode;
+				_graphics.PreferredBackBufferWidth = displayMode.Width;
+				_graphics.PreferredBackBufferHeight = displayMode.Height;
+				Window.IsBorderless = true;
+				Window.Position = Point.Zero;
+			}
+			else
 			{
 				// A window with the shape of the canvas, at half its size.
 				_graphics.PreferredBackBufferWidth = VirtualSize.Width / 2;
@@ -252,9 +259,9 @@ namespace NorreTo.Game
 
 			_gameThreadContext.RunPending();
 			SoundService.Instance.Update(gameTime);
-			UpdateSceneBounds();
 			HandleInput();
 			Navigation.Update(gameTime);
+			UpdateSceneBounds();
 
 			foreach (var scene in Navigation.Scenes)
 			{
@@ -272,6 +279,8 @@ namespace NorreTo.Game
 		protected override void Draw(GameTime gameTime)
 		{
 			GraphicsDevice.Clear(LetterboxColor);
+			// Scenes shown since the update are placed before they are drawn.
+			UpdateSceneBounds();
 
 			foreach (var scene in Navigation.Scenes)
 			{
