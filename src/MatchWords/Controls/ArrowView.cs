@@ -52,11 +52,11 @@ namespace MatchWords.Controls
             }
         }
 
-        public void PointAt(Control control, Origin origin, Vector2 offset = new Vector2())
+        public void PointAt(Control control, Origin origin, Vector2 extraPadding = new Vector2())
         {
             TargetControl = control;
             TargetOrigin = origin;
-            TargetOffset = offset;
+            TargetOffset = extraPadding;
             Visible = true;
 
             InvalidateLayout();

@@ -171,7 +171,7 @@ namespace MatchWords.Controls
             }
         }
 
-        public Task<ButtonId> ShowAsync(string text, Vector2 translation = default, bool? lightDismiss = null, string buttonText = null, bool? blurBackground = null, bool? passthrough = null, TimeSpan? delay = null)
+        public Task<ButtonId> ShowAsync(string message, Vector2 translation = default, bool? dismissOnTouch = null, string buttonText = null, bool? blurBackground = null, bool? passthrough = null, TimeSpan? invisibilityDuration = null)
         {
             // Only one ShowAsync can be pending at a time; a second call at once returns None and
             // leaves the current popover as it is.
@@ -191,12 +191,12 @@ namespace MatchWords.Controls
                 passthrough = buttonText == null;
             }
 
-            InternalShow(text, translation, lightDismiss, passthrough.Value, buttonText, blurBackground, delay);
+            InternalShow(message, translation, dismissOnTouch, passthrough.Value, buttonText, blurBackground, invisibilityDuration);
 
             return tcs.Task;
         }
 
-        public void Show(string text, Vector2 translation = default, bool? lightDismiss = true, bool passthrough = true, string buttonText = null, bool? blurBackground = null)
+        public void Show(string text, Vector2 translation = default, bool? dismissOnTouch = true, bool passthrough = true, string buttonText = null, bool? blurBackground = null)
         {
             // Show never sets _tcs, so this only blocks Show while a ShowAsync is pending, not
             // while another Show is on screen.
@@ -206,7 +206,7 @@ namespace MatchWords.Controls
                 return;
             }
 
-            InternalShow(text, translation, lightDismiss, passthrough, buttonText, blurBackground);
+            InternalShow(text, translation, dismissOnTouch, passthrough, buttonText, blurBackground);
         }
 
         // Callers should have checked whether instructions are currently being displayed, and avoided displaying more than one at a time

@@ -1,6 +1,7 @@
 using NorreTo.Game;
 using Microsoft.Xna.Framework;
 using System;
+using MatchWords.ViewModel;
 
 namespace MatchWords.View;
 

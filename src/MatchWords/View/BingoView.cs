@@ -114,7 +114,7 @@ namespace MatchWords.View
             // restart after a stop must reload them.
             _idleAnimations[0].Load();
             _activeAnimation = _idleAnimations[0];
-            _idleAnimations[0].StartAnimation(suppressUpdateOnPlayback: false, ContinueIdleAnimation);
+            _idleAnimations[0].StartAnimation(repeat: false, ContinueIdleAnimation);
         }
 
         /// <summary>
@@ -127,7 +127,7 @@ namespace MatchWords.View
             _idleAnimations[1].Load();
 #pragma warning restore CS8602 // Dereference of a possibly null reference.
             _activeAnimation = _idleAnimations[1];
-            _idleAnimations[1].StartAnimation(suppressUpdateOnPlayback: false, DoIdleAnimation);
+            _idleAnimations[1].StartAnimation(repeat: false, DoIdleAnimation);
         }
 
         /// <summary>
@@ -142,7 +142,7 @@ namespace MatchWords.View
             _touchAnimation.Load();
 #pragma warning restore CS8602 // Dereference of a possibly null reference.
             _activeAnimation = _touchAnimation;
-            _touchAnimation.StartAnimation(suppressUpdateOnPlayback: false, DoIdleAnimation);
+            _touchAnimation.StartAnimation(repeat: false, DoIdleAnimation);
             // The sound starts with the animation; it does not wait for the clip to reach any
             // frame.
             SoundService.Instance.Play(GetTouchSound());
@@ -228,7 +228,7 @@ namespace MatchWords.View
             _gameTimer.Delay(TimeSpan.FromMilliseconds(750), () =>
             {
                 _activeAnimation = _lookAnimation;
-                _lookAnimation.StartAnimation(suppressUpdateOnPlayback: false, DoIdleAnimation);
+                _lookAnimation.StartAnimation(repeat: false, DoIdleAnimation);
                 SoundService.Instance.Play(GetLookSound());
             });
         }
@@ -260,7 +260,7 @@ namespace MatchWords.View
             _celebrationAnimation.Load();
 #pragma warning restore CS8602 // Dereference of a possibly null reference.
             _activeAnimation = _celebrationAnimation;
-            _celebrationAnimation.StartAnimation(suppressUpdateOnPlayback: false, DoIdleAnimation);
+            _celebrationAnimation.StartAnimation(repeat: false, DoIdleAnimation);
             SoundService.Instance.Play(GetCelebrationSound());
         }
 

@@ -52,16 +52,16 @@ namespace MatchWords.View
             };
             AddChild(_levelCaption);
 
-            AddButton(LocalizableString.Localize("HANDBOOK"), LocalizableString.Localize("EMPLOYEE HANDBOOK"), isEnabled: null, ShowHelp);
+            AddButton(LocalizableString.Localize("HANDBOOK"), LocalizableString.Localize("EMPLOYEE HANDBOOK"), icon: null, ShowHelp);
 
             AddButton(LocalizableString.Localize("QUESTIONS"), LocalizableString.Localize("FREQUENTLY ASKED"),
-                isEnabled: null, () => UriNavigator.NavigateToUrl(LocalizableString.Localize("https://wordjamacallit.com/help/")));
+                icon: null, () => UriNavigator.NavigateToUrl(LocalizableString.Localize("https://wordjamacallit.com/help/")));
 
-            _soundButton = AddButton(LocalizableString.Localize("SOUND"), caption: string.Empty, isEnabled: null, ToggleSound);
+            _soundButton = AddButton(LocalizableString.Localize("SOUND"), caption: string.Empty, icon: null, ToggleSound);
 
             // Closing with Exit hands the choice back to the caller, which is what the subtitle's
             // promise of saving depends on.
-            AddButton(LocalizableString.Localize("EXIT"), LocalizableString.Localize("GAME WILL BE SAVED"), isEnabled: null, () => Close(GameMenuResult.Exit));
+            AddButton(LocalizableString.Localize("EXIT"), LocalizableString.Localize("GAME WILL BE SAVED"), icon: null, () => Close(GameMenuResult.Exit));
         }
 
         /// <summary>

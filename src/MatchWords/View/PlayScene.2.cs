@@ -853,7 +853,7 @@ namespace MatchWords.View
                     // banner closes, the mode reverts to Default, and later card taps show card
                     // info again.
                     _cardTapMode = CardTapMode.RevealHint;
-                    await _bannerView.ToggleAsync(LocalizableString.Localize("TAP A CARD TO USE A HINT"));
+                    await _bannerView.ToggleAsync(LocalizableString.Localize("TAP A CARD TO USE A HINT"), nameof(CardTapMode.RevealHint));
                     _cardTapMode = CardTapMode.Default;
                 }
             }
@@ -959,7 +959,7 @@ namespace MatchWords.View
         private void OnRewardedAdEarned(int hints)
         {
             PlayerStatistics.AddValue(PlayerStatistics.Device, hintCount: hints);
-            AnalyticsManager.Instance.EarnVirtualCurrency(VirtualCurrencyName.Hints, hints, SourceCategory.RewardedAd, itemName: "playscene");
+            AnalyticsManager.Instance.EarnVirtualCurrency(VirtualCurrencyName.Hints, hints, SourceCategory.RewardedAd, sourceName: "playscene");
 
             // The next rewarded ad is offered 1 to 3 levels later, assuming NextUnbiased excludes
             // its upper bound. For example, at level 30 with a roll of 2, the next ad comes at
@@ -1477,7 +1477,7 @@ namespace MatchWords.View
             _starMeter.Visible = false;
 
             SceneManager.GameOverScene.BackgroundColor = Color.Transparent;
-            SceneManager.GameOverScene.Show(game, levelDescription, success: true, overtimeBonus: overtimeBonus);
+            SceneManager.GameOverScene.Show(game, levelDescription, showWords: true, overtimeBonus: overtimeBonus);
             _bingoView.Visible = false;
             _bingoTouchView.Visible = false;
             _giftButton.Visible = false;

@@ -57,15 +57,15 @@ namespace MatchWords.View
                 "COPYRIGHT 2021, NORRETO PRODUCTIONS\r\n" +
                 "ALL RIGHTS RESERVED", new ApplicationIdentityService().BuildVersion);
 
-            AddButton(LocalizableString.Localize("ACCOUNT"), LocalizableString.Localize("EMPLOYEE PROFILE"), isEnabled: null, ShowAccount);
+            AddButton(LocalizableString.Localize("ACCOUNT"), LocalizableString.Localize("EMPLOYEE PROFILE"), icon: null, ShowAccount);
 
-            _soundButton = AddButton(LocalizableString.Localize("SOUND"), string.Empty, isEnabled: null, ToggleSound);
+            _soundButton = AddButton(LocalizableString.Localize("SOUND"), string.Empty, icon: null, ToggleSound);
 
-            AddButton(LocalizableString.Localize("PURCHASES"), LocalizableString.Localize("RESTORE PURCHASES"), isEnabled: null, RestorePurchases);
+            AddButton(LocalizableString.Localize("PURCHASES"), LocalizableString.Localize("RESTORE PURCHASES"), icon: null, RestorePurchases);
 
-            AddButton(LocalizableString.Localize("SOCIAL"), LocalizableString.Localize("JOIN THE COMMUNITY"), isEnabled: null, ShowSocial);
+            AddButton(LocalizableString.Localize("SOCIAL"), LocalizableString.Localize("JOIN THE COMMUNITY"), icon: null, ShowSocial);
 
-            AddButton(LocalizableString.Localize("ABOUT"), LocalizableString.Localize("HELP AND RESOURCES"), isEnabled: null, ShowAbout);
+            AddButton(LocalizableString.Localize("ABOUT"), LocalizableString.Localize("HELP AND RESOURCES"), icon: null, ShowAbout);
         }
 
         /// <summary>

@@ -360,7 +360,7 @@ namespace MatchWords.View
         public override void OnNavigatedFrom(NavigationEventArgs e)
         {
             base.OnNavigatedFrom(e);
-            BackgroundAmbience.Instance.Duck();
+            BackgroundAmbience.Instance.Duck(true);
         }
 
         public override void OnResume()
@@ -569,8 +569,8 @@ namespace MatchWords.View
             {
                 await _popoverView.ShowAsync(
                     leagueRewardMessage,
-                    acceptText: LocalizableString.Localize("CLAIM BONUS"),
-                    isBlocking: true);
+                    buttonText: LocalizableString.Localize("CLAIM BONUS"),
+                    passthrough: false);
                 // The score is added only after the blocking pop-up is accepted.
                 PlayerStatistics.AddValue(PlayerStatistics.Shared, score: leagueBonus);
                 totalBonusScore += leagueBonus;
@@ -589,8 +589,8 @@ namespace MatchWords.View
 
                 await _popoverView.ShowAsync(
                     message,
-                    acceptText: LocalizableString.Localize("ACCEPT"),
-                    isBlocking: true);
+                    buttonText: LocalizableString.Localize("ACCEPT"),
+                    passthrough: false);
             }
 
             // Queue the animation for claiming a reward bonus.
@@ -599,8 +599,8 @@ namespace MatchWords.View
                 _scoreView.QueueAnimation(
                     LocalizableString.Localize("LADDER BONUS"),
                     LocalizableString.Formattable($"{leagueBonus:#,0}"),
-                    isSkippable: true,
-                    isBlocking: false,
+                    blink: true,
+                    allowInterruption: false,
                     Theme.QuotaMetSound);
             }
 
@@ -610,8 +610,8 @@ namespace MatchWords.View
                 _scoreView.QueueAnimation(
                     LocalizableString.Localize("TITLE"),
                     leagueResult.DisplayName,
-                    isSkippable: true,
-                    isBlocking: false,
+                    blink: true,
+                    allowInterruption: false,
                     Theme.QuotaMetSound);
             }
 
@@ -620,16 +620,16 @@ namespace MatchWords.View
             {
                 await _popoverView.ShowAsync(
                     dailyRewardMessage,
-                    acceptText: LocalizableString.Localize("CLAIM BONUS"),
-                    isBlocking: true);
+                    buttonText: LocalizableString.Localize("CLAIM BONUS"),
+                    passthrough: false);
                 PlayerStatistics.AddValue(PlayerStatistics.Shared, score: dailyBonus);
                 totalBonusScore += dailyBonus;
 
                 _scoreView.QueueAnimation(
                  LocalizableString.Localize("COFFEE BREAK"),
                  LocalizableString.Formattable($"{dailyBonus:#,0}"),
-                 isSkippable: true,
-                 isBlocking: false,
+                 blink: true,
+                 allowInterruption: false,
                  Theme.QuotaMetSound);
             }
 
@@ -646,7 +646,7 @@ namespace MatchWords.View
                 {
                     await _popoverView.ShowAsync(
                         LocalizableString.Formattable($"CONGRATULATIONS ON YOUR QUOTA BONUS!\r\nCOME BACK TOMORROW FOR A {increasingMultiplier}X BONUS!"),
-                        acceptText: LocalizableString.Localize("CLAIM BONUS"), isBlocking: true);
+                        buttonText: LocalizableString.Localize("CLAIM BONUS"), passthrough: false);
                 }
 
                 // The overtime explanation is shown once, and the flag is set only after the
@@ -655,7 +655,7 @@ namespace MatchWords.View
                 {
                     await _popoverView.ShowAsync(
                         LocalizableString.Formattable($"YOU'RE NOW EARNING OVERTIME!\r\nEARN A {StatisticsManager.Instance.OvertimeMultiplier}X BONUS EVERY GAME FOR THE REST OF YOUR SHIFT!"),
-                        acceptText: LocalizableString.Localize("GOT IT"), isBlocking: true);
+                        buttonText: LocalizableString.Localize("GOT IT"), passthrough: false);
 
                     HintFlags.HasIntroducedOvertime.Set();
                 }
@@ -666,8 +666,8 @@ namespace MatchWords.View
                 _scoreView.QueueAnimation(
                     quotaDescription,
                     LocalizableString.Formattable($"{quotaBonus:#,0}"),
-                    isSkippable: true,
-                    isBlocking: false,
+                    blink: true,
+                    allowInterruption: false,
                     Theme.QuotaMetSound);
 
                 // The quota monitor blinks for two seconds to draw the eye to the changed quota.
@@ -686,8 +686,8 @@ namespace MatchWords.View
                 _scoreView.QueueAnimation(
                     LocalizableString.Localize("UNLOCKED"),
                     LocalizableString.Formattable($"{neighborhoodTheme.Description}"),
-                    isSkippable: true,
-                    isBlocking: false);
+                    blink: true,
+                    allowInterruption: false);
             }
 
             // Update score.
@@ -834,7 +834,7 @@ namespace MatchWords.View
                 // Tell the player they can't play daily yet.
                 if (HintFlags.HasIntroducedDaily == false)
                 {
-                    await _popoverView.ShowAsync(LocalizableString.Localize("FINISH YOUR QUOTA TO EARN YOUR COFFEE BREAK!"), acceptText: LocalizableString.Localize("I'M ON IT!"));
+                    await _popoverView.ShowAsync(LocalizableString.Localize("FINISH YOUR QUOTA TO EARN YOUR COFFEE BREAK!"), buttonText: LocalizableString.Localize("I'M ON IT!"));
                     HintFlags.HasIntroducedDaily.Set();
                     // After the hint the monitor is hidden, matching UpdateView, which only shows
                     // it here until the daily is introduced.
@@ -849,7 +849,7 @@ namespace MatchWords.View
                     // Make sure the player understands the timer is limited time only.
                     if (HintFlags.HasExplainedDaily == false)
                     {
-                        await _popoverView.ShowAsync(LocalizableString.Localize("YOU'RE ENTITLED TO ONE COFFEE BREAK PER DAY, SO ENJOY!"), acceptText: LocalizableString.Localize("I WILL!"));
+                        await _popoverView.ShowAsync(LocalizableString.Localize("YOU'RE ENTITLED TO ONE COFFEE BREAK PER DAY, SO ENJOY!"), buttonText: LocalizableString.Localize("I WILL!"));
                         HintFlags.HasExplainedDaily.Set();
                     }
 
@@ -887,14 +887,14 @@ namespace MatchWords.View
                     _popoverView.Show(
                         LocalizableString.FormattablePlural($"COLLECT {StatisticsManager.Instance.StarQuotaRemaining} MORE GRAPE TO EARN A {bonusText}BONUS FOR YOUR {currentStreak}-DAY QUOTA STREAK!",
                             $"COLLECT {StatisticsManager.Instance.StarQuotaRemaining} MORE GRAPES TO EARN A {bonusText}BONUS FOR YOUR {currentStreak}-DAY QUOTA STREAK!", StatisticsManager.Instance.StarQuotaRemaining),
-                        isBlocking: false);
+                        passthrough: true);
                 }
                 else
                 {
                     _popoverView.Show(
                        LocalizableString.FormattablePlural($"COLLECT {StatisticsManager.Instance.StarQuotaRemaining} MORE GRAPE TO EARN A {bonusText}QUOTA BONUS!",
                         $"COLLECT {StatisticsManager.Instance.StarQuotaRemaining} MORE GRAPES TO EARN A {bonusText}QUOTA BONUS!", StatisticsManager.Instance.StarQuotaRemaining),
-                       isBlocking: false);
+                       passthrough: true);
                 }
             }
             else
@@ -945,7 +945,7 @@ namespace MatchWords.View
             if (selector.TryGetProgress(currentLocation, out int levelsComplete, out int totalLevels, out int percentComplete))
             {
                 var theme = Theme.NeighborhoodThemes[selector.Current];
-                _popoverView.Show(LocalizableString.Formattable($"{theme.Description}\r\nLEVEL {levelsComplete} / {totalLevels}"), isBlocking: false);
+                _popoverView.Show(LocalizableString.Formattable($"{theme.Description}\r\nLEVEL {levelsComplete} / {totalLevels}"), passthrough: true);
             }
         }
 
