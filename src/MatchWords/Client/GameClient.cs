@@ -22,7 +22,7 @@ namespace MatchWords.Client
         internal static readonly GameClient Instance = new GameClient();
 
         const int ProtocolVersion = 1;
-        static readonly byte[] AppSecret = Encoding.UTF8.GetBytes("com.draritia.matchwords");
+        static readonly byte[] AppSecret = Encoding.UTF8.GetBytes("MatchWords");
         static readonly MessageSignerService Signers = new MessageSignerService();
 
         GameClient()
