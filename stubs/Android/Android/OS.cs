@@ -250,8 +250,6 @@ namespace Android.OS
             _looper = looper ?? throw new ArgumentNullException(nameof(looper));
         }
 
-        public Looper Looper => _looper;
-
         public bool Post(Action action) => PostDelayed(action, 0);
 
         public bool PostDelayed(Action action, long delayMillis)
