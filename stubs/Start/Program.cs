@@ -10,6 +10,7 @@ namespace Start
         private static void Main()
         {
             Looper.PrepareMainLooper();
+            MatchWords.Client.GameClient.ServerAddress = GameServer.GameServerHost.Start();
             System.Diagnostics.Trace.Listeners.Add(new LogToTrace());
             NorreTo.Diagnostics.Trace.MessageWritten += System.Console.WriteLine;
 
