@@ -1,7 +1,4 @@
 using System;
-using System.Collections.Concurrent;
-using System.Runtime.ExceptionServices;
-using System.Threading;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Media;
@@ -11,6 +8,7 @@ using Xunit;
 
 namespace MatchWords.Tests
 {
+	[Collection("Game")]
 	public class AssetTests
 	{
 		[Fact]
@@ -161,63 +159,12 @@ namespace MatchWords.Tests
 			Assert.Equal((2, 1, false), (animation.FrameIndex, completed, animation.IsAnimating));
 		}
 
-		private sealed class TestGame : Microsoft.Xna.Framework.Game
-		{
-			public TestGame()
-			{
-				new GraphicsDeviceManager(this);
-				Content.RootDirectory = "Content";
-			}
-		}
-
-		private static readonly BlockingCollection<Action> _work = StartGameThread();
-
-		private static Microsoft.Xna.Framework.Game _game;
-
-		private static Exception _startError;
-
 		/// <summary>
-		/// Runs <paramref name="test"/> on the one thread that owns the game and its graphics device.
+		/// Runs <paramref name="test"/> on the thread that owns the game and its graphics device.
 		/// </summary>
 		private static void OnGameThread(Action<AssetManager> test)
 		{
-			ExceptionDispatchInfo error = null;
-			using (var done = new ManualResetEventSlim())
-			{
-				_work.Add(() =>
-				{
-					try { test(new AssetManager(_game ?? throw new InvalidOperationException("The game did not start.", _startError))); }
-					catch (Exception e) { error = ExceptionDispatchInfo.Capture(e); }
-					done.Set();
-				});
-				done.Wait();
-			}
-
-			error?.Throw();
-		}
-
-		private static BlockingCollection<Action> StartGameThread()
-		{
-			var work = new BlockingCollection<Action>();
-			new Thread(() =>
-			{
-				try
-				{
-					var game = new TestGame();
-					game.RunOneFrame();
-					_game = game;
-				}
-				catch (Exception e)
-				{
-					_startError = e;
-				}
-
-				foreach (var action in work.GetConsumingEnumerable())
-				{
-					action();
-				}
-			}) { IsBackground = true }.Start();
-			return work;
+			RunningGame.OnGameThread(() => test(new AssetManager(RunningGame.Game)));
 		}
 	}
 }

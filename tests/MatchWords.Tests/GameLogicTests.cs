@@ -19,7 +19,7 @@ namespace MatchWords.Tests
 
         static GameMain Start()
         {
-            var game = new GameMain();
+            var game = RunningGame.Game;
             WordLists.Instance.Initialize(game);
             LevelSelector.Instance.Initialize(game);
             return game;

@@ -14,6 +14,7 @@ namespace MatchWords.Tests
     /// The online jobs through the game's own services, against the game's server and PlayFab
     /// stand-ins in this process. Each player is a fresh device; switching players links the device.
     /// </summary>
+    [Collection("Game")]
     public class OnlineTests
     {
         static OnlineTests()

@@ -1,51 +1,20 @@
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
-using Android.App;
 using Android.BillingClient.Api;
-using Android.OS;
 using MatchWords.Analytics;
 using MatchWords.Android;
 using MatchWords.Store;
-using Microsoft.Xna.Framework;
+using MatchWords.ViewModel;
 using NorreTo.Diagnostics;
 using Xunit;
 
 namespace MatchWords.Tests
 {
+	[Collection("Game")]
 	public class StoreAdsTests
 	{
-		static readonly ConcurrentQueue<string> Credited = new ConcurrentQueue<string>();
-
-		static StoreAdsTests()
-		{
-			// The game's activity, and a main thread that runs the main looper's messages.
-			if (Game.Activity == null)
-				new Instrumentation().CallActivityOnCreate(new AndroidGameActivity(), null);
-			var ready = new ManualResetEventSlim();
-			new Thread(() =>
-			{
-				bool isMain = false;
-				try
-				{
-					Looper.PrepareMainLooper();
-					isMain = true;
-				}
-				catch (InvalidOperationException)
-				{
-				}
-				ready.Set();
-				if (isMain)
-					Looper.Loop();
-			}) { IsBackground = true }.Start();
-			ready.Wait();
-
-			InAppPurchaseManager.Instance.Initialize(new[] { "matchwords_hints_1" }, new[] { "matchwords_remove_ads" }, purchase => Credited.Enqueue(purchase.ProductId));
-		}
-
 		static async Task Until(Func<bool> condition)
 		{
 			for (int i = 0; i < 500 && !condition(); i++)
@@ -68,11 +37,12 @@ namespace MatchWords.Tests
 		[Fact]
 		public async Task BuyingAHintPackEndsUnpaidAndCreditsNothing()
 		{
+			var hints = PlayerStatistics.Device.HintCount;
 			var products = (await InAppPurchaseManager.Instance.GetProductsAsync()).ToList();
-			Assert.Equal(new[] { "matchwords_hints_1", "matchwords_remove_ads" }, products.Select(product => product.ProductId));
+			Assert.Equal(StoreProductInfo.GetConsumableProductIds().Concat(StoreProductInfo.GetDurableProductIds()), products.Select(product => product.ProductId));
 
 			Assert.Equal(InAppPurchaseResult.Canceled, await InAppPurchaseManager.Instance.PurchaseProductAsync(products[0]));
-			Assert.DoesNotContain("matchwords_hints_1", Credited);
+			Assert.Equal(hints, PlayerStatistics.Device.HintCount);
 		}
 
 		[Fact]
@@ -84,7 +54,7 @@ namespace MatchWords.Tests
 
 			BillingClient.PutTestPurchase(purchase);
 			InAppPurchaseManager.Instance.RestorePurchases();
-			Assert.DoesNotContain("matchwords_remove_ads", Credited);
+			Assert.False(Settings.Instance.IsRemoveAdsPurchased);
 		}
 
 		[Fact]
