@@ -306,7 +306,7 @@ namespace NorreTo.Game
 		/// Places the canvas of the scenes inside the window less its margin, stretched as
 		/// <see cref="SceneStretch"/> says and centred.
 		/// </summary>
-		private void UpdateSceneBounds()
+		internal void UpdateSceneBounds()
 		{
 			var viewport = GraphicsDevice.Viewport;
 			var margin = Margin;

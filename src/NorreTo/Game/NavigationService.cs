@@ -51,6 +51,15 @@ namespace NorreTo.Game
 			// The transition runs before the scene hears of it, so a scene that navigates on from
 			// its OnNavigatedTo leaves the stack as it would be without that.
 			transition.Run(scene, sceneOut, SceneTransitionMode.Push);
+			// The scene is laid out before it hears of it, as the code that navigates places
+			// things by its controls at once; it is laid out again at the next frame.
+			if (scene.Game != null)
+			{
+				scene.Game.UpdateSceneBounds();
+				scene.UpdateLayout();
+				scene.IsLayoutValid = false;
+			}
+
 			scene.OnNavigatedTo(new NavigationEventArgs(NavigationMode.New));
 		}
 
