@@ -172,12 +172,14 @@ namespace NorreTo.Game
 		{
 			if (!IsLayoutValid)
 			{
-				IsLayoutValid = true;
 				// A second measure lets parents read the sizes that children worked out in the
 				// first, as an auto-sized stack does with text blocks.
 				MeasureTree();
 				MeasureTree();
 				ArrangeTree();
+				// What the passes invalidate themselves, as a parent does with the children it
+				// has just placed, is laid out by them.
+				IsLayoutValid = true;
 			}
 		}
 
