@@ -21,27 +21,22 @@ namespace Start
         }
 
         /// <summary>
-        /// Hands the device's log (Android.Util.Log) to the game's trace.
+        /// Hands the device's log (Android.Util.Log, which writes with its tag as the category) to
+        /// the game's trace; other trace output, such as the game's own, is left alone.
         /// </summary>
         private sealed class LogToTrace : TraceListener
         {
-            [System.ThreadStatic]
-            private static bool _writing;
-
-            public override void Write(string message) => WriteLine(message);
+            public override void Write(string message)
+            {
+            }
 
             public override void WriteLine(string message)
             {
-                if (_writing) return;
-                _writing = true;
-                try
-                {
-                    NorreTo.Diagnostics.Trace.Write(message);
-                }
-                finally
-                {
-                    _writing = false;
-                }
+            }
+
+            public override void WriteLine(string message, string category)
+            {
+                NorreTo.Diagnostics.Trace.Write(category + ": " + message);
             }
         }
     }

@@ -33,14 +33,14 @@ namespace Android.Util
     }
 
     /// <summary>
-    /// The system log. Here it writes to <see cref="System.Diagnostics.Trace"/>, where the start
-    /// program or a test listens.
+    /// The system log. Here it writes to <see cref="System.Diagnostics.Trace"/>, with the tag as the
+    /// category, where the start program or a test listens.
     /// </summary>
     public static class Log
     {
         public static int Info(string tag, string msg)
         {
-            System.Diagnostics.Trace.WriteLine(tag + ": " + msg);
+            System.Diagnostics.Trace.WriteLine(msg, tag);
             return 0;
         }
     }
