@@ -51,6 +51,8 @@ namespace NorreTo.Game
 			// The transition runs before the scene hears of it, so a scene that navigates on from
 			// its OnNavigatedTo leaves the stack as it would be without that.
 			transition.Run(scene, sceneOut, SceneTransitionMode.Push);
+			// Laid out first, so a scene placing its children on arrival finds them arranged.
+			scene.UpdateLayout();
 			scene.OnNavigatedTo(new NavigationEventArgs(NavigationMode.New));
 		}
 
