@@ -41,6 +41,18 @@ namespace NorreTo.Game.Controls
 		}
 
 		/// <inheritdoc/>
+		public override void Measure()
+		{
+			base.Measure();
+
+			// An image that is given no size takes the size of its picture.
+			if (Size == default(Size) && Source != null)
+			{
+				Size = new Size(Source.Width, Source.Height);
+			}
+		}
+
+		/// <inheritdoc/>
 		public override void Draw(DrawContext context, GameTime gameTime)
 		{
 			base.Draw(context, gameTime);
