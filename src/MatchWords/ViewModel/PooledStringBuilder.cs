@@ -20,7 +20,7 @@ namespace MatchWords.ViewModel
         /// Reuses a pooled instance when one is free; a new one is created only when the pool is
         /// empty.
         /// </summary>
-        public static PooledStringBuilder Acquire(bool autoRelease = true)
+        public static PooledStringBuilder Acquire(bool autoRelease = false)
         {
             PooledStringBuilder result;
             lock (_SyncObject)
