@@ -43,10 +43,6 @@ namespace NorreTo.Game
 				scene.Load();
 			}
 
-			// The scene is laid out before it hears of the navigation, as its callers expect (the
-			// play scene deals the wheel's letters at once), and again before it is next drawn.
-			scene.IsLayoutValid = false;
-			scene.UpdateLayout();
 			scene.IsLayoutValid = false;
 			StopTransitions();
 			_entries.Add(new Entry { Scene = scene, Transition = transition });
