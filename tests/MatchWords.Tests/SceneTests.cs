@@ -6,6 +6,7 @@ using Xunit;
 
 namespace MatchWords.Tests
 {
+	[Collection("Game")]
 	public class SceneTests
 	{
 		[Fact]
