@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using Android.BillingClient.Api;
 using MatchWords.Analytics;
-using MatchWords.Android;
+using MatchWords.Controls;
 using MatchWords.Store;
+using MatchWords.View;
 using MatchWords.ViewModel;
 using NorreTo.Diagnostics;
 using Xunit;
@@ -23,15 +25,57 @@ namespace MatchWords.Tests
 		}
 
 		[Fact]
-		public async Task RewardedAdGrantsItsRewardBeforeItCloses()
+		public async Task RewardedAdFromTheGiftButtonGrantsOneHint()
 		{
-			var provider = new AdMobAdProvider();
-			Assert.True(await provider.InitializeAsync());
-			provider.LoadRewardedAd();
-			await Until(() => provider.CanShowRewardedAd);
+			var scene = SceneManager.PlayScene;
+			RunningGame.OnGameThread(() =>
+			{
+				if (!scene.IsLoaded)
+					scene.Load();
+				HintFlags.HasExplainedGiftButton.Set();
+			});
+			AdManager.Instance.LoadRewardedAd();
+			await Until(() => AdManager.Instance.CanShowRewardedAd);
+			var (hints, level) = (PlayerStatistics.Device.HintCount, PlayerStatistics.Shared.LevelNumber);
+			var popover = (NotificationPopoverView)typeof(PlayScene).GetField("_popoverView", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(scene);
+			var claim = typeof(NotificationPopoverView).GetField("_tcs", BindingFlags.NonPublic | BindingFlags.Instance);
 
-			Assert.True(await provider.ShowRewardedAdAsync());
-			Assert.False(provider.CanShowRewardedAd);
+			RunningGame.OnGameThread(() => typeof(PlayScene).GetMethod("GiftButton_Tapped", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(scene, null));
+			// The popover may already show a tutorial tip; the reward waits on its own pending popover.
+			await Until(() => claim.GetValue(popover) != null);
+			RunningGame.OnGameThread(popover.Hide);
+
+			await Until(() => PlayerStatistics.Device.HintCount == hints + 1);
+			Assert.InRange(Settings.Instance.NextRewardedAdLevel, level + 1, level + 3);
+		}
+
+		[Fact]
+		public async Task InterstitialIsRefusedInsideThePacingIntervalAndAfterAdRemoval()
+		{
+			var ads = AdManager.Instance;
+			var shared = PlayerStatistics.Shared;
+			PlayerStatistics.SetValue(shared, levelNumber: Settings.Instance.FirstAdLevel, starQuotaDays: 3);
+			try
+			{
+				ads.ClearInterstitialAdSuppression();
+				ads.LoadInterstitialAd();
+				await Until(() => ads.CanShowInterstitialAd);
+				Assert.True(await ads.ShowInterstitialAdAsync());
+
+				ads.LoadInterstitialAd();
+				await Until(() => ads.InterstitialAdStatus == "Loaded");
+				Assert.False(await ads.ShowInterstitialAdAsync());
+				ads.ClearInterstitialAdSuppression();
+				Assert.True(ads.CanShowInterstitialAd);
+
+				Settings.Instance.IsRemoveAdsPurchased = true;
+				Assert.False(await ads.ShowInterstitialAdAsync());
+			}
+			finally
+			{
+				Settings.Instance.IsRemoveAdsPurchased = false;
+				PlayerStatistics.SetValue(PlayerStatistics.Shared, levelNumber: shared.LevelNumber, starQuotaDays: shared.StarQuotaDays);
+			}
 		}
 
 		[Fact]
