@@ -600,7 +600,7 @@ namespace MatchWords.View
                     LocalizableString.Localize("LADDER BONUS"),
                     LocalizableString.Formattable($"{leagueBonus:#,0}"),
                     blink: true,
-                    allowInterruption: false,
+                    allowInterruption: true,
                     Theme.QuotaMetSound);
             }
 
@@ -611,7 +611,7 @@ namespace MatchWords.View
                     LocalizableString.Localize("TITLE"),
                     leagueResult.DisplayName,
                     blink: true,
-                    allowInterruption: false,
+                    allowInterruption: true,
                     Theme.QuotaMetSound);
             }
 
@@ -629,7 +629,7 @@ namespace MatchWords.View
                  LocalizableString.Localize("COFFEE BREAK"),
                  LocalizableString.Formattable($"{dailyBonus:#,0}"),
                  blink: true,
-                 allowInterruption: false,
+                 allowInterruption: true,
                  Theme.QuotaMetSound);
             }
 
@@ -667,7 +667,7 @@ namespace MatchWords.View
                     quotaDescription,
                     LocalizableString.Formattable($"{quotaBonus:#,0}"),
                     blink: true,
-                    allowInterruption: false,
+                    allowInterruption: true,
                     Theme.QuotaMetSound);
 
                 // The quota monitor blinks for two seconds to draw the eye to the changed quota.
@@ -687,7 +687,7 @@ namespace MatchWords.View
                     LocalizableString.Localize("UNLOCKED"),
                     LocalizableString.Formattable($"{neighborhoodTheme.Description}"),
                     blink: true,
-                    allowInterruption: false);
+                    allowInterruption: true);
             }
 
             // Update score.
