@@ -1,18 +1,25 @@
 using System;
 using System.Collections.Generic;
+using Android.App;
+using Android.Content;
+using Android.OS;
 using NorreTo.Diagnostics;
 
 namespace MatchWords.ViewModel
 {
     /// <summary>
     /// Local reminders: one pending notification per id, replaced when the id is scheduled again.
+    /// Android posts each at its time.
     /// </summary>
     internal sealed class NotificationService
     {
         public static readonly NotificationService Instance = new NotificationService();
 
-        readonly Dictionary<string, (DateTime When, string Title, string Body)> _pending
-            = new Dictionary<string, (DateTime When, string Title, string Body)>();
+        const string ChannelId = "reminders";
+
+        readonly Handler _handler = new Handler(Looper.MainLooper);
+
+        readonly Dictionary<string, Action> _pending = new Dictionary<string, Action>();
 
         NotificationService()
         {
@@ -28,9 +35,25 @@ namespace MatchWords.ViewModel
                 return false;
             }
 
+            var context = Application.Context;
+            var notificationManager = (NotificationManager)context.GetSystemService(Context.NotificationService);
+            notificationManager.CreateNotificationChannel(new NotificationChannel(ChannelId, LocalizableString.Localize("Reminders"), NotificationImportance.Default));
+            var notification = new Notification.Builder(context, ChannelId)
+                .SetSmallIcon(Resource.Mipmap.icon)
+                .SetContentTitle(title)
+                .SetContentText(body)
+                .Build();
+            Action post = () => notificationManager.Notify(id, 0, notification);
+
             lock (_pending)
             {
-                _pending[id] = (when, title, body);
+                if (_pending.TryGetValue(id, out var earlier))
+                {
+                    _handler.RemoveCallbacks(earlier);
+                }
+
+                _pending[id] = post;
+                _handler.PostDelayed(post, (long)(when - DateTime.Now).TotalMilliseconds);
             }
 
             Trace.Write($"Notification {id} at {when:u}: {title} {body}");

@@ -17,11 +17,13 @@ namespace Android.Content
     {
         public const string ClipboardService = "clipboard";
         public const string InputMethodService = "input_method";
+        public const string NotificationService = "notification";
 
         private static readonly Dictionary<string, Java.Lang.Object> SystemServices = new Dictionary<string, Java.Lang.Object>
         {
             [ClipboardService] = new ClipboardManager(),
             [InputMethodService] = new InputMethodManager(),
+            [NotificationService] = new Android.App.NotificationManager(),
         };
 
         public virtual Context ApplicationContext => Android.App.Application.Context;

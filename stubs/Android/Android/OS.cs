@@ -188,6 +188,14 @@ namespace Android.OS
             }
         }
 
+        internal void Remove(Action action)
+        {
+            lock (_sync)
+            {
+                _queue.RemoveAll(m => m.Action == action);
+            }
+        }
+
         private bool RunNext(bool wait)
         {
             Action action;
@@ -258,5 +266,7 @@ namespace Android.OS
             _looper.Enqueue(action, delayMillis);
             return true;
         }
+
+        public void RemoveCallbacks(Action action) => _looper.Remove(action);
     }
 }

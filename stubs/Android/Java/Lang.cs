@@ -1,4 +1,4 @@
-// Stand-in for the Java.Lang types of the Xamarin.Android binding: the base of every Java peer and character sequences.
+// Stand-in for the Java.Lang types of the Xamarin.Android binding: the base of every Java peer, boxed numbers and character sequences.
 using System;
 
 namespace Java.Lang
@@ -20,6 +20,23 @@ namespace Java.Lang
         {
             IsDisposed = true;
         }
+
+        public static implicit operator Object(long value) => new Long(value);
+    }
+
+    /// <summary>
+    /// A boxed Java long.
+    /// </summary>
+    public sealed class Long : Object
+    {
+        private readonly long _value;
+
+        public Long(long value)
+        {
+            _value = value;
+        }
+
+        public override string ToString() => _value.ToString(System.Globalization.CultureInfo.InvariantCulture);
     }
 
     /// <summary>
