@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using Firebase.RemoteConfig;
 using MatchWords.View;
 using MatchWords.ViewModel;
 using NorreTo.PlatformServices;
@@ -195,6 +197,32 @@ namespace MatchWords.Tests
         public void LevelNumberReadsItsFileAndIndex(int levelNumber, string file, int index)
         {
             AssertSameLevel(ReadLevel(file, index), LevelSelector.Instance.GetLevel(levelNumber));
+        }
+
+        [Fact]
+        public void RemoteOnboardingOptionGivesANewPlayerTheAlternateFirstLevels()
+        {
+            var remoteConfig = FirebaseRemoteConfig.Instance;
+            try
+            {
+                remoteConfig.PutTestValue("onboarding_option", OnboardingOption.Alternate.ToString());
+                FetchRemoteConfig(OnboardingOption.Alternate);
+                AssertSameLevel(ReadLevel("levels-alt", 0), LevelSelector.Instance.GetLevel(1));
+            }
+            finally
+            {
+                remoteConfig.PutTestValue("onboarding_option", null);
+                FetchRemoteConfig(OnboardingOption.Default);
+            }
+        }
+
+        static void FetchRemoteConfig(int onboardingOption)
+        {
+            RunningGame.OnGameThread(() => RemoteConfigProvider.Instance.TryUpdateSettings());
+            // The fetch completes on the main looper, after this call.
+            for (int i = 0; i < 100 && Settings.Instance.OnboardingOption != onboardingOption; i++)
+                Thread.Sleep(50);
+            Assert.True(Settings.Instance.HasFetchedRemoteConfig);
         }
 
         [Theory]
