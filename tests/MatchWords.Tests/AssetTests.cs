@@ -45,12 +45,12 @@ namespace MatchWords.Tests
 				var normal = font.CreateScale("normal", 2f);
 				assets.LoadContent();
 
-				// basefont: 16 px lines, 10 px advance, 8x12 glyphs 1 px in and 2 down; a space advances 5.
+				// basefont: 16 px lines; X advances 11 with an 11x10 glyph 3 down, a space 5, y and a 9, b 10, c 8.
 				Assert.Equal(new Vector2(25, 16), font.MeasureString("X y"));
 				Assert.Equal(new Vector2(50, 32), normal.MeasureString("X y"));
 				Assert.Equal(font.MeasureString("a?b"), font.MeasureString("a\u4E00b"));
 				Assert.Equal(font.MeasureString("a?b"), font.MeasureString("a\U0001F600b"));
-				Assert.Equal(new Vector2(20, 32), font.MeasureString("ab\nc"));
+				Assert.Equal(new Vector2(19, 32), font.MeasureString("ab\nc"));
 				Assert.Equal(Vector2.Zero, font.MeasureString((string)null));
 
 				var device = assets.GraphicsDevice;
@@ -65,11 +65,11 @@ namespace MatchWords.Tests
 					device.SetRenderTarget(null);
 					var pixels = new Color[64 * 64];
 					target.GetData(pixels);
-					// At scale 2 the glyph covers (12, 14) to (27, 37).
-					Assert.Equal(Color.White, pixels[14 * 64 + 12]);
-					Assert.Equal(Color.White, pixels[37 * 64 + 27]);
-					Assert.Equal(Color.Transparent, pixels[13 * 64 + 11]);
-					Assert.Equal(Color.Transparent, pixels[38 * 64 + 28]);
+					// At scale 2 the glyph covers (10, 16) to (31, 35), with ink in both corners.
+					Assert.NotEqual(Color.Transparent, pixels[16 * 64 + 10]);
+					Assert.NotEqual(Color.Transparent, pixels[35 * 64 + 31]);
+					Assert.Equal(Color.Transparent, pixels[15 * 64 + 9]);
+					Assert.Equal(Color.Transparent, pixels[36 * 64 + 32]);
 				}
 
 				assets.UnloadContent();

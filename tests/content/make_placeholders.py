@@ -1,9 +1,10 @@
 #!/usr/bin/env python3
 """Writes the blank placeholder content under src/MatchWords/Content (not Data/): plain images,
-sprite-sheet and animation frame lists, bitmap fonts as the XNB files NorreTo's BitmapFontReader
-reads, silent sounds and songs. Needs python3, sox (for .ogg) and ImageMagick (for .jpg).
+sprite-sheet and animation frame lists, bitmap fonts drawn from DejaVu as the XNB files NorreTo's
+BitmapFontReader reads, silent sounds and songs. Needs python3, sox (for .ogg), ImageMagick (for .jpg
+and the fonts) and fonts-dejavu-core.
 Run from the repository root: python3 tests/content/make_placeholders.py"""
-import os, struct, subprocess, zlib
+import os, re, struct, subprocess, zlib
 
 ROOT = 'src/MatchWords/Content'
 
@@ -17,7 +18,7 @@ def png(name, w, h, rgb):
         return struct.pack('>I', len(data)) + tag + data + struct.pack('>I', zlib.crc32(tag + data))
     rows = (b'\0' + bytes(rgb) * w) * h
     with open(path(name), 'wb') as f:
-        f.write(b'\x89PNG\r\n\x1a\n' + chunk(b'IHDR', struct.pack('>IIBBBBB', w, h, 8, 2, 0, 0, 0))
+        f.write(b'\x89PNG\r\n\x1a\n' + chunk(b'IHDR', struct.pack('>IIBBBBB', w, h, 8, 2 if len(rgb) == 3 else 6, 0, 0, 0))
                 + chunk(b'IDAT', zlib.compress(rows, 9)) + chunk(b'IEND', b''))
 
 def jpg(name, w, h, rgb):
@@ -49,25 +50,55 @@ def xnb(name, readers, body):
 # sign, typographic quotes, dashes, ellipsis and the narrow no-break space of some number formats.
 CHARS = list(range(32, 127)) + list(range(160, 256)) + [0x2013, 0x2014, 0x2018, 0x2019, 0x201C, 0x201D, 0x2026, 0x202F, 0x20AC]
 
-def font(name, line_height, glyph_w, glyph_h, advance):
-    # One white page; every glyph is a block of it. Spaces draw nothing.
+def font(name, line_height, face):
+    # Every glyph drawn white from a DejaVu face at 7/8 of the line height, first each in a cell of
+    # its own to find its ink, then packed on one page, premultiplied, a pixel apart.
+    cell, cols, size = 2 * line_height, 16, line_height * 7 // 8
+    args = ['/usr/bin/convert', '-debug', 'annotate', '-size', '%dx%d' % (cols * cell, -(-len(CHARS) // cols) * cell), 'xc:none',
+            '-font', '/usr/share/fonts/truetype/dejavu/%s.ttf' % face, '-pointsize', str(size), '-fill', 'white']
+    for i, c in enumerate(CHARS):
+        # ImageMagick measures no text that is only a space; the no-break space is as wide.
+        args += ['-annotate', '+%d+%d' % (i % cols * cell + line_height // 2, i // cols * cell + line_height),
+                 chr(160 if c == 32 else c).replace('\\', '\\\\').replace('%', '%%').replace('@', '\\@')]
+    run = subprocess.run(args + ['-depth', '8', 'rgba:-'], capture_output=True, check=True)
+    ascent = int(re.search(rb'ascent: (\d+)', run.stderr).group(1))
+    advances = [round(float(a)) for a in re.findall(rb'origin: ([-\d.]+),', run.stderr)]
+    stride, width = 4 * cols * cell, 16 * line_height
+    glyphs, x, y, row = [], 1, 1, 0
+    for i, c in enumerate(CHARS):
+        left, top = i % cols * cell, i // cols * cell
+        lines = [run.stdout[(top + j) * stride + 4 * left + 3:(top + j) * stride + 4 * (left + cell):4] for j in range(cell)]
+        ink = [j for j, a in enumerate(lines) if a.strip(b'\0')]
+        if not ink:
+            glyphs.append((c, 0, 0, 0, 0, 0, 0, advances[i], []))
+            continue
+        l = min(len(lines[j]) - len(lines[j].lstrip(b'\0')) for j in ink)
+        r = max(len(lines[j].rstrip(b'\0')) for j in ink)
+        w, h = r - l, ink[-1] + 1 - ink[0]
+        if x + w + 1 > width:
+            x, y, row = 1, y + row + 1, 0
+        glyphs.append((c, x, y, w, h, l - line_height // 2, ink[0] - line_height + ascent, advances[i], [a[l:r] for a in lines[ink[0]:ink[-1] + 1]]))
+        x, row = x + w + 1, max(row, h)
+    height = y + row + 1
+    pixels = bytearray(4 * width * height)
+    for c, x, y, w, h, _, _, _, alpha in glyphs:
+        for j, a in enumerate(alpha):
+            pixels[4 * ((y + j) * width + x):4 * ((y + j) * width + x + w)] = bytes(v for v in a for _ in range(4))
     page = name + '_0'
     xnb('Fonts/' + page, ['Microsoft.Xna.Framework.Content.Texture2DReader'],
-        struct.pack('<iIIii', 0, glyph_w, glyph_h, 1, 4 * glyph_w * glyph_h) + b'\xff' * (4 * glyph_w * glyph_h))
+        struct.pack('<iIIii', 0, width, height, 1, len(pixels)) + pixels)
     body = struct.pack('<i', 1) + bytes([len(page) + 4]) + (page + '.png').encode() + struct.pack('<ii', line_height, len(CHARS))
-    y = (line_height - glyph_h) // 2
-    for c in CHARS:
-        blank = c in (32, 160, 0x202F)
-        size = (0, 0) if blank else (glyph_w, glyph_h)
-        body += struct.pack('<9i', c, 0, 0, 0, size[0], size[1], (advance - glyph_w) // 2, y, advance // 2 if blank else advance)
+    for g in glyphs:
+        body += struct.pack('<9i', g[0], 0, *g[1:8])
     xnb('Fonts/' + name, ['NorreTo.Game.Fonts.BitmapFontReader, NorreTo'], body)
 
-font('basefont', 16, 8, 12, 10)
-font('screenfont', 16, 8, 12, 10)
-font('cardfont', 24, 12, 18, 14)
-font('titlefont', 48, 24, 36, 28)
+font('basefont', 16, 'DejaVuSans-Bold')
+font('screenfont', 16, 'DejaVuSansMono-Bold')
+font('cardfont', 24, 'DejaVuSans-Bold')
+font('titlefont', 48, 'DejaVuSans-Bold')
 
-# The sprite sheet is white (the game tints it); every frame is a region at its top-left corner.
+# The sprite sheet is white (the game tints it) and a third opaque, so what lies beneath shows; every
+# frame is a region at its top-left corner.
 SPRITES = dict(
     wheel_background=(440, 440), icon_shuffle=(64, 64), selectedletter_background=(96, 96), icon_help=(64, 64),
     badge_background=(40, 40), icon_hint=(64, 64), progressbutton_background=(128, 128), progress_arc=(128, 128),
@@ -91,12 +122,14 @@ SPRITES = dict(
     button_monitor=(489, 140), leaderboard=(424, 540), console_textbutton=(176, 110), store=(432, 453),
     store_item=(336, 234), activity=(372, 266), dialog_screen=(370, 160), dialog_background=(364, 300),
     menu_background=(356, 350))
-png('Textures/spritesheet.png', max(w for w, h in SPRITES.values()), max(h for w, h in SPRITES.values()), (255, 255, 255))
+png('Textures/spritesheet.png', max(w for w, h in SPRITES.values()), max(h for w, h in SPRITES.values()), (255, 255, 255, 85))
 text('Textures/spritesheet.txt', ['$ name,x,y,w,h,offsetX,offsetY,fullWidth,fullHeight']
      + ['%s,0,0,%d,%d,0,0,%d,%d' % (n, w, h, w, h) for n, (w, h) in SPRITES.items()])
 
+# Bingo's frames are lavender and a third opaque; unlike the sheet they load as stored, so they are
+# stored premultiplied.
 for n in ['idle0', 'idle1', 'touch', 'push', 'look', 'celebration']:
-    png('Animations/bingo_%s.png' % n, 240, 270, (200, 140, 255))
+    png('Animations/bingo_%s.png' % n, 240, 270, (67, 47, 85, 85))
     text('Animations/bingo_%s.txt' % n, ['0,0,240,270,0,0'] * 30)
 
 SCENE = (64, 96, 128)
