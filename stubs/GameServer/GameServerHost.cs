@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
+using PlayFab.Service;
 
 namespace GameServer
 {
@@ -20,15 +21,19 @@ namespace GameServer
         public static GameServerState State { get; } = new GameServerState();
 
         /// <summary>
-        /// Starts listening on loopback at the port, any free one for 0, and returns the address to
-        /// point the game at. Once started, the running server's address is returned.
+        /// Loads the state of this server and of PlayFab from the folder, where both save it from
+        /// then on, starts listening on loopback at the port, any free one for 0, and returns the
+        /// address to point the game at. Once started, the running server's address is returned.
         /// </summary>
-        public static Uri Start(int port = 0)
+        public static Uri Start(string folder, int port = 0)
         {
             lock (Sync)
             {
                 if (_address == null)
                 {
+                    Directory.CreateDirectory(folder);
+                    PlayFabService.Instance.Open(folder);
+                    State.Open(folder);
                     if (port == 0)
                     {
                         var probe = new TcpListener(IPAddress.Loopback, 0);

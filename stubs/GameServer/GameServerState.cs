@@ -1,11 +1,14 @@
-// Stand-in for the game's own server: players, progress, leagues, activity, player messages and reports kept in memory.
+// Stand-in for the game's own server: players, progress, leagues, activity, player messages and reports, saved in a folder.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
+using System.Text.Json.Serialization.Metadata;
 using MatchWords.Model;
 using MatchWords.Model.PlayFab;
 using MatchWords.Model.Protocol;
@@ -21,12 +24,17 @@ namespace GameServer
     /// Answers each message from the state it keeps. Players are known by their access tokens and
     /// link codes; a message from a player is signed with the app secret and the player's proof
     /// key. High fives are written into the receiver's PlayFab data, and activity goes to the
-    /// sender's PlayFab friends.
+    /// sender's PlayFab friends. The state is saved after each message it answers.
     /// </summary>
     public sealed class GameServerState
     {
         static readonly byte[] AppSecret = Encoding.UTF8.GetBytes("MatchWords");
         static readonly MessageSignerService Signers = new MessageSignerService();
+        static readonly JsonSerializerOptions SaveOptions = new JsonSerializerOptions
+        {
+            IncludeFields = true,
+            TypeInfoResolver = new DefaultJsonTypeInfoResolver { Modifiers = { SaveGameFields } }
+        };
 
         public int LeagueSize = 50;
         public int PromotionRank = 10;
@@ -40,6 +48,7 @@ namespace GameServer
         readonly List<ModerationReport> _reports = new List<ModerationReport>();
         int _leaguePeriod = 1;
         DateTime _leaguePeriodEnd;
+        string _path;
 
         sealed class Player
         {
@@ -47,7 +56,20 @@ namespace GameServer
             public ulong LinkCode;
             public byte[] ProofKey;
             public StatisticsRecord.PlayerStatistics Statistics;
-            public readonly Dictionary<string, StatisticsRecord.DeviceStatistics> Devices = new Dictionary<string, StatisticsRecord.DeviceStatistics>();
+            public Dictionary<string, StatisticsRecord.DeviceStatistics> Devices = new Dictionary<string, StatisticsRecord.DeviceStatistics>();
+        }
+
+        /// <summary>
+        /// The state as it is saved; each access token names its player by user id.
+        /// </summary>
+        sealed class Saved
+        {
+            public List<Player> Players;
+            public Dictionary<string, string> AccessTokens;
+            public List<ActivityMessage> Activity;
+            public List<ModerationReport> Reports;
+            public int LeaguePeriod;
+            public DateTime LeaguePeriodEnd;
         }
 
         internal GameServerState()
@@ -61,6 +83,28 @@ namespace GameServer
         }
 
         /// <summary>
+        /// Loads the state saved in the folder, if any, and saves it there from then on.
+        /// </summary>
+        internal void Open(string folder)
+        {
+            lock (_sync)
+            {
+                _path = Path.Combine(folder, "GameServer.json");
+                if (!File.Exists(_path))
+                    return;
+                var saved = JsonSerializer.Deserialize<Saved>(File.ReadAllText(_path), SaveOptions);
+                foreach (var player in saved.Players)
+                    _playersByLinkCode.Add(player.LinkCode, player);
+                foreach (var token in saved.AccessTokens)
+                    _playersByAccessToken.Add(token.Key, saved.Players.Single(p => p.UserId == token.Value));
+                _activity.AddRange(saved.Activity);
+                _reports.AddRange(saved.Reports);
+                _leaguePeriod = saved.LeaguePeriod;
+                _leaguePeriodEnd = saved.LeaguePeriodEnd;
+            }
+        }
+
+        /// <summary>
         /// Closes the current league period and opens the next, as the schedule does when a period
         /// runs out.
         /// </summary>
@@ -70,6 +114,40 @@ namespace GameServer
             {
                 _leaguePeriod++;
                 _leaguePeriodEnd = DateTime.UtcNow + LeaguePeriodLength;
+                Save();
+            }
+        }
+
+        void Save()
+        {
+            var saved = new Saved
+            {
+                Players = _playersByLinkCode.Values.ToList(),
+                AccessTokens = _playersByAccessToken.ToDictionary(t => t.Key, t => t.Value.UserId),
+                Activity = _activity,
+                Reports = _reports,
+                LeaguePeriod = _leaguePeriod,
+                LeaguePeriodEnd = _leaguePeriodEnd
+            };
+            File.WriteAllText(_path, JsonSerializer.Serialize(saved, SaveOptions));
+        }
+
+        /// <summary>
+        /// The game's records keep their values in fields, some of them internal or readonly, and
+        /// are saved and loaded field by field.
+        /// </summary>
+        static void SaveGameFields(JsonTypeInfo type)
+        {
+            if (type.Kind != JsonTypeInfoKind.Object || type.Type.Assembly != typeof(ActivityMessage).Assembly)
+                return;
+            type.CreateObject = () => RuntimeHelpers.GetUninitializedObject(type.Type);
+            type.Properties.Clear();
+            foreach (var field in type.Type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+            {
+                var property = type.CreateJsonPropertyInfo(field.FieldType, field.Name);
+                property.Get = field.GetValue;
+                property.Set = field.SetValue;
+                type.Properties.Add(property);
             }
         }
 
@@ -158,6 +236,7 @@ namespace GameServer
                 while (DateTime.UtcNow >= _leaguePeriodEnd)
                     EndLeaguePeriod();
                 answer(player, request, response);
+                Save();
             }
 
             var output = new MemoryStream();

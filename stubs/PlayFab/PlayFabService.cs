@@ -1,7 +1,9 @@
-// Stand-in for the PlayFab service: players, names, statistics with versions, friends and user data kept in memory; leaderboards computed from them.
+// Stand-in for the PlayFab service: players, names, statistics with versions, friends and user data, saved in a folder; leaderboards computed from them.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text.Json;
 using PlayFab.ClientModels;
 
 namespace PlayFab.Service
@@ -17,7 +19,8 @@ namespace PlayFab.Service
     }
 
     /// <summary>
-    /// One title's state for this process, shared by the client SDK and the game's server.
+    /// One title's state for this process, shared by the client SDK and the game's server. Once
+    /// given a folder, it is saved there whenever it changes.
     /// </summary>
     public sealed class PlayFabService
     {
@@ -35,6 +38,7 @@ namespace PlayFab.Service
         readonly Dictionary<string, string> _playFabIdsByCustomId = new Dictionary<string, string>();
         readonly Dictionary<string, int> _statisticVersions = new Dictionary<string, int>();
         long _submissionCount;
+        string _path;
 
         sealed class Player
         {
@@ -43,6 +47,42 @@ namespace PlayFab.Service
             public readonly HashSet<string> Friends = new HashSet<string>();
             public readonly Dictionary<string, string> Data = new Dictionary<string, string>();
             public readonly Dictionary<(string Name, int Version), (int Value, long Order)> Statistics = new Dictionary<(string, int), (int, long)>();
+        }
+
+        /// <summary>
+        /// The state as it is saved; a player's statistics are listed, each with its version.
+        /// </summary>
+        sealed record Saved(List<SavedPlayer> Players, Dictionary<string, string> PlayFabIdsByCustomId, Dictionary<string, int> StatisticVersions, long SubmissionCount);
+        sealed record SavedPlayer(string PlayFabId, string DisplayName, HashSet<string> Friends, Dictionary<string, string> Data, List<SavedStatistic> Statistics);
+        sealed record SavedStatistic(string Name, int Version, int Value, long Order);
+
+        /// <summary>
+        /// Loads the state saved in the folder, if any, and saves it there from then on.
+        /// </summary>
+        public void Open(string folder)
+        {
+            lock (_sync)
+            {
+                _path = Path.Combine(folder, "PlayFab.json");
+                if (!File.Exists(_path))
+                    return;
+                var saved = JsonSerializer.Deserialize<Saved>(File.ReadAllText(_path));
+                foreach (var savedPlayer in saved.Players)
+                {
+                    var player = new Player { PlayFabId = savedPlayer.PlayFabId, DisplayName = savedPlayer.DisplayName };
+                    player.Friends.UnionWith(savedPlayer.Friends);
+                    foreach (var item in savedPlayer.Data)
+                        player.Data.Add(item.Key, item.Value);
+                    foreach (var statistic in savedPlayer.Statistics)
+                        player.Statistics.Add((statistic.Name, statistic.Version), (statistic.Value, statistic.Order));
+                    _players.Add(player.PlayFabId, player);
+                }
+                foreach (var item in saved.PlayFabIdsByCustomId)
+                    _playFabIdsByCustomId.Add(item.Key, item.Value);
+                foreach (var item in saved.StatisticVersions)
+                    _statisticVersions.Add(item.Key, item.Value);
+                _submissionCount = saved.SubmissionCount;
+            }
         }
 
         public LoginResult LoginWithCustomId(string customId, bool createAccount)
@@ -58,6 +98,7 @@ namespace PlayFab.Service
                 var player = new Player { PlayFabId = Guid.NewGuid().ToString("N").Substring(0, 16).ToUpperInvariant() };
                 _players.Add(player.PlayFabId, player);
                 _playFabIdsByCustomId.Add(customId, player.PlayFabId);
+                Save();
                 return new LoginResult { PlayFabId = player.PlayFabId };
             }
         }
@@ -84,6 +125,7 @@ namespace PlayFab.Service
                 if (_players.Values.Any(p => p != player && string.Equals(p.DisplayName, displayName, StringComparison.OrdinalIgnoreCase)))
                     throw new PlayFabServiceException("NameNotAvailable", "Name not available");
                 player.DisplayName = displayName;
+                Save();
                 return displayName;
             }
         }
@@ -118,6 +160,7 @@ namespace PlayFab.Service
                         value += old.Value;
                     player.Statistics[key] = (value, ++_submissionCount);
                 }
+                Save();
             }
         }
 
@@ -159,6 +202,7 @@ namespace PlayFab.Service
                     throw new PlayFabServiceException("InvalidParams", "A player cannot befriend themselves");
                 if (!player.Friends.Add(GetPlayer(friendPlayFabId).PlayFabId))
                     throw new PlayFabServiceException("UsersAlreadyFriends", "Users already friends");
+                Save();
             }
         }
 
@@ -168,6 +212,7 @@ namespace PlayFab.Service
             {
                 if (!GetPlayer(playFabId).Friends.Remove(friendPlayFabId ?? string.Empty))
                     throw new PlayFabServiceException("AccountNotFound", "Friend not found");
+                Save();
             }
         }
 
@@ -205,6 +250,7 @@ namespace PlayFab.Service
                     else
                         player.Data[item.Key] = item.Value;
                 }
+                Save();
             }
         }
 
@@ -217,7 +263,22 @@ namespace PlayFab.Service
             lock (_sync)
             {
                 _statisticVersions[statisticName] = version;
+                Save();
             }
+        }
+
+        /// <summary>
+        /// Until it is given a folder, the state is kept in memory only.
+        /// </summary>
+        void Save()
+        {
+            if (_path == null)
+                return;
+            var saved = new Saved(
+                _players.Values.Select(p => new SavedPlayer(p.PlayFabId, p.DisplayName, p.Friends, p.Data,
+                    p.Statistics.Select(s => new SavedStatistic(s.Key.Name, s.Key.Version, s.Value.Value, s.Value.Order)).ToList())).ToList(),
+                _playFabIdsByCustomId, _statisticVersions, _submissionCount);
+            File.WriteAllText(_path, JsonSerializer.Serialize(saved));
         }
 
         int GetVersion(string statisticName)

@@ -1,5 +1,7 @@
 // Stand-in for Android starting the game on a phone: the program that the README's start command runs.
+using System;
 using System.Diagnostics;
+using System.IO;
 using System.Reflection;
 using Android.OS;
 
@@ -7,10 +9,15 @@ namespace Start
 {
     internal static class Program
     {
-        private static void Main()
+        /// <summary>
+        /// The servers keep their state in the folder named by the first argument, by default a
+        /// folder of their own beside the game's local state.
+        /// </summary>
+        private static void Main(string[] args)
         {
             Looper.PrepareMainLooper();
-            MatchWords.Client.GameClient.ServerAddress = GameServer.GameServerHost.Start();
+            var folder = args.Length > 0 ? args[0] : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "MatchWords.Servers");
+            MatchWords.Client.GameClient.ServerAddress = GameServer.GameServerHost.Start(folder);
             System.Diagnostics.Trace.Listeners.Add(new LogToTrace());
             NorreTo.Diagnostics.Trace.MessageWritten += System.Console.WriteLine;
 

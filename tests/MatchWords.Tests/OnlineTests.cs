@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using GameServer;
@@ -19,7 +20,7 @@ namespace MatchWords.Tests
     {
         static OnlineTests()
         {
-            GameClient.ServerAddress = GameServerHost.Start();
+            GameClient.ServerAddress = GameServerHost.Start(Directory.CreateTempSubdirectory().FullName);
         }
 
         static async Task<(PlayerCredentials Credentials, string PlayFabId)> NewPlayerAsync()
