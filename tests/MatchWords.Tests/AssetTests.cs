@@ -28,7 +28,7 @@ namespace MatchWords.Tests
 				Assert.NotNull(icon.Texture2D);
 				Assert.Same(icon.Texture2D, popover.Texture2D);
 				Assert.Equal(new Rectangle(0, 0, 64, 64), icon.SourceRectangle);
-				Assert.Equal(new Rectangle(0, 0, 408, 360), popover.SourceRectangle);
+				Assert.Equal(new Rectangle(0, 0, 410, 362), popover.SourceRectangle);
 				Assert.Equal(new Thickness(82, 280, 326, 80), popover.CapInsets);
 				assets.UnloadContent();
 				Assert.Null(icon.Texture2D);

@@ -117,11 +117,11 @@ SPRITES = dict(
     store_change=(160, 80), monitor_location=(400, 200), icon_promozone=(64, 64), icon_demozone=(64, 64),
     icon_award=(64, 64), progress_screen=(480, 300), card_length=(140, 180), card_exact=(140, 180), icon_exact=(48, 48),
     card_plus=(140, 180), card_corner=(140, 180), card_pair=(140, 180), card_firstlast=(140, 180),
-    # Nine-slice regions: each holds its cap insets.
-    roundedlabel_background=(80, 80), popover_background=(408, 360), textbutton_background=(176, 96),
-    button_monitor=(489, 140), leaderboard=(424, 540), console_textbutton=(176, 110), store=(432, 453),
-    store_item=(336, 234), activity=(372, 266), dialog_screen=(370, 160), dialog_background=(364, 300),
-    menu_background=(356, 350))
+    # Nine-slice regions: each holds its cap insets and a middle of 2 pixels.
+    roundedlabel_background=(82, 82), popover_background=(410, 362), textbutton_background=(178, 98),
+    button_monitor=(491, 142), leaderboard=(426, 542), console_textbutton=(178, 112), store=(434, 455),
+    store_item=(338, 236), activity=(374, 268), dialog_screen=(372, 162), dialog_background=(366, 302),
+    menu_background=(358, 352))
 png('Textures/spritesheet.png', max(w for w, h in SPRITES.values()), max(h for w, h in SPRITES.values()), (255, 255, 255, 85))
 text('Textures/spritesheet.txt', ['$ name,x,y,w,h,offsetX,offsetY,fullWidth,fullHeight']
      + ['%s,0,0,%d,%d,0,0,%d,%d' % (n, w, h, w, h) for n, (w, h) in SPRITES.items()])
