@@ -67,6 +67,8 @@ namespace MatchWords.View
             // Written after the checks so the next launch compares against this build; moving it
             // earlier would hide every install and upgrade.
             Settings.Instance.UpgradeVersion = buildVersion;
+            // The device keeps the identifier it was first given, also across account links.
+            Settings.Instance.DeviceId ??= DeviceIdentification.GetDeviceIdentifierForApplication("MatchWords")?.ToByteArray();
 
             // Scenes are laid out on a 720x1280 virtual canvas and stretched vertically to the
             // real screen.
