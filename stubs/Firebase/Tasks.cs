@@ -24,6 +24,8 @@ namespace Android.Gms.Tasks
 
         public bool IsSuccessful { get; private set; }
 
+        public Java.Lang.Object Result { get; private set; }
+
         /// <summary>
         /// The listener hears of the completion on the main thread, at once if the task is complete.
         /// </summary>
@@ -42,13 +44,14 @@ namespace Android.Gms.Tasks
             return this;
         }
 
-        internal void Complete(bool successful)
+        internal void Complete(bool successful, Java.Lang.Object result = null)
         {
             IOnCompleteListener[] listeners;
             lock (_listeners)
             {
                 IsComplete = true;
                 IsSuccessful = successful;
+                Result = result;
                 listeners = _listeners.ToArray();
                 _listeners.Clear();
             }

@@ -102,6 +102,23 @@ namespace MatchWords.Tests
 		}
 
 		[Fact]
+		public async Task ReviewRequestLaunchesGooglePlaysReviewFlow()
+		{
+			var trace = new System.IO.StringWriter();
+			var listener = new System.Diagnostics.TextWriterTraceListener(trace);
+			System.Diagnostics.Trace.Listeners.Add(listener);
+			try
+			{
+				FeedbackManager.Instance.RequestReview();
+				await Until(() => trace.ToString().Contains("REVIEW SHEET"));
+			}
+			finally
+			{
+				System.Diagnostics.Trace.Listeners.Remove(listener);
+			}
+		}
+
+		[Fact]
 		public void AnalyticsEventsReachTheProviderWithTheirParameters()
 		{
 			var messages = new List<string>();

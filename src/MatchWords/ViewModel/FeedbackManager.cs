@@ -2,8 +2,10 @@ using System;
 using System.Globalization;
 using Android.App;
 using Android.Content;
+using Android.Gms.Tasks;
 using Android.OS;
 using NorreTo.PlatformServices;
+using Xamarin.Google.Android.Play.Core.Review;
 
 namespace MatchWords.ViewModel
 {
@@ -88,6 +90,27 @@ namespace MatchWords.ViewModel
 
         public void RequestReview()
         {
+            // Google Play shows its review sheet when the request succeeds; a failed request asks nothing.
+            var reviewManager = ReviewManagerFactory.Create(Application.Context);
+            reviewManager.RequestReviewFlow().AddOnCompleteListener(new ReviewRequestListener(reviewManager));
+        }
+
+        private sealed class ReviewRequestListener : Java.Lang.Object, IOnCompleteListener
+        {
+            private readonly IReviewManager _reviewManager;
+
+            internal ReviewRequestListener(IReviewManager reviewManager)
+            {
+                _reviewManager = reviewManager;
+            }
+
+            public void OnComplete(Task task)
+            {
+                if (task.IsSuccessful)
+                {
+                    _reviewManager.LaunchReviewFlow(Microsoft.Xna.Framework.Game.Activity, (ReviewInfo)task.Result);
+                }
+            }
         }
     }
 }
