@@ -80,5 +80,13 @@ namespace MatchWords.Tests
 
             Assert.Throws<ArgumentOutOfRangeException>(() => set.GetWordAt(Words.Length));
         }
+
+        [Fact]
+        public void BitStringAppendedBitByBitStopsAtItsStorage()
+        {
+            var bits = Bits(0, 8);
+            Assert.Throws<OverflowException>(() => bits.Append(0));
+            Assert.Equal("00000000", bits.ToString());
+        }
     }
 }

@@ -76,7 +76,7 @@ namespace NorreTo.Dictionary
     {
       if (this.IsReadOnly) { throw new InvalidOperationException(); }
       if (bit != 0 && bit != 1) { throw new ArgumentOutOfRangeException("bit"); }
-      // LeftShift throws OverflowException when bit 7 of the first byte is already set, before
+      // LeftShift throws OverflowException when the bits already fill the storage, before
       // anything moves.
       LeftShift();
       _values[_values.Length - 1] |= bit;
@@ -102,7 +102,7 @@ namespace NorreTo.Dictionary
     private void LeftShift()
     {
       if (this.IsReadOnly) { throw new InvalidOperationException(); }
-      if ((_values[0] & 128) != 0) { throw new OverflowException(); }
+      if (_bitLength >= (_values.Length << 3)) { throw new OverflowException(); }
       var index = GetFirstSignificantByteIndex() - 1;
       if (index < 0)
       {
