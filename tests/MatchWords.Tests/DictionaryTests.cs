@@ -70,9 +70,11 @@ namespace MatchWords.Tests
             Assert.True(set.Contains(Symbols("BINGO")));
             Assert.False(set.Contains(Symbols("TAC")));
             Assert.False(set.Contains(Symbols("BINGOS")));
+            Assert.False(set.Contains(Symbols("Cat")));
             Assert.Equal(5, set.IndexOf(Symbols("CAT")));
             Assert.Equal(12, set.IndexOf(Symbols("BINGO")));
             Assert.Equal(-1, set.IndexOf(Symbols("BEG")));
+            Assert.Equal(-1, set.IndexOf(Symbols("Cat")));
             for (var index = 0; index < Words.Length; index++)
             {
                 Assert.Equal(Words[index], new string(set.GetWordAt(index).Select(symbol => (char)symbol).ToArray()));

@@ -127,7 +127,16 @@ namespace NorreTo.Dictionary
         {
             // The buffer is created at 127 bits, roughly matching the maximum word length.
             var encodedWord = new BitString(EncodedWordCapacity);
-            _encoding.EncodeTo(word, ref encodedWord);
+            try
+            {
+                _encoding.EncodeTo(word, ref encodedWord);
+            }
+            catch (ArgumentException)
+            {
+                // A value with no code in the symbol table is in no word of this collection.
+                return false;
+            }
+
             var byteWord = encodedWord.ToByteArray();
 
             // Lists are selected by encoded byte length, so list i holds words whose encoding
@@ -151,7 +160,16 @@ namespace NorreTo.Dictionary
             var result = -1;
 
             var encodedWord = new BitString(EncodedWordCapacity);
-            _encoding.EncodeTo(word, ref encodedWord);
+            try
+            {
+                _encoding.EncodeTo(word, ref encodedWord);
+            }
+            catch (ArgumentException)
+            {
+                // A value with no code in the symbol table is in no word of this collection.
+                return result;
+            }
+
             var byteWord = encodedWord.ToByteArray();
 
             var wordIndex = byteWord.Length - 1;
