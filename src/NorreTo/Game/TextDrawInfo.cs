@@ -138,7 +138,7 @@ namespace NorreTo.Game
 			// This doesn't handle multi-line text yet.
 			if (r.Measure.X * scale.X > bounds.Width)
 			{
-				scale = new Vector2(bounds.Width / (r.Measure.X * scale.X));
+				scale *= bounds.Width / (r.Measure.X * scale.X);
 			}
 
 			// The origin spreads the space left over in the bounds: 0 aligns left or top, 1 aligns
@@ -178,7 +178,7 @@ namespace NorreTo.Game
 			// This doesn't handle multi-line text yet.
 			if (r.Measure.X * scale.X > bounds.Width)
 			{
-				scale = new Vector2(bounds.Width / (r.Measure.X * scale.X));
+				scale *= bounds.Width / (r.Measure.X * scale.X);
 			}
 
 			var offset = new Vector2(bounds.X + textOrigin.X * (bounds.Width - scale.X * r.Measure.X),
@@ -208,7 +208,7 @@ namespace NorreTo.Game
 			// This doesn't handle multi-line text yet.
 			if (r.Measure.X * scale.X > bounds.Width)
 			{
-				scale = new Vector2(bounds.Width / (r.Measure.X * scale.X));
+				scale *= bounds.Width / (r.Measure.X * scale.X);
 			}
 
 			var s = new Vector2(scale.X * r.Measure.X, scale.Y * r.Measure.Y);

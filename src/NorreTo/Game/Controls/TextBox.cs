@@ -331,9 +331,9 @@ namespace NorreTo.Game.Controls
             var scaledWidth = size.X * scale.X;
             if (scaledWidth > baseRenderBounds.Width)
             {
-                // Text too wide for the padded bounds gets a single value for both axes, so it
+                // Text too wide for the padded bounds shrinks by one factor on both axes, so it
                 // keeps its proportions.
-                scale = new Vector2(baseRenderBounds.Width / (size.X * scale.X));
+                scale *= baseRenderBounds.Width / (size.X * scale.X);
                 scaledWidth = size.X * scale.X;
             }
             var scaledHeight = size.Y * scale.Y;
