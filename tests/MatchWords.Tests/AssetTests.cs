@@ -117,6 +117,33 @@ namespace MatchWords.Tests
 		}
 
 		[Fact]
+		public void TextureSpriteFillsItsSize()
+		{
+			OnGameThread(assets =>
+			{
+				var texture = assets.LoadTexture("Backgrounds/background_041.jpg");
+				var sprite = new TextureSprite(texture) { Size = new Size(64, 64) };
+				var device = assets.GraphicsDevice;
+				using (var target = new RenderTarget2D(device, 64, 64))
+				{
+					var context = new DrawContext(device);
+					device.SetRenderTarget(target);
+					device.Clear(Color.Transparent);
+					context.BeginDraw(Matrix.Identity, 1f);
+					sprite.InternalDraw(context, new GameTime());
+					context.EndDraw();
+					device.SetRenderTarget(null);
+					var pixels = new Color[64 * 64];
+					target.GetData(pixels);
+					// The 36x64 background is stretched across the whole 64x64 size.
+					Assert.Equal(255, pixels[63 * 64 + 63].A);
+				}
+
+				texture.Unload();
+			});
+		}
+
+		[Fact]
 		public void SoundsLoadOnDemandPlayFromAnOffsetAndFadeOut()
 		{
 			OnGameThread(assets =>

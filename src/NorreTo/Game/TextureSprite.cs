@@ -108,11 +108,10 @@ namespace NorreTo.Game
 			// previous values are left unchanged.
 			var texture = this.Texture;
 			if (texture != null) {
-				// One uniform scale, the smaller of the two ratios, keeps the aspect ratio and
-				// fits the whole texture inside Size. Example: a 100x50 texture in Size 200x200
-				// gives min(2, 4) = 2 and is drawn 200x100.
+				// Each axis takes its own ratio, so the texture fills Size. Example: a 100x50
+				// texture in Size 200x200 gives (2, 4) and is drawn 200x200.
 				TextureDrawScale = new Vector2(
-					Math.Min((float)this.Size.Width / (float)texture.Width, (float)this.Size.Height / (float)texture.Height)
+					(float)this.Size.Width / (float)texture.Width, (float)this.Size.Height / (float)texture.Height
 				);
 				// The origin is in unscaled texture pixels because SpriteBatch applies the origin
 				// before scaling.
