@@ -1,7 +1,12 @@
 using System;
+using System.Linq;
+using System.Reflection;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using MatchWords.Controls;
+using MatchWords.View;
 using NorreTo.Game;
+using NorreTo.Game.Controls;
 using Xunit;
 
 namespace MatchWords.Tests
@@ -24,6 +29,21 @@ namespace MatchWords.Tests
 			Tick(banner, 1400, 1500, 1800);
 			Assert.True(shown.IsCompleted);
 			Assert.False(banner.Visible);
+		}
+
+		[Fact]
+		public void ScorePanelTakesTheNextMessageAfterItsAnimationIsStopped()
+		{
+			var screen = new ScreenView { Size = new Size(288, 105) };
+			screen.Load();
+			screen.QueueAnimation("LEVEL", "12", false);
+			Tick(screen, 0, 100);
+			screen.StopAnimation();
+
+			// Nothing holds the panel any more, so the next message slides in at once.
+			screen.QueueAnimation("BONUS", "50", false);
+			var text = (Label)typeof(ScreenView).GetField("_animatedTextView", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(screen);
+			Assert.Equal("50", text.Text);
 		}
 
 		private static void Tick(Control control, params int[] milliseconds)

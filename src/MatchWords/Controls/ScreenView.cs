@@ -359,6 +359,10 @@ namespace MatchWords.Controls
             _panel.Visible = true;
             _panel.Translation = Vector2.Zero;
             _scoreAnimation.Stop();
+            // The cleared timers never end the panel animation, so it is ended here and the
+            // resting labels show the caption and score again.
+            _isAnimating = false;
+            _currentStatistic = ScreenStatistic.Default;
             UpdateView();
         }
 
