@@ -46,6 +46,33 @@ namespace MatchWords.Tests
 			Assert.Equal("50", text.Text);
 		}
 
+		[Fact]
+		public void TextBlockDrawsRightAlignedLinesInsideItsBounds()
+		{
+			RunningGame.OnGameThread(() =>
+			{
+				var device = RunningGame.Game.GraphicsDevice;
+				var block = new TextBlockDrawInfo(ThemeManager.Instance.SmallFont, "OK");
+				block.Measure(200, 1f);
+				var pixels = new Color[200 * 60];
+				using (var target = new RenderTarget2D(device, 200, 60))
+				{
+					device.SetRenderTarget(target);
+					device.Clear(Color.Transparent);
+					var context = new DrawContext(device);
+					block.Draw(context, new Rectangle(0, 0, 200, 60), Color.White, Origin.TopRight);
+					context.EndDraw();
+					device.SetRenderTarget(null);
+					target.GetData(pixels);
+				}
+
+				// The line ends at the right edge of the bounds, so its ink lies in their right half.
+				var columns = Enumerable.Range(0, pixels.Length).Where(i => pixels[i].A != 0).Select(i => i % 200).ToList();
+				Assert.NotEmpty(columns);
+				Assert.True(columns.Min() >= 100);
+			});
+		}
+
 		private static void Tick(Control control, params int[] milliseconds)
 		{
 			foreach (var ms in milliseconds)

@@ -151,9 +151,9 @@ namespace MatchWords.Controls
         public void Draw(DrawContext context, Rectangle bounds, Color color, Origin textOrigin)
         {
             var lineOrigin = new Origin(textOrigin.X, 0);
-            // textOrigin.Y places the block vertically in spare space: 0 top, 0.5 middle, 1
-            // bottom.
-            var position = new Vector2(bounds.Left, bounds.Top + (int) (textOrigin.Y * (bounds.Height - _size.Height)));
+            // textOrigin.X places each line across the bounds, and textOrigin.Y places the block
+            // vertically in spare space: 0 top, 0.5 middle, 1 bottom.
+            var position = new Vector2(bounds.Left + (int) (textOrigin.X * bounds.Width), bounds.Top + (int) (textOrigin.Y * (bounds.Height - _size.Height)));
 
             foreach (var drawInfo in _lineDrawInfos)
             {
