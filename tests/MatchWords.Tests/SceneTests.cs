@@ -47,6 +47,16 @@ namespace MatchWords.Tests
 		}
 
 		[Fact]
+		public void TextButtonCreatedTransparentFadesInOnceLoaded()
+		{
+			var button = new TextButton { Font = ThemeManager.Instance.SmallFont, Text = "OK", Opacity = 0 };
+			button.Load();
+			button.FadeTo(1, TimeSpan.Zero, TimeSpan.FromMilliseconds(200));
+			Tick(button, 0, 100, 300);
+			Assert.Equal(1f, button.Opacity);
+		}
+
+		[Fact]
 		public void TextBlockDrawsRightAlignedLinesInsideItsBounds()
 		{
 			RunningGame.OnGameThread(() =>

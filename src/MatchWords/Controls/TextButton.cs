@@ -126,8 +126,11 @@ public sealed class TextButton : Control
         {
             base.Opacity = value;
             // Opacity is passed on to the inner button because that child draws the visible
-            // content. It must not be set before Load creates the child.
-            _innerButton.Opacity = value;
+            // content. Before Load creates the child, Load passes it on.
+            if (_innerButton != null)
+            {
+                _innerButton.Opacity = value;
+            }
         }
     }
 
@@ -136,7 +139,8 @@ public sealed class TextButton : Control
         base.Load();
         _innerButton = new InnerButton(this)
         {
-            Origin = Origin.Center
+            Origin = Origin.Center,
+            Opacity = this.Opacity
         };
         AddChild(_innerButton);
     }
