@@ -19,6 +19,7 @@ public sealed class NotificationBannerView : Control
     private Label _messageLabel;
     private string _messageId;
     private TaskCompletionSource<bool> _tcs;
+    private TimeSpan _visibleDuration;
 
     public NotificationBannerView()
     {
@@ -71,11 +72,12 @@ public sealed class NotificationBannerView : Control
         _messageLabel.Position = new Vector2(RenderBounds.Center.X, RenderBounds.Bottom - 15);
 
         // When a relayout happens while the banner is shown, it is snapped to its fully shown
-        // offset, which cancels any pending hide timer.
+        // offset, and its hide timer starts again.
         if (Visible)
         {
             StopAnimation();
             Translation = new Vector2(0, Size.Height);
+            Hide(_visibleDuration);
         }
     }
 
@@ -137,6 +139,7 @@ public sealed class NotificationBannerView : Control
         _messageLabel.Text = message;
         _messageId = messageId;
         _messageLabel.ForegroundColor = ForegroundColor;
+        _visibleDuration = visibleDuration;
 
         StopAnimation();
         // Slides down by the banner height in 250 ms. Visible is set when the slide starts, and
