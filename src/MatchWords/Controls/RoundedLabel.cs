@@ -24,8 +24,7 @@ public sealed class RoundedLabel : Control
     private ThemeManager Theme => ThemeManager.Instance;
 
     /// <summary>
-    /// The draw info is built only on the first font set. Later font changes update _font but not
-    /// _textInfo.
+    /// The draw info keeps the font it was built with, so it is built again on each font change.
     /// </summary>
     public FontAsset Font
     {
@@ -38,7 +37,7 @@ public sealed class RoundedLabel : Control
             }
             // The text is copied over here because Text set before any font did not create a draw
             // info.
-            if (_textInfo == null)
+            if (_textInfo?.Font != value)
             {
                 _textInfo = new(value)
                 {

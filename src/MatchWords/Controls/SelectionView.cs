@@ -46,9 +46,9 @@ namespace MatchWords.Controls
                     return;
                 }
 
-                // A TextDrawInfo that already exists keeps its original font; a font change is not
-                // applied to it here.
-                if (_textInfo == null)
+                // A TextDrawInfo keeps the font it was made with, so one is made for each new font,
+                // with the text set so far.
+                if (_textInfo?.Font != value)
                 {
                     _textInfo = new TextDrawInfo(value)
                     {
