@@ -119,7 +119,7 @@ namespace MatchWords.Controls
             // down until that extra area sits at least 10 px inside the screen.
             if (this.Bounds.Top + Translation.Y - 200 < 0)
             {
-                Translation = new Vector2(0, -this.Bounds.Top + 200 + 10);
+                Translation = new Vector2(Translation.X, -this.Bounds.Top + 200 + 10);
             }
 
             // The background starts 200 px above the control and covers that extra height as well
