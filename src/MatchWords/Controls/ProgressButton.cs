@@ -199,9 +199,9 @@ namespace MatchWords.Controls
 				{
 					var arcScale = new Vector2(Size.Width / (float)Theme.ProgressArcTexture.Width, Size.Height / (float)Theme.ProgressArcTexture.Height);
 					arcScale *= _animationScale;
-					// 36 segments of 10 degrees make a full circle; 0.5 gives 17 arcs in the loop.
+					// 36 segments of 10 degrees make a full circle; 0.5 gives 18 arcs in the loop.
 					// Values below 1/36 give a non-positive count and draw nothing.
-					var arcCount = (int)(36 * PercentComplete) - 1;
+					var arcCount = (int)(36 * PercentComplete);
 					var rotation = Angle.Zero;
 					var segment = Angle.FromDegrees(10);
 					for (var i = 0; i < arcCount; i++)
