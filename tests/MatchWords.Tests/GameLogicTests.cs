@@ -186,6 +186,19 @@ namespace MatchWords.Tests
             Assert.Equal(Describe(game), Describe(restored));
         }
 
+        [Fact]
+        public void NewGameShowsNoQuoteCardOnTop()
+        {
+            // The last cards dealt are the visible ones; levels from deck type 3 deal quote cards.
+            foreach (var level in Enumerable.Range(1000, 40).Select(LevelSelector.Instance.GetLevel).Where(level => level.DeckType >= 3))
+            {
+                var game = new CardGame(level.GetBingoWords(), level.GetGameWords(), level.Seed, level.StackCount);
+                game.GenerateDeck(level.DeckType);
+                game.Deal();
+                Assert.DoesNotContain(game.TopCards, card => card.CardType == CardType.MatchExact);
+            }
+        }
+
         static string Describe(CardGame game)
             => string.Join(" | ", game.Stacks.Select(stack => string.Join(",", Enumerable.Range(0, stack.Count).Select(i => stack.GetAt(i)).Select(card =>
                 $"{card.CardType}:{card.Id}:{card.Word}:{card.Title}:{card.Hint}:{string.Concat(card.Corners)}"))));

@@ -248,13 +248,13 @@ namespace MatchWords.ViewModel
                 }
             }
 
-            // Cards in the first _stackCount slots start on top of each stack, so a MatchExact
-            // card there is swapped with the next card of another type.
-            for (int i = 0; i < _stackCount; i++)
+            // Cards in the last _stackCount slots start on top of each stack, so a MatchExact
+            // card there is swapped with the nearest earlier card of another type.
+            for (int i = cards.Count - 1; i >= cards.Count - _stackCount; i--)
             {
                 if (cards[i].CardType == CardType.MatchExact)
                 {
-                    for (int j = i + 1; j < cards.Count; j++)
+                    for (int j = i - 1; j >= 0; j--)
                     {
                         if (cards[j].CardType != CardType.MatchExact)
                         {
