@@ -253,6 +253,19 @@ namespace MatchWords.Tests
         }
 
         [Fact]
+        public void ShuffledSequenceOfAnOddLengthHoldsEveryIndexOnce()
+        {
+            foreach (var length in new[] { 9, 15, 21 })
+            {
+                for (int seed = 0; seed < 20; seed++)
+                {
+                    var permutation = RandomSequencePermutation.Create(length, seed);
+                    Assert.Equal(Enumerable.Range(0, length), Enumerable.Range(0, length).Select(permutation.GetValueAt).OrderBy(i => i));
+                }
+            }
+        }
+
+        [Fact]
         public void DailyChallengeIsTheDaysLevelOncePerDay()
         {
             var challenge = DailyChallengeSelector.GetChallengeNumberToday();

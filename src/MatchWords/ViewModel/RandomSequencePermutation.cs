@@ -1,4 +1,5 @@
 using System;
+using System.Numerics;
 using NorreTo.PlatformServices;
 
 namespace MatchWords.ViewModel
@@ -22,8 +23,8 @@ namespace MatchWords.ViewModel
 
         public static RandomSequencePermutation Create(int sequenceLength, int seed)
         {
-            // To ensure that using a random seed yields a permutation that covers all
-            // elements of the sequence, the sequenceLength must be odd.
+            // The step b is drawn again until it shares no factor with sequenceLength, so the
+            // mapping covers all elements of the sequence; the sequenceLength must be odd.
             if ((sequenceLength & 1) == 0)
             {
                 throw new ArgumentOutOfRangeException("sequenceLength");
@@ -33,7 +34,12 @@ namespace MatchWords.ViewModel
 
             int a = rsg.Next(0, sequenceLength);
             // b starts at 1 so the step is never 0, which would map every index to a.
-            int b = rsg.Next(1, sequenceLength);
+            int b;
+            do
+            {
+                b = rsg.Next(1, sequenceLength);
+            }
+            while (!BigInteger.GreatestCommonDivisor(b, sequenceLength).IsOne);
             return new RandomSequencePermutation(sequenceLength, a, b);
         }
 
