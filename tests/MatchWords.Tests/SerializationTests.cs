@@ -178,6 +178,14 @@ namespace MatchWords.Tests
             Assert.Equal(PlayerMessageId.HighFiveBack, messages[1].MessageId);
             Assert.Equal(5, messages[1].Timestamp);
             Assert.Equal(new[] { saved.Key, "@2" }, loaded.KeysToRemove);
+
+            // Removing a message older than a minute saves a marker that still wins over a copy
+            // of it in a record written meanwhile.
+            var copy = "{\"feed\":[{\"fr\":\"p3\",\"nm\":\"Bo\",\"tx\":1,\"ts\":" + DateTime.UtcNow.AddMinutes(-5).Ticks + "}]}";
+            var read = PlayerFeed.GetFeed(new Dictionary<string, string> { { "@3", copy } });
+            read.RemoveAll();
+            var removed = read.GetUpdateData().Single();
+            Assert.Empty(PlayerFeed.GetFeed(new Dictionary<string, string> { { "@4", copy }, { removed.Key, removed.Value } }).GetMessages());
         }
 
         [Fact]

@@ -195,13 +195,15 @@ namespace MatchWords.Model.PlayFab
 
 		/// <summary>
 		/// Marks instead of removing, so the saved feed carries Delete markers that override older
-		/// copies in other records.
+		/// copies in other records. Each marker takes the current time, so it is newer than those
+		/// copies and lives its 60 seconds from now.
 		/// </summary>
 		internal void RemoveAll()
 		{
 			foreach (var item in _messages)
 			{
 				item.Value.MessageId = PlayerMessageId.Delete;
+				item.Value.Timestamp = DateTime.UtcNow.Ticks;
 			}
 		}
 
