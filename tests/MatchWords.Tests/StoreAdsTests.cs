@@ -55,6 +55,12 @@ namespace MatchWords.Tests
 			var ads = AdManager.Instance;
 			var shared = PlayerStatistics.Shared;
 			PlayerStatistics.SetValue(shared, levelNumber: Settings.Instance.FirstAdLevel, starQuotaDays: 3);
+			// Status listeners are told on the game thread.
+			var gameThread = 0;
+			RunningGame.OnGameThread(() => gameThread = Environment.CurrentManagedThreadId);
+			var listenerThreads = new List<int>();
+			EventHandler changed = (sender, e) => { lock (listenerThreads) listenerThreads.Add(Environment.CurrentManagedThreadId); };
+			ads.StatusChanged += changed;
 			try
 			{
 				ads.ClearInterstitialAdSuppression();
@@ -70,9 +76,13 @@ namespace MatchWords.Tests
 
 				Settings.Instance.IsRemoveAdsPurchased = true;
 				Assert.False(await ads.ShowInterstitialAdAsync());
+				await Until(() => listenerThreads.Count > 0);
+				lock (listenerThreads)
+					Assert.All(listenerThreads, thread => Assert.Equal(gameThread, thread));
 			}
 			finally
 			{
+				ads.StatusChanged -= changed;
 				Settings.Instance.IsRemoveAdsPurchased = false;
 				PlayerStatistics.SetValue(PlayerStatistics.Shared, levelNumber: shared.LevelNumber, starQuotaDays: shared.StarQuotaDays);
 			}

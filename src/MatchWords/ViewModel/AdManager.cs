@@ -89,7 +89,7 @@ namespace MatchWords.ViewModel
             // Listeners are always invoked on the game thread, whichever thread the provider
             // raised from.
             _ = GameMain.Instance.ContinueOnGameThreadAsync()
-                .ContinueWith(result => StatusChanged?.Invoke(this, EventArgs.Empty));
+                .ContinueWith(result => StatusChanged?.Invoke(this, EventArgs.Empty), TaskContinuationOptions.ExecuteSynchronously);
         }
 
         public void LoadInterstitialAd()
