@@ -120,6 +120,20 @@ namespace MatchWords.Tests
         }
 
         [Fact]
+        public async Task FeedReadAtStartCountsItsUnreadMessages()
+        {
+            await NewPlayerAsync();
+            await MasterFeed.Instance.UpdateAsync();
+            MasterFeed.Instance.PostMessage(new ActivityMessage { SenderId = "p1", SenderName = "Ann", MessageId = ActivityMessageId.HighFive });
+
+            // A fresh start reads the file; its first update fetches nothing new.
+            var started = (MasterFeed)Activator.CreateInstance(typeof(MasterFeed), nonPublic: true);
+            await started.UpdateAsync();
+            Assert.Equal(MasterFeed.Instance.GetMessages().Count(m => !m.IsRead), started.UnreadCount);
+            Assert.NotEqual(0, started.UnreadCount);
+        }
+
+        [Fact]
         public async Task LeaguePeriodEndPromotesAndDemotesByRank()
         {
             GameServerHost.State.PromotionRank = 1;

@@ -180,6 +180,7 @@ namespace MatchWords.ViewModel
                 // Only the local and server sources are reset here; RemotePlayerFeed has no Reset
                 // call.
                 this._messages.Clear();
+                this.UnreadCount = 0;
                 this.DeleteFile();
                 LocalPlayerFeed.Instance.Reset();
                 ServerFeed.Instance.Reset();
@@ -197,6 +198,7 @@ namespace MatchWords.ViewModel
             {
                 if (this._messages.RemoveAll((Predicate<ActivityMessage>) (message => message.SenderId == playFabId)) > 0)
                     this._isDirty = true;
+                this.UnreadCount = this._messages.FindAll((Predicate<ActivityMessage>) (message => !message.IsRead)).Count;
                 this.WriteFileIfDirty();
             }
         }
@@ -215,6 +217,7 @@ namespace MatchWords.ViewModel
                 try
                 {
                     this.ReadFile();
+                    this.UnreadCount = this._messages.FindAll((Predicate<ActivityMessage>) (message => !message.IsRead)).Count;
                 }
                 catch (Exception ex)
                 {
@@ -254,12 +257,13 @@ namespace MatchWords.ViewModel
             Trace.Write(3636062973U);
             // Read messages sort before unread ones, and each group runs oldest first.
             this._messages.Sort((Comparison<ActivityMessage>) ((a, b) => a.IsRead != b.IsRead ? (a.IsRead ? -1 : 1) : (a.Timestamp != b.Timestamp ? (a.Timestamp < b.Timestamp ? -1 : 1) : 0)));
+            // Always writes, even when nothing changed, which also drops expired messages before
+            // they are counted.
+            this.WriteFile();
             int num = 0;
             foreach (ActivityMessage message in this._messages)
                 num += message.IsRead ? 0 : 1;
             this.UnreadCount = num;
-            // Always writes, even when nothing changed, which also drops expired messages.
-            this.WriteFile();
         }
         
         private void ReadFile()
