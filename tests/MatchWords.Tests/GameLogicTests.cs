@@ -186,6 +186,19 @@ namespace MatchWords.Tests
             Assert.Equal(Describe(game), Describe(restored));
         }
 
+        [Fact]
+        public void NewGameShowsNoQuoteCardOnTop()
+        {
+            // The last cards dealt are the visible ones; levels from deck type 3 deal quote cards.
+            foreach (var level in Enumerable.Range(1000, 40).Select(LevelSelector.Instance.GetLevel).Where(level => level.DeckType >= 3))
+            {
+                var game = new CardGame(level.GetBingoWords(), level.GetGameWords(), level.Seed, level.StackCount);
+                game.GenerateDeck(level.DeckType);
+                game.Deal();
+                Assert.DoesNotContain(game.TopCards, card => card.CardType == CardType.MatchExact);
+            }
+        }
+
         static string Describe(CardGame game)
             => string.Join(" | ", game.Stacks.Select(stack => string.Join(",", Enumerable.Range(0, stack.Count).Select(i => stack.GetAt(i)).Select(card =>
                 $"{card.CardType}:{card.Id}:{card.Word}:{card.Title}:{card.Hint}:{string.Concat(card.Corners)}"))));
@@ -237,6 +250,19 @@ namespace MatchWords.Tests
             var level = LevelSelector.Instance.GetLevel(levelNumber);
             AssertSameLevel(LevelSelector.Instance.ReadLevel(stored), level);
             Assert.Equal(levelNumber, level.Seed);
+        }
+
+        [Fact]
+        public void ShuffledSequenceOfAnOddLengthHoldsEveryIndexOnce()
+        {
+            foreach (var length in new[] { 9, 15, 21 })
+            {
+                for (int seed = 0; seed < 20; seed++)
+                {
+                    var permutation = RandomSequencePermutation.Create(length, seed);
+                    Assert.Equal(Enumerable.Range(0, length), Enumerable.Range(0, length).Select(permutation.GetValueAt).OrderBy(i => i));
+                }
+            }
         }
 
         [Fact]
