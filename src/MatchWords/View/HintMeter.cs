@@ -59,9 +59,9 @@ namespace MatchWords.View
             }
             else if (HintCount >= 1)
             {
-                // Only the bottom _fillLine rows of the bar texture are drawn, yet at the same top
-                // offset as a full bar.
-                context.DrawTexture(Theme.HintMeterBarTexture, new Vector2(13f, 14f), new Rectangle(0, FullLine - _fillLine, 26, _fillLine));
+                // Only the bottom _fillLine rows of the bar texture are drawn, moved down by the
+                // empty rows, so the bar fills from the bottom.
+                context.DrawTexture(Theme.HintMeterBarTexture, new Vector2(13f, 14f + FullLine - _fillLine), new Rectangle(0, FullLine - _fillLine, 26, _fillLine));
             }
         }
     }
