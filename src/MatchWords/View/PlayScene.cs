@@ -114,8 +114,8 @@ namespace MatchWords.View
         {
             if (IsSelected)
             {
-                // A selected letter draws its background at the translated position but its text
-                // at the untranslated one, so an animated offset moves only the bubble.
+                // A selected letter draws its background and its text at the translated position,
+                // so an animated offset moves both together.
                 context.DrawTexture(
                     Theme.SelectedLetterBackgroundTexture,
                     destination: Position + Translation,
@@ -128,7 +128,7 @@ namespace MatchWords.View
                 // set would dereference null.
                 context.DrawText(
                     _drawInfo!,
-                    position: Position,
+                    position: Position + Translation,
                     color: Theme.ScreenColor * Opacity,
                     origin: Origin,
                     scale: Scale);
