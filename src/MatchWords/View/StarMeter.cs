@@ -159,9 +159,9 @@ public sealed class StarMeter : Control
 
         // Only the three-star score sets the scale, so it should be the highest threshold for the
         // star positions to stay on the bar.
-        _oneStarPosition = new Vector2((float)_oneStarScore / _maxScore * _meterWidth, _meterPosition.Y);
-        _twoStarPosition = new Vector2((float)_twoStarScore / _maxScore * _meterWidth, _meterPosition.Y);
-        _threeStarPosition = new Vector2((float)_threeStarScore / _maxScore * _meterWidth, _meterPosition.Y);
+        _oneStarPosition = new Vector2(_meterPosition.X + (float)_oneStarScore / _maxScore * _meterWidth, _meterPosition.Y);
+        _twoStarPosition = new Vector2(_meterPosition.X + (float)_twoStarScore / _maxScore * _meterWidth, _meterPosition.Y);
+        _threeStarPosition = new Vector2(_meterPosition.X + (float)_threeStarScore / _maxScore * _meterWidth, _meterPosition.Y);
     }
 
     public override void Update(GameTime gameTime)
