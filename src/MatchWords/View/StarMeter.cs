@@ -89,8 +89,8 @@ public sealed class StarMeter : Control
                 _previousScore = _currentScore;
                 _currentScore = value;
 
-                // The animation value runs 0 to 1 and scales the new score when drawn, so the bar
-                // grows over half a second.
+                // The animation value runs 0 to 1 across the gain from the previous score to the
+                // new one when drawn, so the bar grows over half a second.
                 _scoreAnimation.Start(0, 1, TimeSpan.Zero, TimeSpan.FromMilliseconds(500));
 
                 var animationDelay = TimeSpan.Zero;
@@ -207,7 +207,7 @@ public sealed class StarMeter : Control
             // Both widths are clamped to the bar so a score past the maximum does not draw beyond
             // it.
             var previousScorePixelWidth = Math.Min(_meterWidth, (int)((long)(_previousScore * _meterWidth) / _maxScore));
-            var scorePixelWidth = Math.Min(_meterWidth, (int)((long)(CurrentScore * _meterWidth * _scoreAnimation.Value) / _maxScore));
+            var scorePixelWidth = Math.Min(_meterWidth, (int)((long)((_previousScore + (CurrentScore - _previousScore) * _scoreAnimation.Value) * _meterWidth) / _maxScore));
 
             // This part covers the new gain, from the old score's width to the animated width, and
             // is drawn before the part the player already had.
@@ -215,7 +215,7 @@ public sealed class StarMeter : Control
             {
 	            context.DrawTexture(
 		            Theme.RatingBarTexture, 
-		            _meterPosition, 
+		            _meterPosition + new Vector2(previousScorePixelWidth, 0), 
 		            color: Color.White, 
 		            Angle.Zero, 
 		            Origin.MiddleLeft, 
