@@ -104,18 +104,18 @@ namespace MatchWords.View
             set
             {
                 _selectionColor = value;
-                if(_selectionLines != null)
+                if(_selectionLines[0] != null)
                 {
                     foreach (var selectionLine in _selectionLines)
                     {
                         selectionLine.Color = value;
                     }
                 }
-                if (_demoLines != null)
+                if (_demoLines[0] != null)
                 {
                     foreach (var demoLine in _demoLines)
                     {
-                        demoLine.Color = value;
+                        demoLine.Color = value*0.5f;
                     }
                 }
                 if (_letterSprites != null)
