@@ -433,6 +433,22 @@ namespace MatchWords.View
             _center = RenderBounds.Center.ToVector2();
             _shuffleButton.Position = _center;
 
+            // Letters set before the first layout, or kept through a resize, move to the new
+            // centre and radius.
+            float angle = MathHelper.Pi * -0.5f;
+            float deltaAngle = MathHelper.TwoPi / _letterSprites.Length;
+            for (int i = 0; i < _letterSprites.Length; i++)
+            {
+                var letter = _letterSprites[i];
+                letter.Position = new Vector2(
+                    _center.X + (float)(_letterPositionRadius * Math.Cos(angle)),
+                    _center.Y + (float)(_letterPositionRadius * Math.Sin(angle)));
+                letter.HitTestCenter = new Vector2(
+                    _center.X + (float)(_letterHitTargetsRadius * Math.Cos(angle)),
+                    _center.Y + (float)(_letterHitTargetsRadius * Math.Sin(angle)));
+                angle = MathHelper.WrapAngle(angle + deltaAngle);
+            }
+
             // Layout moves the letters, so a running hint is rebuilt to follow the new positions.
             RestartHelpAnimation();
         }
