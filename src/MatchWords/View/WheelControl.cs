@@ -694,15 +694,16 @@ namespace MatchWords.View
             _helpWord = word;
             var segmentDuration = TimeSpan.FromMilliseconds(500);
             var letterSprites = new System.Collections.Generic.List<LetterSprite>();
-            // Each word character matches every wheel letter whose first character is that
-            // character, so repeated wheel letters are all added.
+            // Each word character takes the first wheel letter not yet taken whose first
+            // character is that character, so a repeated letter is passed once per copy.
             foreach (char letter in word)
             {
                 foreach(var letterSprite in _letterSprites)
                 {
-                    if(letterSprite.Letter[0] == letter)
+                    if(letterSprite.Letter[0] == letter && !letterSprites.Contains(letterSprite))
                     {
                         letterSprites.Add(letterSprite);
+                        break;
                     }
                 }
             }
