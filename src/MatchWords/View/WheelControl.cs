@@ -711,6 +711,11 @@ namespace MatchWords.View
             _helpAnimation?.Stop();
             _handAnimation?.Stop();
             _gameTimer.Clear();
+            // Lines of an earlier, longer hint are hidden, so only this word's path is drawn.
+            foreach (var demoLine in _demoLines)
+            {
+                demoLine.Visible = false;
+            }
 
             var animation = new NorreTo.Game.Animation();
 
