@@ -47,8 +47,9 @@ public sealed class CardStackView : Control
     {
         base.Arrange();
 
-        // Cards are square: for a portrait control, the top card is centred in the unused height.
-        // For a 200 by 300 control, 100 is left over and the offset is 50.
+        // Cards are square and centred on their position: for a portrait control, the first card
+        // moves up by half the unused height to sit at the top, and the rest step down into it.
+        // For a 200 by 300 control, 100 is left over and the offset is -50.
         _cardOffset = new Vector2(0.0f, (int)(Size.Width - Size.Height) / 2);
         _overflowHeight = Size.Height - Size.Width;
         // Capping the per-card step at a quarter of the overflow keeps a short stack from
