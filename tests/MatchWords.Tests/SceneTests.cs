@@ -1,6 +1,10 @@
 using System;
+using System.Linq;
+using System.Reflection;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using MatchWords.Controls;
+using MatchWords.View;
 using NorreTo.Game;
 using Xunit;
 
@@ -24,6 +28,84 @@ namespace MatchWords.Tests
 			Tick(banner, 1400, 1500, 1800);
 			Assert.True(shown.IsCompleted);
 			Assert.False(banner.Visible);
+		}
+
+		[Fact]
+		public void WheelLettersFollowItsLayoutAndAHintPassesEachLetterOnce()
+		{
+			RunningGame.OnGameThread(() =>
+			{
+				// The colour is chosen before the wheel is loaded, and its letters before it is laid out.
+				var wheel = new WheelControl { Size = new Size(480), SelectionColor = Color.Black };
+				wheel.Load();
+				wheel.SetChoices(new[] { "C", "T", "A" });
+				wheel.Measure();
+				wheel.Arrange();
+				string word = null;
+				wheel.SelectionEnded += (sender, selection) => word = selection;
+				foreach (var (state, letter) in new[] { (PointerEventState.Began, 0), (PointerEventState.Moved, 2), (PointerEventState.Moved, 1), (PointerEventState.Ended, 1) })
+				{
+					var angle = -MathHelper.PiOver2 + letter * MathHelper.TwoPi / 3;
+					var at = new Vector2(240) + 480 * 0.36f * new Vector2(MathF.Cos(angle), MathF.Sin(angle));
+					wheel.HandlePointerEvent(new PointerEventArgs(state, 1, at, 0, 1, false, PointerButtons.None));
+				}
+				Assert.Equal("CAT", word);
+
+				// The hint's dashed path passes a repeated letter once per copy, and a shorter hint
+				// after it leaves none of the longer one's lines.
+				var lines = (TextureLine[])typeof(WheelControl).GetField("_demoLines", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(wheel);
+				wheel.SetChoices(new[] { "S", "E", "E", "T" });
+				wheel.ShowHelpAnimation("TEES");
+				Assert.Equal(3, lines.Count(line => line.Visible));
+				wheel.ShowHelpAnimation("SET");
+				Assert.Equal(2, lines.Count(line => line.Visible));
+			});
+		}
+
+		[Fact]
+		public void MetersAndASelectedLetterDrawWhereTheirValuesPlaceThem()
+		{
+			// Five hints of ten fill the lower half of the hint bar (rows 83 to 152), not the upper.
+			var hints = new HintMeter { Size = new Size(48, 166), HintCount = 5 };
+			var pixels = Render(200, context => hints.Draw(context, new GameTime()));
+			Assert.NotEqual(Color.Transparent, pixels[140 * 200 + 20]);
+			Assert.Equal(Color.Transparent, pixels[60 * 200 + 20]);
+
+			// The bar starts 25 pixels in: a score rising from 200 to 300 of 500 grows from the old
+			// width, and the one-star threshold of 100 centres its star 116 pixels along the bar.
+			var stars = new StarMeter { Size = new Size(640, 100), OneStarScore = 100, TwoStarScore = 200, ThreeStarScore = 400 };
+			stars.Measure();
+			stars.ResetScore(200);
+			stars.CurrentScore = 300;
+			Tick(stars, 0, 100);
+			pixels = Render(640, context => stars.Draw(context, new GameTime()));
+			Assert.Equal(pixels[29 * 640 + 60], pixels[29 * 640 + 300]);
+			Assert.Equal(pixels[55 * 640 + 120], pixels[55 * 640 + 165]);
+
+			// A selected letter moved by its animation takes its text along with its bubble.
+			var letter = new LetterSprite { Font = ThemeManager.Instance.WheelFont, Letter = "W", Origin = Origin.Center, IsSelected = true, Position = new Vector2(60), Translation = new Vector2(180, 0) };
+			letter.InternalUpdate(new GameTime());
+			pixels = Render(300, context => letter.InternalDraw(context, new GameTime()));
+			Assert.True(Enumerable.Range(0, 120 * 300).Where(i => i % 300 < 120).All(i => pixels[i] == Color.Transparent));
+		}
+
+		private static Color[] Render(int size, Action<DrawContext> draw)
+		{
+			var pixels = new Color[size * size];
+			RunningGame.OnGameThread(() =>
+			{
+				var device = RunningGame.Game.GraphicsDevice;
+				using var target = new RenderTarget2D(device, size, size);
+				device.SetRenderTarget(target);
+				device.Clear(Color.Transparent);
+				var context = new DrawContext(device);
+				context.BeginDraw(Matrix.Identity, 1);
+				draw(context);
+				context.EndDraw();
+				device.SetRenderTarget(null);
+				target.GetData(pixels);
+			});
+			return pixels;
 		}
 
 		private static void Tick(Control control, params int[] milliseconds)
