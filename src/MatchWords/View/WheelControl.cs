@@ -104,18 +104,18 @@ namespace MatchWords.View
             set
             {
                 _selectionColor = value;
-                if(_selectionLines != null)
+                if(_selectionLines[0] != null)
                 {
                     foreach (var selectionLine in _selectionLines)
                     {
                         selectionLine.Color = value;
                     }
                 }
-                if (_demoLines != null)
+                if (_demoLines[0] != null)
                 {
                     foreach (var demoLine in _demoLines)
                     {
-                        demoLine.Color = value;
+                        demoLine.Color = value*0.5f;
                     }
                 }
                 if (_letterSprites != null)
@@ -433,6 +433,22 @@ namespace MatchWords.View
             _center = RenderBounds.Center.ToVector2();
             _shuffleButton.Position = _center;
 
+            // Letters set before the first layout, or kept through a resize, move to the new
+            // centre and radius.
+            float angle = MathHelper.Pi * -0.5f;
+            float deltaAngle = MathHelper.TwoPi / _letterSprites.Length;
+            for (int i = 0; i < _letterSprites.Length; i++)
+            {
+                var letter = _letterSprites[i];
+                letter.Position = new Vector2(
+                    _center.X + (float)(_letterPositionRadius * Math.Cos(angle)),
+                    _center.Y + (float)(_letterPositionRadius * Math.Sin(angle)));
+                letter.HitTestCenter = new Vector2(
+                    _center.X + (float)(_letterHitTargetsRadius * Math.Cos(angle)),
+                    _center.Y + (float)(_letterHitTargetsRadius * Math.Sin(angle)));
+                angle = MathHelper.WrapAngle(angle + deltaAngle);
+            }
+
             // Layout moves the letters, so a running hint is rebuilt to follow the new positions.
             RestartHelpAnimation();
         }
@@ -678,15 +694,16 @@ namespace MatchWords.View
             _helpWord = word;
             var segmentDuration = TimeSpan.FromMilliseconds(500);
             var letterSprites = new System.Collections.Generic.List<LetterSprite>();
-            // Each word character matches every wheel letter whose first character is that
-            // character, so repeated wheel letters are all added.
+            // Each word character takes the first wheel letter not yet taken whose first
+            // character is that character, so a repeated letter is passed once per copy.
             foreach (char letter in word)
             {
                 foreach(var letterSprite in _letterSprites)
                 {
-                    if(letterSprite.Letter[0] == letter)
+                    if(letterSprite.Letter[0] == letter && !letterSprites.Contains(letterSprite))
                     {
                         letterSprites.Add(letterSprite);
+                        break;
                     }
                 }
             }
@@ -694,6 +711,11 @@ namespace MatchWords.View
             _helpAnimation?.Stop();
             _handAnimation?.Stop();
             _gameTimer.Clear();
+            // Lines of an earlier, longer hint are hidden, so only this word's path is drawn.
+            foreach (var demoLine in _demoLines)
+            {
+                demoLine.Visible = false;
+            }
 
             var animation = new NorreTo.Game.Animation();
 
