@@ -157,7 +157,7 @@ namespace MatchWords.Analytics
         {
             string name;
 
-            if (level.LevelCategory == LevelCategory.Main)
+            if (level.LevelCategory == LevelCategory.Default)
             {
                 FormattableString levelNameFormat = $"level{level.LevelNumber}";
                 name = FormattableString.Invariant(levelNameFormat);
