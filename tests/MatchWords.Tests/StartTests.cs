@@ -57,12 +57,57 @@ namespace MatchWords.Tests
 			Until(() => ((CardGame)Field(play, "_game")).Score > 0);
 		}
 
-		private static object Field(object owner, string name)
+		[Fact]
+		public void AnEntryThatIsNoNumberLeavesThePrivateLevelAndTheLeague()
+		{
+			var navigation = RunningGame.Game.Navigation;
+			var start = SceneManager.StartScene;
+			Until(() => navigation.Scenes.Contains(start));
+			var privateLevel = SceneManager.PlayScene.IsPrivateLevelNumberEnabled;
+			var leagueId = PlayerStatistics.Shared.LeagueId;
+
+			// A long press on the level button, with level changing on, and the league button of
+			// the developer menu each ask for a number; a lone sign is entered and accepted.
+			void Enter(Action ask)
+			{
+				InputScene input = null;
+				RunningGame.OnGameThread(ask);
+				Until(() => (input = navigation.CurrentScene as InputScene) != null);
+				RunningGame.OnGameThread(() =>
+				{
+					((NorreTo.Game.Controls.TextBox)Field(input, "_textBox")).Text = "-";
+					((TextButton)Field(input, "_okButton")).TappedAction();
+				});
+			}
+
+			Settings.Instance.IsChangeLevelEnabled = true;
+			try
+			{
+				Enter(() => ((TextButton)Field(start, "_levelButton")).LongPressAction());
+			}
+			finally
+			{
+				Settings.Instance.IsChangeLevelEnabled = false;
+			}
+			var developerMenu = new DeveloperModeScene(RunningGame.Game);
+			Enter(() =>
+			{
+				developerMenu.ShowAsync();
+				((TextButton)Field(developerMenu, "leagueButton")).TappedAction();
+			});
+
+			Until(() => navigation.CurrentScene == developerMenu);
+			RunningGame.OnGameThread(() => navigation.NavigateBack());
+			Assert.Equal(privateLevel, SceneManager.PlayScene.IsPrivateLevelNumberEnabled);
+			Assert.Equal(leagueId, PlayerStatistics.Shared.LeagueId);
+		}
+
+		internal static object Field(object owner, string name)
 		{
 			return owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
 		}
 
-		private static void Until(Func<bool> done)
+		internal static void Until(Func<bool> done)
 		{
 			var ok = false;
 			for (var end = DateTime.UtcNow.AddSeconds(60); !ok && DateTime.UtcNow < end; Thread.Sleep(100))

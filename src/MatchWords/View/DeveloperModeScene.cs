@@ -105,12 +105,10 @@ namespace MatchWords.View
 
         private async void ChangeLeague()
         {
-            // Parsing assumes the number input yields digits only. Text that is not numeric or too
-            // large makes int.Parse throw inside this async void handler.
+            // Text that is not a number, like an empty entry, leaves the league as it is.
             var leagueText = await new InputScene(this.Game).ShowAsync("LEAGUE ID:", TextInputType.Number, 1);
-            if (!string.IsNullOrEmpty(leagueText))
+            if (int.TryParse(leagueText, CultureInfo.InvariantCulture, out var newLeagueId))
             {
-                var newLeagueId = int.Parse(leagueText, CultureInfo.InvariantCulture);
                 if (newLeagueId != PlayerStatistics.Shared.LeagueId)
                 {
                     // Sync is turned off before the league is overwritten and left off afterwards.

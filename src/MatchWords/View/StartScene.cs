@@ -798,8 +798,8 @@ namespace MatchWords.View
             if (Settings.Instance.IsChangeLevelEnabled)
             {
                 var inputScene = new InputScene(Game);
-                // maxLength 7 keeps the number inside int range, so int.Parse cannot overflow;
-                // non-numeric text still makes it throw.
+                // maxLength 7 keeps the number inside int range; text that is not a number
+                // leaves the private level as it is.
                 string text = await inputScene.ShowAsync("ENTER LEVEL:", TextInputType.Number, maxLength: 7);
 
                 // Clear value if empty.
@@ -810,9 +810,8 @@ namespace MatchWords.View
                     SceneManager.PlayScene.SelectPrivateLevel(null);
                 }
                 // Update value if valid.
-                else
+                else if (int.TryParse(text, System.Globalization.CultureInfo.InvariantCulture, out int value))
                 {
-                    int value = int.Parse(text, System.Globalization.CultureInfo.InvariantCulture);
                     SceneManager.PlayScene.SelectPrivateLevel(value);
                 }
 
