@@ -1,12 +1,16 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using GameServer;
 using MatchWords.Client;
+using MatchWords.Controls;
 using MatchWords.Model;
 using MatchWords.Model.PlayFab;
+using MatchWords.View;
 using MatchWords.ViewModel;
+using NorreTo.Game.Controls;
 using Xunit;
 
 namespace MatchWords.Tests
@@ -33,6 +37,9 @@ namespace MatchWords.Tests
             var credentials = await PlayerCredentials.GetCurrentAsync();
             await SyncService.Instance.SyncAsync(true);
             Assert.True(await PlayFabClient.Instance.TryLoginAsync());
+            // The login completes its waiters under its lock; the test goes on outside it, so the
+            // game thread can ask for the login too.
+            await Task.Yield();
             return (credentials, PlayFabClient.Instance.PlayFabId);
         }
 
@@ -117,6 +124,39 @@ namespace MatchWords.Tests
             await MasterFeed.Instance.UpdateAsync();
 
             Assert.Contains(MasterFeed.Instance.GetMessages(), m => m.SenderId == sender && m.MessageId == ActivityMessageId.HighFive);
+        }
+
+        [Fact]
+        public async Task TappingOkTwiceWhileTheNameIsSentClosesOnlyTheNameDialog()
+        {
+            await NewPlayerAsync();
+            var navigation = RunningGame.Game.Navigation;
+            var beneath = new CreditsScene(RunningGame.Game);
+            var dialog = new ChangeNameScene(RunningGame.Game);
+            Task<string> named = null;
+            RunningGame.OnGameThread(() =>
+            {
+                navigation.NavigateTo(beneath, new PopoverSceneTransition());
+                named = dialog.ShowAsync();
+            });
+            TextBox textBox = null;
+            StartTests.Until(() => navigation.CurrentScene == dialog && (textBox = (TextBox)StartTests.Field(dialog, "_playerNameTextbox")).Enabled);
+
+            RunningGame.OnGameThread(() =>
+            {
+                textBox.Text = "Dora";
+                var ok = (TextButton)StartTests.Field(dialog, "_okButton");
+                ok.TappedAction();
+                ok.TappedAction();
+            });
+            Assert.Equal("Dora", await named);
+            await Task.Delay(1000);
+
+            RunningGame.OnGameThread(() =>
+            {
+                Assert.Same(beneath, navigation.CurrentScene);
+                navigation.NavigateBack();
+            });
         }
 
         [Fact]

@@ -229,14 +229,15 @@ namespace MatchWords.View
 		private void Close(string result)
 		{
 			// Cleared before navigating back, since NavigateBack raises OnNavigatedFrom, which
-			// would otherwise resolve it with null first.
+			// would otherwise resolve it with null first. Once it is cleared the dialog has gone,
+			// so a later Close leaves the scene beneath in place.
 			TaskCompletionSource<string> taskCompletionSource = _taskCompletionSource;
+			if (taskCompletionSource == null)
+				return;
+
 			_taskCompletionSource = null;
 
 			Navigation.NavigateBack();
-
-			if (taskCompletionSource == null)
-				return;
 
 			taskCompletionSource.SetResult(result);
 		}
