@@ -160,6 +160,22 @@ namespace MatchWords.Tests
         }
 
         [Fact]
+        public async Task TheWeeklyPageShowsTheLeagueThatOpeningTheBoardsSynced()
+        {
+            await NewPlayerAsync();
+            // No league is known yet, as before the first sync of a session; the boards open on the
+            // weekly page of the player.
+            typeof(LeagueService).GetField("_currentLeagueInfo", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(LeagueService.Instance, null);
+            Settings.Instance.LastLeaderboardPage = 1;
+            var boards = new LeaderboardScene(RunningGame.Game);
+            RunningGame.OnGameThread(() => RunningGame.Game.Navigation.NavigateTo(boards, new PopoverSceneTransition()));
+
+            var weekly = (LeaderboardFlipViewItem)StartTests.Field(boards, "_weeklyPlayerFlipViewItem");
+            StartTests.Until(() => weekly.HasResults(false));
+            RunningGame.OnGameThread(() => RunningGame.Game.Navigation.NavigateBack());
+        }
+
+        [Fact]
         public async Task LeaguePeriodEndPromotesAndDemotesByRank()
         {
             GameServerHost.State.PromotionRank = 1;

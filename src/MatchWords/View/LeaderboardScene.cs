@@ -546,11 +546,12 @@ namespace MatchWords.View
         {
             if (!_hasLeagueInfo)
             {
-                // A sync runs only when no current league is cached. _currentLeagueInfo is not
-                // read again after the sync, so it stays as TryGetCurrentLeagueInfo left it.
+                // A sync runs only when no current league is cached, and the current league is
+                // read again from what it brought.
                 if (!LeagueService.Instance.TryGetCurrentLeagueInfo(out _currentLeagueInfo))
                 {
                     await LeagueService.Instance.SyncAsync();
+                    LeagueService.Instance.TryGetCurrentLeagueInfo(out _currentLeagueInfo);
                 }
 
                 LeagueService.Instance.TryGetPreviousLeagueInfo(out _previousLeagueInfo);
