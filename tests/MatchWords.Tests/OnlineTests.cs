@@ -176,6 +176,41 @@ namespace MatchWords.Tests
         }
 
         [Fact]
+        public async Task AReportThatCannotBeSentLeavesTheReportMenuOpen()
+        {
+            var (_, reported) = await NewPlayerAsync();
+            await NewPlayerAsync();
+            var navigation = RunningGame.Game.Navigation;
+            var menu = new ReportPlayerScene(RunningGame.Game, reported, "Rude");
+            Task<bool> sent = null;
+            // The game's server cannot be reached while the report is sent.
+            var server = GameClient.ServerAddress;
+            GameClient.ServerAddress = new Uri("http://127.0.0.1:9/");
+            try
+            {
+                RunningGame.OnGameThread(() =>
+                {
+                    sent = menu.ShowAsync();
+                    var layout = (StackLayout)typeof(MenuScene<bool>).GetField("_layout", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(menu);
+                    layout.Children.OfType<TextButton>().First().TappedAction();
+                });
+                await Task.WhenAny(sent, Task.Delay(3000));
+            }
+            finally
+            {
+                GameClient.ServerAddress = server;
+            }
+
+            Assert.False(sent.IsCompleted);
+            RunningGame.OnGameThread(() =>
+            {
+                Assert.Same(menu, navigation.CurrentScene);
+                navigation.NavigateBack();
+            });
+            Assert.False(await sent);
+        }
+
+        [Fact]
         public async Task LeaguePeriodEndPromotesAndDemotesByRank()
         {
             GameServerHost.State.PromotionRank = 1;

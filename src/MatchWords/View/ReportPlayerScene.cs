@@ -74,13 +74,13 @@ namespace MatchWords.View
 	    }
 
 	    /// <summary>
-	    /// async void because it is a button callback; the menu closes only after the report call
-	    /// finishes, and an exception there skips Close.
+	    /// async void because it is a button callback; the menu closes only after the report was
+	    /// sent, and a report that could not be sent leaves it open.
 	    /// </summary>
 	    private async void ReportPlayer(ModerationIssueType issueType)
 		{
-            await PlayFabClient.Instance.ReportPlayerAsync(PlayFabId, PlayerName, issueType);
-			Close(true);
+            if (await PlayFabClient.Instance.ReportPlayerAsync(PlayFabId, PlayerName, issueType))
+				Close(true);
 		}
 
 		readonly string PlayFabId;
