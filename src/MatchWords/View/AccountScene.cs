@@ -225,6 +225,7 @@ namespace MatchWords.View
             if (playerName != null)
             {
                 this.playerNameView.Text = playerName;
+                this.playerNameView.Enabled = true;
             }
         }
 

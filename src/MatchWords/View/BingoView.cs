@@ -282,8 +282,6 @@ namespace MatchWords.View
         /// <inheritdoc/>
         public override void StopAnimation()
         {
-            // Only the idle, touch and push clips are unloaded here; the look and celebration
-            // clips stay loaded.
             base.StopAnimation();
             _gameTimer.Clear();
 
@@ -306,6 +304,18 @@ namespace MatchWords.View
             {
                 _pushAnimation.StopAnimation();
                 _pushAnimation.Unload();
+            }
+
+            if (_lookAnimation != null)
+            {
+                _lookAnimation.StopAnimation();
+                _lookAnimation.Unload();
+            }
+
+            if (_celebrationAnimation != null)
+            {
+                _celebrationAnimation.StopAnimation();
+                _celebrationAnimation.Unload();
             }
         }
 

@@ -41,10 +41,11 @@ namespace MatchWords.View
         {
             base.Load();
 
-            // Load may run more than once, so the running totals restart at zero before the Add*
-            // calls accumulate into them.
+            // Load may run more than once, so the running totals and the headings restart before
+            // the Add* calls accumulate into them.
             _creditsWidth = 0;
             _creditsHeight = 0;
+            _sectionHeaders.Clear();
 
             _titleLogoImage = new Image
             {
