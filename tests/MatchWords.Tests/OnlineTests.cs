@@ -1,12 +1,16 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using GameServer;
 using MatchWords.Client;
+using MatchWords.Controls;
 using MatchWords.Model;
 using MatchWords.Model.PlayFab;
+using MatchWords.View;
 using MatchWords.ViewModel;
+using NorreTo.Game.Controls;
 using Xunit;
 
 namespace MatchWords.Tests
@@ -33,6 +37,9 @@ namespace MatchWords.Tests
             var credentials = await PlayerCredentials.GetCurrentAsync();
             await SyncService.Instance.SyncAsync(true);
             Assert.True(await PlayFabClient.Instance.TryLoginAsync());
+            // The login completes its waiters under its lock; the test goes on outside it, so the
+            // game thread can ask for the login too.
+            await Task.Yield();
             return (credentials, PlayFabClient.Instance.PlayFabId);
         }
 
@@ -131,6 +138,90 @@ namespace MatchWords.Tests
             await started.UpdateAsync();
             Assert.Equal(MasterFeed.Instance.GetMessages().Count(m => !m.IsRead), started.UnreadCount);
             Assert.NotEqual(0, started.UnreadCount);
+        }
+
+        [Fact]
+        public async Task TappingOkTwiceWhileTheNameIsSentClosesOnlyTheNameDialog()
+        {
+            await NewPlayerAsync();
+            var navigation = RunningGame.Game.Navigation;
+            var beneath = new CreditsScene(RunningGame.Game);
+            var dialog = new ChangeNameScene(RunningGame.Game);
+            Task<string> named = null;
+            RunningGame.OnGameThread(() =>
+            {
+                navigation.NavigateTo(beneath, new PopoverSceneTransition());
+                named = dialog.ShowAsync();
+            });
+            TextBox textBox = null;
+            StartTests.Until(() => navigation.CurrentScene == dialog && (textBox = (TextBox)StartTests.Field(dialog, "_playerNameTextbox")).Enabled);
+
+            RunningGame.OnGameThread(() =>
+            {
+                textBox.Text = "Dora";
+                var ok = (TextButton)StartTests.Field(dialog, "_okButton");
+                ok.TappedAction();
+                ok.TappedAction();
+            });
+            Assert.Equal("Dora", await named);
+            await Task.Delay(1000);
+
+            RunningGame.OnGameThread(() =>
+            {
+                Assert.Same(beneath, navigation.CurrentScene);
+                navigation.NavigateBack();
+            });
+        }
+
+        [Fact]
+        public async Task TheWeeklyPageShowsTheLeagueThatOpeningTheBoardsSynced()
+        {
+            await NewPlayerAsync();
+            // No league is known yet, as before the first sync of a session; the boards open on the
+            // weekly page of the player.
+            typeof(LeagueService).GetField("_currentLeagueInfo", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(LeagueService.Instance, null);
+            Settings.Instance.LastLeaderboardPage = 1;
+            var boards = new LeaderboardScene(RunningGame.Game);
+            RunningGame.OnGameThread(() => RunningGame.Game.Navigation.NavigateTo(boards, new PopoverSceneTransition()));
+
+            var weekly = (LeaderboardFlipViewItem)StartTests.Field(boards, "_weeklyPlayerFlipViewItem");
+            StartTests.Until(() => weekly.HasResults(false));
+            RunningGame.OnGameThread(() => RunningGame.Game.Navigation.NavigateBack());
+        }
+
+        [Fact]
+        public async Task AReportThatCannotBeSentLeavesTheReportMenuOpen()
+        {
+            var (_, reported) = await NewPlayerAsync();
+            await NewPlayerAsync();
+            var navigation = RunningGame.Game.Navigation;
+            var menu = new ReportPlayerScene(RunningGame.Game, reported, "Rude");
+            Task<bool> sent = null;
+            // The game's server cannot be reached while the report is sent.
+            var server = GameClient.ServerAddress;
+            GameClient.ServerAddress = new Uri("http://127.0.0.1:9/");
+            try
+            {
+                RunningGame.OnGameThread(() =>
+                {
+                    sent = menu.ShowAsync();
+                    var layout = (StackLayout)typeof(MenuScene<bool>).GetField("_layout", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(menu);
+                    layout.Children.OfType<TextButton>().First().TappedAction();
+                });
+                await Task.WhenAny(sent, Task.Delay(3000));
+            }
+            finally
+            {
+                GameClient.ServerAddress = server;
+            }
+
+            Assert.False(sent.IsCompleted);
+            RunningGame.OnGameThread(() =>
+            {
+                Assert.Same(menu, navigation.CurrentScene);
+                navigation.NavigateBack();
+            });
+            Assert.False(await sent);
         }
 
         [Fact]
