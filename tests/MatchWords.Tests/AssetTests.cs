@@ -80,67 +80,44 @@ namespace MatchWords.Tests
 		[Fact]
 		public void TextInBoundsShrinksToTheirWidthAtAnyScale()
 		{
-			OnGameThread(assets =>
+			var assets = new AssetManager(RunningGame.Game);
+			FontAsset font = null;
+			RunningGame.OnGameThread(() =>
 			{
 				var effect = assets.AddBitmapFontEffect("Effects/msdf");
-				var font = assets.AddBitmapFont("Fonts/basefont", effect.CreateInstance(5, new Size(256), 0f));
+				font = assets.AddBitmapFont("Fonts/basefont", effect.CreateInstance(5, new Size(256), 0f));
 				assets.LoadContent();
-
-				// "X" measures 11x16 with its ink 3 down; at scale 2 it is 22 wide, so 11 px of bounds bring it back to scale 1.
-				var info = new TextDrawInfo(font) { Text = "X" };
-				Assert.Equal(new Rectangle(0, 0, 11, 16), info.GetTextBounds(new Rectangle(0, 0, 11, 40), Origin.TopLeft, new Vector2(2)));
-
-				var device = assets.GraphicsDevice;
-				using (var target = new RenderTarget2D(device, 64, 64))
-				{
-					var context = new DrawContext(device);
-					device.SetRenderTarget(target);
-					device.Clear(Color.Transparent);
-					context.DrawText(info, new Rectangle(0, 0, 11, 16), Color.White, Origin.TopLeft, new Vector2(2));
-					info.Draw(context.SpriteBatch, new Rectangle(20, 0, 11, 16), new TextDrawAttributes { Color = Color.White }, 1f, Origin.TopLeft, new Vector2(2));
-					// The text box keeps 10 px of padding on each side, leaving 11 px for the text.
-					context.BeginDraw(Matrix.CreateTranslation(0, 20, 0), 1f);
-					new TextBox { Font = font, Text = "X", Size = new Size(31, 16), Scale = new Vector2(2) }.Draw(context, new GameTime());
-					context.EndDraw();
-					device.SetRenderTarget(null);
-					var pixels = new Color[64 * 64];
-					target.GetData(pixels);
-					// Each glyph's bottom right corner is inked at the right edge of its bounds.
-					Assert.NotEqual(Color.Transparent, pixels[12 * 64 + 10]);
-					Assert.NotEqual(Color.Transparent, pixels[12 * 64 + 30]);
-					Assert.NotEqual(Color.Transparent, pixels[32 * 64 + 20]);
-					Assert.Equal(Color.Transparent, pixels[12 * 64 + 11]);
-				}
-
-				assets.UnloadContent();
 			});
+
+			// "X" measures 11x16 with its ink 3 down; at scale 2 it is 22 wide, so 11 px of bounds bring it back to scale 1.
+			var info = new TextDrawInfo(font) { Text = "X" };
+			Assert.Equal(new Rectangle(0, 0, 11, 16), info.GetTextBounds(new Rectangle(0, 0, 11, 40), Origin.TopLeft, new Vector2(2)));
+			var pixels = SceneTests.Render(64, context =>
+			{
+				context.DrawText(info, new Rectangle(0, 0, 11, 16), Color.White, Origin.TopLeft, new Vector2(2));
+				info.Draw(context.SpriteBatch, new Rectangle(20, 0, 11, 16), new TextDrawAttributes { Color = Color.White }, 1f, Origin.TopLeft, new Vector2(2));
+				// The text box keeps 10 px of padding on each side, leaving 11 px for the text.
+				context.BeginDraw(Matrix.CreateTranslation(0, 20, 0), 1f);
+				new TextBox { Font = font, Text = "X", Size = new Size(31, 16), Scale = new Vector2(2) }.Draw(context, new GameTime());
+			});
+			// Each glyph's bottom right corner is inked at the right edge of its bounds.
+			Assert.NotEqual(Color.Transparent, pixels[12 * 64 + 10]);
+			Assert.NotEqual(Color.Transparent, pixels[12 * 64 + 30]);
+			Assert.NotEqual(Color.Transparent, pixels[32 * 64 + 20]);
+			Assert.Equal(Color.Transparent, pixels[12 * 64 + 11]);
+			RunningGame.OnGameThread(assets.UnloadContent);
 		}
 
 		[Fact]
 		public void TextureSpriteFillsItsSize()
 		{
-			OnGameThread(assets =>
-			{
-				var texture = assets.LoadTexture("Backgrounds/background_041.jpg");
-				var sprite = new TextureSprite(texture) { Size = new Size(64, 64) };
-				var device = assets.GraphicsDevice;
-				using (var target = new RenderTarget2D(device, 64, 64))
-				{
-					var context = new DrawContext(device);
-					device.SetRenderTarget(target);
-					device.Clear(Color.Transparent);
-					context.BeginDraw(Matrix.Identity, 1f);
-					sprite.InternalDraw(context, new GameTime());
-					context.EndDraw();
-					device.SetRenderTarget(null);
-					var pixels = new Color[64 * 64];
-					target.GetData(pixels);
-					// The 36x64 background is stretched across the whole 64x64 size.
-					Assert.Equal(255, pixels[63 * 64 + 63].A);
-				}
-
-				texture.Unload();
-			});
+			TextureAsset texture = null;
+			RunningGame.OnGameThread(() => texture = new AssetManager(RunningGame.Game).LoadTexture("Backgrounds/background_041.jpg"));
+			var sprite = new TextureSprite(texture) { Size = new Size(64, 64) };
+			var pixels = SceneTests.Render(64, context => sprite.InternalDraw(context, new GameTime()));
+			// The 36x64 background is stretched across the whole 64x64 size.
+			Assert.Equal(255, pixels[63 * 64 + 63].A);
+			RunningGame.OnGameThread(texture.Unload);
 		}
 
 		[Fact]

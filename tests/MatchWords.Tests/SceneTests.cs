@@ -128,7 +128,7 @@ namespace MatchWords.Tests
 			Assert.True(Enumerable.Range(0, 120 * 300).Where(i => i % 300 < 120).All(i => pixels[i] == Color.Transparent));
 		}
 
-		private static Color[] Render(int size, Action<DrawContext> draw)
+		internal static Color[] Render(int size, Action<DrawContext> draw)
 		{
 			var pixels = new Color[size * size];
 			RunningGame.OnGameThread(() =>
