@@ -1,4 +1,4 @@
-// Stand-in: the msdf font shader cannot be compiled here, so this only keeps its settings and fonts draw with SpriteBatch's default effect.
+// The msdf font shader is not built, so this only keeps its settings and fonts draw with SpriteBatch's default effect.
 namespace NorreTo.Game.Effects
 {
 	/// <summary>
