@@ -43,17 +43,17 @@ namespace NorreTo.Game
 			{
 				// The reference is read once. The setter swaps in a new TextMeasureInfo instead of
 				// mutating one, so text and measure read from one instance always belong together.
-				var r = _renderInfo;
-				return r?.Text;
+				var info = _renderInfo;
+				return info?.Text;
 			}
 			set
 			{
-				var r = _renderInfo;
+				var info = _renderInfo;
 				// Unchanged text is not measured again. Setting null before any text leaves the
 				// shared None instance in place.
-				if (r != null)
+				if (info != null)
 				{
-					if (value == r.Text)
+					if (value == info.Text)
 					{
 						return; // nothing changed
 					}
@@ -73,8 +73,8 @@ namespace NorreTo.Game
 		{
 			get
 			{
-				var r = _renderInfo;
-				return r?.Measure ?? Vector2.Zero;
+				var info = _renderInfo;
+				return info?.Measure ?? Vector2.Zero;
 			}
 		}
 
@@ -94,8 +94,8 @@ namespace NorreTo.Game
 				return;
 			}
 
-			var r = _renderInfo;
-			if (r is null || r.Font is null || r.Text is null || r.Text.Length == 0)
+			var info = _renderInfo;
+			if (info is null || info.Font is null || info.Text is null || info.Text.Length == 0)
 			{
 				return; // nothing to display
 			}
@@ -103,12 +103,12 @@ namespace NorreTo.Game
 			// The origin is a fraction of the scaled text size, subtracted from position. Example:
 			// text 100x20 at scale 1 with origin (0.5, 0.5) starts drawing at position minus (50,
 			// 10), which centres the text on position.
-			var offset = new Vector2(position.X - textOrigin.X * (scale.X * r.Measure.X),
-									position.Y - textOrigin.Y * (scale.Y * r.Measure.Y));
+			var offset = new Vector2(position.X - textOrigin.X * (scale.X * info.Measure.X),
+									position.Y - textOrigin.Y * (scale.Y * info.Measure.Y));
 
 			// The origin passed to DrawString stays zero because the offset already includes it.
 			// Rotation therefore pivots on the text's top-left corner, not on the origin point.
-			r.Font.DrawString(spriteBatch, r.Text, offset, color, rotationInRadians, Vector2.Zero, scale, SpriteEffects.None, 0f);
+			info.Font.DrawString(spriteBatch, info.Text, offset, color, rotationInRadians, Vector2.Zero, scale, SpriteEffects.None, 0f);
 
 		}
 
@@ -128,26 +128,26 @@ namespace NorreTo.Game
 				return;
 			}
 
-			var r = _renderInfo;
-			if (r is null || r.Font is null || r.Text is null || r.Text.Length == 0)
+			var info = _renderInfo;
+			if (info is null || info.Font is null || info.Text is null || info.Text.Length == 0)
 			{
 				return; // nothing to display
 			}
 
 			// Adjust scale to fit text within bounds horizontally.
 			// This doesn't handle multi-line text yet.
-			if (r.Measure.X * scale.X > bounds.Width)
+			if (info.Measure.X * scale.X > bounds.Width)
 			{
-				scale *= bounds.Width / (r.Measure.X * scale.X);
+				scale *= bounds.Width / (info.Measure.X * scale.X);
 			}
 
 			// The origin spreads the space left over in the bounds: 0 aligns left or top, 1 aligns
 			// right or bottom. Example: bounds 200 wide at X 10 with text 100 wide and origin X
 			// 0.5 gives 10 + 0.5 × 100 = 60.
-			var offset = new Vector2(bounds.X + textOrigin.X * (bounds.Width - scale.X * r.Measure.X),
-									bounds.Y + textOrigin.Y * (bounds.Height - scale.Y * r.Measure.Y));
+			var offset = new Vector2(bounds.X + textOrigin.X * (bounds.Width - scale.X * info.Measure.X),
+									bounds.Y + textOrigin.Y * (bounds.Height - scale.Y * info.Measure.Y));
 
-			r.Font.DrawString(spriteBatch, r.Text, offset, color, 0f, Vector2.Zero, scale, SpriteEffects.None, 0f);
+			info.Font.DrawString(spriteBatch, info.Text, offset, color, 0f, Vector2.Zero, scale, SpriteEffects.None, 0f);
 
 		}
 
@@ -168,23 +168,23 @@ namespace NorreTo.Game
 				return;
 			}
 
-			var r = _renderInfo;
-			if (r is null || r.Font is null || r.Text is null || r.Text.Length == 0)
+			var info = _renderInfo;
+			if (info is null || info.Font is null || info.Text is null || info.Text.Length == 0)
 			{
 				return; // nothing to display
 			}
 
 			// Adjust scale to fit text within bounds horizontally.
 			// This doesn't handle multi-line text yet.
-			if (r.Measure.X * scale.X > bounds.Width)
+			if (info.Measure.X * scale.X > bounds.Width)
 			{
-				scale *= bounds.Width / (r.Measure.X * scale.X);
+				scale *= bounds.Width / (info.Measure.X * scale.X);
 			}
 
-			var offset = new Vector2(bounds.X + textOrigin.X * (bounds.Width - scale.X * r.Measure.X),
-									bounds.Y + textOrigin.Y * (bounds.Height - scale.Y * r.Measure.Y));
+			var offset = new Vector2(bounds.X + textOrigin.X * (bounds.Width - scale.X * info.Measure.X),
+									bounds.Y + textOrigin.Y * (bounds.Height - scale.Y * info.Measure.Y));
 
-			r.Font.DrawString(spriteBatch, r.Text, offset, attributes, opacity, 0f, Vector2.Zero, scale, SpriteEffects.None, 0f);
+			info.Font.DrawString(spriteBatch, info.Text, offset, attributes, opacity, 0f, Vector2.Zero, scale, SpriteEffects.None, 0f);
 
 		}
 
@@ -198,26 +198,26 @@ namespace NorreTo.Game
 		/// <returns></returns>
 		internal Rectangle GetTextBounds(Rectangle bounds, Origin textOrigin, Vector2 scale)
 		{
-			var r = _renderInfo;
-			if (r is null || r.Font is null || r.Text is null || r.Text.Length == 0)
+			var info = _renderInfo;
+			if (info is null || info.Font is null || info.Text is null || info.Text.Length == 0)
 			{
 				return Rectangle.Empty; // nothing to display
 			}
 
 			// Adjust scale to fit text within bounds horizontally.
 			// This doesn't handle multi-line text yet.
-			if (r.Measure.X * scale.X > bounds.Width)
+			if (info.Measure.X * scale.X > bounds.Width)
 			{
-				scale *= bounds.Width / (r.Measure.X * scale.X);
+				scale *= bounds.Width / (info.Measure.X * scale.X);
 			}
 
-			var s = new Vector2(scale.X * r.Measure.X, scale.Y * r.Measure.Y);
+			var size = new Vector2(scale.X * info.Measure.X, scale.Y * info.Measure.Y);
 
-			var offset = new Vector2(bounds.X + textOrigin.X * (bounds.Width - s.X), bounds.Y + textOrigin.Y * (bounds.Height - s.Y));
+			var offset = new Vector2(bounds.X + textOrigin.X * (bounds.Width - size.X), bounds.Y + textOrigin.Y * (bounds.Height - size.Y));
 
 			// Casts truncate toward zero, so fractional positions and sizes round down for
 			// non-negative values.
-			return new Rectangle((int)offset.X, (int)offset.Y, (int)s.X, (int)s.Y);
+			return new Rectangle((int)offset.X, (int)offset.Y, (int)size.X, (int)size.Y);
 		}
 
 
