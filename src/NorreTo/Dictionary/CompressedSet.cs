@@ -172,18 +172,18 @@ namespace NorreTo.Dictionary
 
             var byteWord = encodedWord.ToByteArray();
 
-            var wordIndex = byteWord.Length - 1;
-            if (wordIndex >= 0 && wordIndex < _wordLists.Count)
+            var listIndex = byteWord.Length - 1;
+            if (listIndex >= 0 && listIndex < _wordLists.Count)
             {
                 var indexOffset = 0;
                 // Adding up the counts of all shorter lists turns the local index into the same
                 // global index that GetWordAt uses.
-                for (int offset = 0; offset < wordIndex; offset++)
+                for (int offset = 0; offset < listIndex; offset++)
                 {
                     indexOffset += _wordLists[offset].Count;
                 }
 
-                var wordList = _wordLists[wordIndex];
+                var wordList = _wordLists[listIndex];
                 var localIndex = wordList.IndexOf(byteWord);
                 if (localIndex >= 0)
                 {
@@ -221,11 +221,9 @@ namespace NorreTo.Dictionary
                     {
                         if (reader.ReadStartArray())
                         {
-                            ByteWordList array = null;
                             while (reader.MoveToNextArrayValue())
                             {
-                                array = ByteWordList.ReadFrom(reader);
-                                arrays.Add(array);
+                                arrays.Add(ByteWordList.ReadFrom(reader));
                             }
 
                             reader.ReadEndArray();
