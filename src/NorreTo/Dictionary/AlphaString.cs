@@ -150,7 +150,7 @@ namespace NorreTo.Dictionary
 
     public bool Equals(AlphaString other)
     {
-      if ((AlphaString)null == other) { return false; }
+      if (null == other) { return false; }
       // Ordinal comparison of the wrapped strings, consistent with GetHashCode and operator ==.
       return _stringValue == other._stringValue;
     }

@@ -333,11 +333,11 @@ namespace NorreTo.Dictionary
       {
         if (bit)
         {
-          sb.Append((Char)'1');
+          sb.Append('1');
         }
         else
         {
-          sb.Append((Char)'0');
+          sb.Append('0');
         }
       }
       return sb.ToString();

@@ -47,7 +47,7 @@ namespace NorreTo.Dictionary
       if (bit != 0 && bit != 1) { throw new ArgumentOutOfRangeException("bit"); }
       _high <<= 1;
       // Bit 63 of _low carries into bit 0 of _high.
-      _high |= (UInt64)(_low >> 63);
+      _high |= _low >> 63;
       _low <<= 1;
       _low |= bit;
       _bitLength++;
@@ -65,7 +65,7 @@ namespace NorreTo.Dictionary
         _high <<= shift;
         // Here shift is 1..63, so 64 - shift is also 1..63. C# masks ulong shift counts to 6 bits,
         // so a count of 64 would act as 0.
-        _high |= (UInt64)(_low >> (64 - shift));
+        _high |= _low >> (64 - shift);
         _low <<= shift;
         _low |= bitString._low;
       }
