@@ -176,7 +176,7 @@ namespace NorreTo.Game
 
 			char[] comma = { ',' };
 
-			var list = new List<Frame>();
+			var frames = new List<Frame>();
 
 			using (var resource = _assetManager.OpenContentStream(resourceId))
 			using (var reader = new StreamReader(resource)) {
@@ -199,15 +199,15 @@ namespace NorreTo.Game
 						// becomes origin (-10, -5) and shifts the content right and down by that
 						// amount.
 						frame.Origin = new Vector2(-values[4], -values[5]);
-						list.Add(frame);
+						frames.Add(frame);
 					}
 				}
 			}
 
-			_frames = list.ToArray();
+			_frames = frames.ToArray();
 			// Keeps the animation's frame count equal to the length of the array that Draw
 			// indexes.
-			_animation.FrameCount = list.Count;
+			_animation.FrameCount = frames.Count;
 
 		}
 

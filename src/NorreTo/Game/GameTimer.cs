@@ -60,15 +60,15 @@ namespace NorreTo.Game
         public void Delay(TimeSpan duration, Action action = null)
         {
             // Each delay gets its own component, so any number of delays run independently.
-            var animationTimer = new GameTimerComponent();
-            animationTimer.DelayAction(duration, () =>
+            var timer = new GameTimerComponent();
+            timer.DelayAction(duration, () =>
             {
                 // The timer removes itself before running the action, so it is gone even if the
                 // action throws or schedules further delays.
-                _timers.Remove(animationTimer);
+                _timers.Remove(timer);
                 action?.Invoke();
             });
-            _timers.Add(animationTimer);
+            _timers.Add(timer);
         }
 
         /// <summary>

@@ -19,7 +19,7 @@ namespace NorreTo.Game.Fonts
         {
             var textureCount = reader.ReadInt32();
 
-            var regionPath = new List<string>(textureCount);
+            var textureNames = new List<string>(textureCount);
             var textures = new List<Texture2D>(textureCount);
 
             for (var i = 0; i < textureCount; ++i)
@@ -28,7 +28,7 @@ namespace NorreTo.Game.Fonts
                 // Texture names are relative to the font asset's own directory and are loaded
                 // through the same ContentManager.
                 textures.Add(reader.ContentManager.Load<Texture2D>(GetRelativeAssetName(reader, textureName)));
-                regionPath.Add(textureName);
+                textureNames.Add(textureName);
             }
 
             var lineHeight = reader.ReadInt32();
