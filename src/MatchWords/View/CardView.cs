@@ -171,8 +171,8 @@ namespace MatchWords.View
                 {
                     // Hint cells are 46x70 at most ×1.45 and shrink so the row fits in about 300
                     // px, e.g. 8 letters: 300/368≈0.815, giving 37x57.
-                    var sizeOffset = Math.Min(1.45f, 300.0f / (46 * _hintSprites.Count));
-                    _hintSize = new Size((int)(46 * sizeOffset), (int)(70 * sizeOffset));
+                    var sizeScale = Math.Min(1.45f, 300.0f / (46 * _hintSprites.Count));
+                    _hintSize = new Size((int)(46 * sizeScale), (int)(70 * sizeScale));
                 }
 
                 _cachedHintSpritesCount = _hintSprites.Count;

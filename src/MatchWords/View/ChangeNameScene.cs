@@ -176,9 +176,9 @@ namespace MatchWords.View
 
 		private async Task UpdateViewAsync()
 		{
-			string s = await PlayFabClient.Instance.GetPlayerNameAsync();
+			string playerName = await PlayFabClient.Instance.GetPlayerNameAsync();
 
-			_previousPlayerName = s ?? string.Empty;
+			_previousPlayerName = playerName ?? string.Empty;
 			_playerNameTextbox.Text = _previousPlayerName;
 
 			_playerNameTextbox.Enabled = true;

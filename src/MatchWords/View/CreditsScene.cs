@@ -227,9 +227,9 @@ namespace MatchWords.View
         {
             base.Arrange();
 
-            var windowBounds = RenderBounds;
-            var rootCenter = windowBounds.Center;
-            _titleLogoImage.Position = new Vector2(360f, windowBounds.Top + 100);
+            var renderBounds = RenderBounds;
+            var rootCenter = renderBounds.Center;
+            _titleLogoImage.Position = new Vector2(360f, renderBounds.Top + 100);
             // The list starts 50 above the logo's bottom, overlapping the image's lower edge.
             _scrollView.Position = new Vector2(rootCenter.X, _titleLogoImage.Bounds.Bottom - 50);
             _creditsLayout.Position = new Vector2(_scrollView.Size.Width / 2, 0);

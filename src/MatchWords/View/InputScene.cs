@@ -88,11 +88,11 @@ namespace MatchWords.View
             base.Arrange();
             _background.Position = new Vector2(Size.Width * 0.5f, Size.Height * 0.25f);
 
-            var Rect = _background.Bounds;
-            var center = Rect.Center.ToVector2();
-            _label.Position = new Vector2(center.X, Rect.Top + 60);
+            var bounds = _background.Bounds;
+            var center = bounds.Center.ToVector2();
+            _label.Position = new Vector2(center.X, bounds.Top + 60);
             _textBox.Position = new Vector2(center.X, _label.Bounds.Bottom + 20);
-            _okButton.Position = new Vector2(center.X, Rect.Bottom - 80);
+            _okButton.Position = new Vector2(center.X, bounds.Bottom - 80);
         }
 
         public override void Draw(DrawContext context, GameTime gameTime)

@@ -393,9 +393,9 @@ namespace MatchWords.View
                     IsRemoveFriendEnabled = item.IsFriend
                 };
 
-                LeaderboardProfileMenuResult _result = await menu.ShowAsync();
+                LeaderboardProfileMenuResult result = await menu.ShowAsync();
 
-                switch (_result)
+                switch (result)
                 {
                     case LeaderboardProfileMenuResult.AddFriend:
                         // The friend pages are cleared only when the add or remove call reports

@@ -210,8 +210,8 @@ namespace MatchWords.View
                     {
                         // With a zone icon, the text shifts left by 15 scaled units to leave room.
                         // At a scale of 1 the text center moves to center minus 15.
-                        var textWidth = 15 * this.textScale.X;
-                        var point = new Vector2(center.X - textWidth, 108);
+                        var textOffset = 15 * this.textScale.X;
+                        var point = new Vector2(center.X - textOffset, 108);
                         context.DrawText(this.textInfo, point, this.ForegroundColor, Origin.Center, this.textScale);
                         if (this.LeagueZone > 0)
                         {

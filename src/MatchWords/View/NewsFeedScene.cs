@@ -98,8 +98,8 @@ namespace MatchWords.View
         {
             base.Arrange();
 
-            var windowBounds = RenderBounds;
-            var rootCenter = windowBounds.Center.ToVector2();
+            var renderBounds = RenderBounds;
+            var rootCenter = renderBounds.Center.ToVector2();
             _background.Position = new Vector2(rootCenter.X, 0);
             // Both bottom buttons are centred 72 above the background's bottom edge.
             var bottomY = _background.Bounds.Bottom - 72;

@@ -358,11 +358,11 @@ namespace MatchWords.View
         {
             base.Arrange();
 
-            var poi = RenderBounds.Center.ToVector2();
+            var center = RenderBounds.Center.ToVector2();
 
             _blurView.Position = WindowBounds.Location.ToVector2();
             _bannerView.Position = new Vector2(WindowBounds.Center.X, WindowBounds.Top);
-            _popoverView.Position = new Vector2(poi.X, Size.Height - 600);
+            _popoverView.Position = new Vector2(center.X, Size.Height - 600);
 
             var innerPadding = new Thickness(15, 0);
             var titleBarSize = new Size(720 - (int)innerPadding.Horizontal, 100);
@@ -371,9 +371,9 @@ namespace MatchWords.View
 
             _starMeter.Position = new Vector2(_titleBarBounds.Center.X, _titleBarBounds.Top) - new Vector2(0f, 0);
 
-            _wheelControl.Position = new Vector2(poi.X, Size.Height - 235);
+            _wheelControl.Position = new Vector2(center.X, Size.Height - 235);
 
-            _selectionView.Position = new Vector2(poi.X, Size.Height - 515);
+            _selectionView.Position = new Vector2(center.X, Size.Height - 515);
             _menuButton.Position = new Vector2(_selectionView.Bounds.Left - _menuButton.Size.Width / 2 + 7, _selectionView.Bounds.Center.Y - 14);
             _hintButton.Position = new Vector2(_selectionView.Bounds.Right + _hintButton.Size.Width / 2 - 7, _selectionView.Bounds.Center.Y - 14);
             _giftButton.Position = new Vector2(_hintButton.Bounds.Center.X, _hintButton.Bounds.Bottom + _giftButton.Size.Height / 2 + 10);
@@ -387,7 +387,7 @@ namespace MatchWords.View
             _background.Arrange(WindowBounds);
             this.ArrangeStacks();
 
-            _countdownView.Position = new Vector2(poi.X, 85 + _stackAreaPadding.Top + _stackAreaSize.Height * 0.5f);
+            _countdownView.Position = new Vector2(center.X, 85 + _stackAreaPadding.Top + _stackAreaSize.Height * 0.5f);
         }
 
         protected override void OnWindowSizeChanged(Rectangle windowBounds)

@@ -149,9 +149,9 @@ public sealed class StarMeter : Control
     {
         base.Measure();
 
-        var b = RenderBounds;
+        var bounds = RenderBounds;
 
-        _meterPosition = new Vector2(b.X + 25, b.Y + 29);
+        _meterPosition = new Vector2(bounds.X + 25, bounds.Y + 29);
         _meterWidth = 580;
         // With a three-star score of 800, the maximum is 1000, and a threshold of 400 lands 232
         // pixels along the 580-pixel bar.

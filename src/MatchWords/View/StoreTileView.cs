@@ -164,7 +164,7 @@ namespace MatchWords.View
 			this.ScaleFrom(this.Scale, Vector2.One, duration: TimeSpan.FromMilliseconds(50));
 		}
 
-		void OnTapped(TappedEventArgs obj)
+		void OnTapped(TappedEventArgs e)
 		{
 			// Disabling before the callback blocks a repeat tap; the scene re-enables the tile
 			// when the purchase does not complete.

@@ -411,16 +411,16 @@ namespace MatchWords.View
 
             // Sizes come from the smaller side of the control; the hit area reaches 1.2 times the
             // wheel radius so a drag slightly past the rim still counts.
-            var d = Math.Min(Size.Width, Size.Height);
-            var letterSize = new Size((int) (d * 0.175f));
+            var diameter = Math.Min(Size.Width, Size.Height);
+            var letterSize = new Size((int) (diameter * 0.175f));
             foreach (var letter in _letterSprites)
             {
                 letter.Size = letterSize;
             }
 
-            _letterPositionRadius = d * 0.36f;
-            _letterHitTargetsRadius = d / 2;
-            _controlHitTestRadius = ((d * 0.5f) * 1.2f);
+            _letterPositionRadius = diameter * 0.36f;
+            _letterHitTargetsRadius = diameter / 2;
+            _controlHitTestRadius = ((diameter * 0.5f) * 1.2f);
             _controlHitTestRadiusSquared = _controlHitTestRadius * _controlHitTestRadius;
 
             _shuffleButton.Size = new Size(120);
@@ -589,13 +589,13 @@ namespace MatchWords.View
                         float minDistance = float.MaxValue;
                         for (int j = 0; j < _letterSprites.Length; j++)
                         {
-                            var letterSprite2 = _letterSprites[j];
-                            var distance = (pos - letterSprite2.Position).LengthSquared();
+                            var candidateSprite = _letterSprites[j];
+                            var distance = (pos - candidateSprite.Position).LengthSquared();
                             if (distance < minDistance)
                             {
                                 minDistance = distance;
                                 index = j;
-                                targetLetterSprite = letterSprite2;
+                                targetLetterSprite = candidateSprite;
                             }
                         }
                         break;
