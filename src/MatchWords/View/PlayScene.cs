@@ -322,7 +322,7 @@ namespace MatchWords.View
             ///      560 vertical area for selection box, wheel and shuffle button circles.
             var staticPortraitCardSize = new Size(240, 280);
             _stackAreaSize = new Size(
-                System.Math.Min(720, Size.Width) - (int)_stackAreaPadding.Horizontal - _stackGutter, 
+                Math.Min(720, Size.Width) - (int)_stackAreaPadding.Horizontal - _stackGutter, 
                 Size.Height - 560 - 100 - (int)_stackAreaPadding.Vertical - _stackGutter);
 
             var scale = Math.Min(_stackAreaSize.Width / (float)(2 * staticPortraitCardSize.Width), _stackAreaSize.Height / (float)(2 * staticPortraitCardSize.Height));
@@ -579,7 +579,7 @@ namespace MatchWords.View
                                 // Players below level 20 always get the full explanation. From
                                 // level 20 on, it is shown only once, until the flag is set, and
                                 // after that a short banner is used.
-                                if (LevelNumber < 20 || !(bool)HintFlags.HasExplainedAlreadyUsed)
+                                if (LevelNumber < 20 || !HintFlags.HasExplainedAlreadyUsed)
                                 {
                                     HintFlags.HasExplainedAlreadyUsed.Set();
 
@@ -612,7 +612,7 @@ namespace MatchWords.View
 
                                 _selectionView.ShakeAndFade();
 
-                                if (LevelNumber >= 20 && (bool)HintFlags.HasExplainedNoMatch)
+                                if (LevelNumber >= 20 && HintFlags.HasExplainedNoMatch)
                                 {
                                     break;
                                 }
@@ -656,7 +656,7 @@ namespace MatchWords.View
                                     || (_mismatchCount >= 7);
 
                                 if (LevelNumber >= 20 &&
-                                    (bool)HintFlags.HasExplainedNoMatch &&
+                                    HintFlags.HasExplainedNoMatch &&
                                     !isShowHintText)
                                 {
                                     break;
@@ -765,7 +765,7 @@ namespace MatchWords.View
 
         private TaskCompletionSource<bool> _waitForTapOnStackTaskCompletionSource;
 
-        private async void CardStack_Tapped(object sender, MatchWords.ViewModel.CardStack stack)
+        private async void CardStack_Tapped(object sender, CardStack stack)
         {
             // While a tutorial waits for a stack tap, the tap only completes that wait and does
             // nothing else. The source is cleared before completing it, so a second tap cannot
@@ -797,7 +797,7 @@ namespace MatchWords.View
         {
             if (PlayerStatistics.Device.HintCount > 0)
             {
-                if (!(bool)HintFlags.HasExplainedHint)
+                if (!HintFlags.HasExplainedHint)
                 {
                     await _popoverView.ShowAsync(
                         message: LocalizableString.Localize("HINTS FILL IN THE BLANKS FOR A MATCHING WORD"),
@@ -869,7 +869,7 @@ namespace MatchWords.View
             // overlapping ads. UpdateHintCount and EnsureRewardedAd decide whether it comes back.
             _giftButton.Enabled = false;
 
-            if (!(bool)HintFlags.HasExplainedGiftButton)
+            if (!HintFlags.HasExplainedGiftButton)
             {
                 await _popoverView.ShowAsync(
                     message: LocalizableString.Localize("WATCH AN ADVERTISEMENT TO REPLENISH YOUR HINTS!"),
@@ -1250,7 +1250,7 @@ namespace MatchWords.View
 
                 _bingoView.DoCelebrationAnimation();
 
-                if (!(bool)HintFlags.HasExplainedBingo)
+                if (!HintFlags.HasExplainedBingo)
                 {
                     HintFlags.HasExplainedBingo.Set();
 
@@ -1310,7 +1310,7 @@ namespace MatchWords.View
 
             // This flag is cleared at level 4, so the new-card introduction can run again from
             // there. Below level 20, it still runs at most once per game.
-            if ((bool)HintFlags.HasExplainedCardHelp)
+            if (HintFlags.HasExplainedCardHelp)
             {
                 return;
             }
@@ -1324,27 +1324,27 @@ namespace MatchWords.View
                 return;
             }
 
-            var newCardStackView = default(CardStackView);
+            CardStackView newCardStackView = null;
 
             // Card types are checked in a fixed priority order. The first type that has not been
             // introduced and is on top of some stack is the one introduced.
-            if (newCardStackView == null && !(bool)HintFlags.HasIntroducedMatchAllCard)
+            if (newCardStackView == null && !HintFlags.HasIntroducedMatchAllCard)
             {
                 newCardStackView = Array.Find(_cardStackViews, view => view.Stack?.TopCard?.CardType == CardType.MatchAll);
             }
-            if (newCardStackView == null && !(bool)HintFlags.HasIntroducedMatchExactCard)
+            if (newCardStackView == null && !HintFlags.HasIntroducedMatchExactCard)
             {
                 newCardStackView = Array.Find(_cardStackViews, view => view.Stack?.TopCard?.CardType == CardType.MatchExact);
             }
-            if (newCardStackView == null && !(bool)HintFlags.HasIntroducedMatchCornersCard)
+            if (newCardStackView == null && !HintFlags.HasIntroducedMatchCornersCard)
             {
                 newCardStackView = Array.Find(_cardStackViews, view => view.Stack?.TopCard?.CardType == CardType.MatchCorners);
             }
-            if (newCardStackView == null && !(bool)HintFlags.HasIntroducedMatchSequenceCard)
+            if (newCardStackView == null && !HintFlags.HasIntroducedMatchSequenceCard)
             {
                 newCardStackView = Array.Find(_cardStackViews, view => view.Stack?.TopCard?.CardType == CardType.MatchSequence);
             }
-            if (newCardStackView == null && !(bool)HintFlags.HasIntroducedMatchFirstAndLastCard)
+            if (newCardStackView == null && !HintFlags.HasIntroducedMatchFirstAndLastCard)
             {
                 newCardStackView = Array.Find(_cardStackViews, view => view.Stack?.TopCard?.CardType == CardType.MatchFirstAndLast);
             }
@@ -1424,7 +1424,7 @@ namespace MatchWords.View
                 dailyChallengeNumber = _level.LevelNumber;
                 dailyScore = game.Score;
 
-                MatchWords.ViewModel.PlayerStatistics.SetValue(PlayerStatistics.Shared, dailyChallengeNumber: dailyChallengeNumber);
+                PlayerStatistics.SetValue(PlayerStatistics.Shared, dailyChallengeNumber: dailyChallengeNumber);
             }
             else
             {
@@ -1659,7 +1659,7 @@ namespace MatchWords.View
         {
             if (IsDaily)
             {
-                if (!(bool)HintFlags.HasExplainedDailyTimer)
+                if (!HintFlags.HasExplainedDailyTimer)
                 {
                     await _popoverView.ShowAsync(
                         message: LocalizableString.Localize("MATCH CARDS BEFORE THE TIMER RUNS OUT FOR BONUS POINTS!"),
@@ -1689,7 +1689,7 @@ namespace MatchWords.View
             if (!IsDaily)
             {
                 if (LevelNumber <= 3 &&
-                    !(bool)HintFlags.HasTriggeredOnboardingEvent &&
+                    !HintFlags.HasTriggeredOnboardingEvent &&
                     Settings.Instance.HasFetchedRemoteConfig)
                 {
                    AnalyticsManager.Instance.TriggerOnboarding(Settings.Instance.OnboardingOption);
