@@ -80,12 +80,10 @@ internal sealed class BackgroundView
 
 		if (texture != null && _windowBounds != Rectangle.Empty)
 		{
-			var screenBounds = _windowBounds;
-
-			_backgroundPosition = screenBounds.Center.ToVector2();
+			_backgroundPosition = _windowBounds.Center.ToVector2();
 			// Cover scaling: the larger ratio fills both dimensions, and the extra 0.01 hides edge
 			// seams; e.g. a 1000x2000 texture in a 1080x1920 window scales by 1.09.
-			_backgroundScale = new Vector2(MathF.Max(screenBounds.Width / (float)texture!.Width, screenBounds.Height / (float)texture.Height) + 0.01f);
+			_backgroundScale = new Vector2(MathF.Max(_windowBounds.Width / (float)texture.Width, _windowBounds.Height / (float)texture.Height) + 0.01f);
 		}
 	}
 

@@ -8,13 +8,13 @@ namespace MatchWords.View;
 
 public sealed class CardStackView : Control
 {
-	private MatchWords.ViewModel.CardStack _stack;
+	private CardStack _stack;
 
     private readonly TapGestureRecognizer _tapRecognizer;
 
-    public event EventHandler<MatchWords.ViewModel.CardStack> Tapped;
+    public event EventHandler<CardStack> Tapped;
 
-    public event EventHandler<MatchWords.ViewModel.CardStack> LongPressed;
+    public event EventHandler<CardStack> LongPressed;
 
     private Vector2 _cardOffset;
     private float _overflowHeight;
@@ -30,7 +30,7 @@ public sealed class CardStackView : Control
         };
     }
 
-    public MatchWords.ViewModel.CardStack Stack
+    public CardStack Stack
     {
         get => _stack;
         set
@@ -50,7 +50,7 @@ public sealed class CardStackView : Control
         // Cards are square and centred on their position: for a portrait control, the first card
         // moves up by half the unused height to sit at the top, and the rest step down into it.
         // For a 200 by 300 control, 100 is left over and the offset is -50.
-        _cardOffset = new Vector2(0.0f, (int)(Size.Width - Size.Height) / 2);
+        _cardOffset = new Vector2(0.0f, (Size.Width - Size.Height) / 2);
         _overflowHeight = Size.Height - Size.Width;
         // Capping the per-card step at a quarter of the overflow keeps a short stack from
         // spreading across the whole height.
@@ -108,8 +108,7 @@ public sealed class CardStackView : Control
         return _tapRecognizer.HandlePointerEvent(e);
     }
 
-    private
-    void OnTapped(TappedEventArgs e)
+    private void OnTapped(TappedEventArgs e)
     {
         Tapped?.Invoke(this, Stack);
     }

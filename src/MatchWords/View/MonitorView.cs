@@ -191,7 +191,7 @@ namespace MatchWords.View
             {
                 if (this.AnimatedIcon != null)
                 {
-                    context.DrawTexture(this.AnimatedIcon.Texture, new Vector2(center.X, 89), Microsoft.Xna.Framework.Color.White, Angle.Zero, Origin.Center);
+                    context.DrawTexture(this.AnimatedIcon.Texture, new Vector2(center.X, 89), Color.White, Angle.Zero, Origin.Center);
                 }
                 else if (this.Icon != null)
                 {
@@ -319,8 +319,7 @@ namespace MatchWords.View
         /// <returns>True if event is handled; otherwise, false.</returns>
         public override bool HandlePointerEvent(PointerEventArgs e)
         {
-            var result = this.tapRecognizer.HandlePointerEvent(e);
-            return result;
+            return this.tapRecognizer.HandlePointerEvent(e);
         }
 
         private void OnTapped(TappedEventArgs e)

@@ -172,7 +172,7 @@ namespace MatchWords.View
         private static string FormatScore(int score)
         {
             if (score >= 1000000000)
-                return LocalizableString.Formattable($"{Math.Floor((double)score / 100000000.0) / 10.0:#.#} billion");
+                return LocalizableString.Formattable($"{Math.Floor(score / 100000000.0) / 10.0:#.#} billion");
 
             if (score >= 1000000)
                 return LocalizableString.Formattable($"{score / 1000000:#} million");

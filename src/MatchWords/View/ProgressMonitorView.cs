@@ -112,13 +112,12 @@ namespace MatchWords.View
             }
             else
             {
-                context.DrawTexture(this.Image, Vector2.Zero, Microsoft.Xna.Framework.Color.White, Angle.Zero, Origin.TopLeft);
+                context.DrawTexture(this.Image, Vector2.Zero, Color.White, Angle.Zero, Origin.TopLeft);
             }
 
-            var theme = this.Theme;
             // The frame texture is drawn last and offset by 20 up and left, so it overlaps the
             // content edges.
-            context.DrawTexture(theme.NeighborhoodMonitorTexture, new Vector2(-20f, -20f));
+            context.DrawTexture(this.Theme.NeighborhoodMonitorTexture, new Vector2(-20f, -20f));
         }
 
         /// <summary>
@@ -140,8 +139,7 @@ namespace MatchWords.View
         {
             // Only taps are consumed. Child controls do not receive pointer events through this
             // override.
-            var result = this.tapRecognizer.HandlePointerEvent(e);
-            return result;
+            return this.tapRecognizer.HandlePointerEvent(e);
         }
 
         private void OnTapped(TappedEventArgs e)

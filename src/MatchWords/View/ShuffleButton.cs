@@ -69,7 +69,7 @@ namespace MatchWords.View
             Vector2 vector = point - origin;
             float length = vector.LengthSquared();
 
-            float r = (float)bounds.Width * 0.5f * this.HitTestScale;
+            float r = bounds.Width * 0.5f * this.HitTestScale;
 
             return length <= r * r;
         }
@@ -101,8 +101,8 @@ namespace MatchWords.View
                     // Uniform scale that fits the icon inside the bounds while keeping its aspect
                     // ratio.
                     Vector2 scale = new Vector2(Math.Min(
-                        (float)bounds.Width / (float)texture.Width,
-                        (float)bounds.Height / (float)texture.Height));
+                        (float)bounds.Width / texture.Width,
+                        (float)bounds.Height / texture.Height));
 
                     context.DrawTexture(
                         texture,

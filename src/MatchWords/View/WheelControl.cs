@@ -164,7 +164,7 @@ namespace MatchWords.View
             // A positive seed gives a repeatable letter order; zero or less keeps the given order.
             if (seed > 0)
             {
-                var rnd = new NorreTo.PlatformServices.RandomSequenceGenerator(seed, false);
+                var rnd = new RandomSequenceGenerator(seed, false);
                 rnd.Shuffle(_letterSprites);
             }
 
@@ -217,7 +217,7 @@ namespace MatchWords.View
             // the moved letters.
             _gameTimer.Clear();
 
-            var rnd = new NorreTo.PlatformServices.RandomSequenceGenerator(new Random().Next(), false);
+            var rnd = new RandomSequenceGenerator(new Random().Next(), false);
             rnd.Shuffle(_letterSprites);
 
             float angle = MathHelper.Pi * -0.5f;
@@ -693,7 +693,7 @@ namespace MatchWords.View
         {
             _helpWord = word;
             var segmentDuration = TimeSpan.FromMilliseconds(500);
-            var letterSprites = new System.Collections.Generic.List<LetterSprite>();
+            var letterSprites = new List<LetterSprite>();
             // Each word character takes the first wheel letter not yet taken whose first
             // character is that character, so a repeated letter is passed once per copy.
             foreach (char letter in word)
@@ -717,7 +717,7 @@ namespace MatchWords.View
                 demoLine.Visible = false;
             }
 
-            var animation = new NorreTo.Game.Animation();
+            var animation = new Animation();
 
             // Needs the word to match at least one wheel letter; an empty match list throws here.
             var lastLetter = letterSprites[0];
