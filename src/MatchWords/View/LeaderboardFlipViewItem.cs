@@ -120,17 +120,17 @@ namespace MatchWords.View
         /// The header is set to current-league info even while history is shown, so FocusHistory
         /// has to be called again to restore it.
         /// </summary>
-        public void BindResults(List<PlayerLeaderboardEntry> leaderboardEntries, bool expandable = false, bool friends = false, LeagueInfo leagueInfo = null, LeagueZoneInfo leagueZoneInfo = null, int rewardedRankCount = 0)
+        public void BindResults(List<PlayerLeaderboardEntry> leaderboardEntries, bool allTime = false, bool friends = false, LeagueInfo leagueInfo = null, LeagueZoneInfo leagueZoneInfo = null, int rewardedRankCount = 0)
         {
-            BindResults(_leaderboardListView, leaderboardEntries, expandable, friends, leagueInfo, leagueZoneInfo, rewardedRankCount);
+            BindResults(_leaderboardListView, leaderboardEntries, allTime, friends, leagueInfo, leagueZoneInfo, rewardedRankCount);
             _leagueInfo = leagueInfo;
             _hasResults = true;
             _leagueHeaderView.SetLeagueInfo(leagueInfo, false);
         }
 
-        public void BindHistoryResults(List<PlayerLeaderboardEntry> leaderboardEntries, bool pivotOnSelf = false, LeagueInfo leagueInfo = null, LeagueZoneInfo leagueZoneInfo = null, int rewardedRankCount = 0)
+        public void BindHistoryResults(List<PlayerLeaderboardEntry> leaderboardEntries, bool friends = false, LeagueInfo leagueInfo = null, LeagueZoneInfo leagueZoneInfo = null, int rewardedRankCount = 0)
         {
-            BindResults(_historyListView, leaderboardEntries, false, pivotOnSelf, leagueInfo, leagueZoneInfo, rewardedRankCount);
+            BindResults(_historyListView, leaderboardEntries, false, friends, leagueInfo, leagueZoneInfo, rewardedRankCount);
             _historyLeagueInfo = leagueInfo;
             _hasHistory = true;
             _leagueHeaderView.SetLeagueInfo(leagueInfo, true);

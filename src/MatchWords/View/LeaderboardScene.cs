@@ -594,12 +594,12 @@ namespace MatchWords.View
                             // The player pages fetch 10 entries around the player, while the world
                             // pages (6 to 8) fetch the top 100 from position 0.
                             var results = await PlayFabClient.Instance.GetLeaderboardAroundPlayerAsync(_yesterdayStatisticName, version: null, maxResultsCount: 10);
-                            _dailyPlayerFlipViewItem.BindHistoryResults(results, pivotOnSelf: false, leagueInfo: null, leagueZoneInfo: null, 3);
+                            _dailyPlayerFlipViewItem.BindHistoryResults(results, friends: false, leagueInfo: null, leagueZoneInfo: null, 3);
                         }
                         else
                         {
                             var results = await PlayFabClient.Instance.GetLeaderboardAroundPlayerAsync(_dailyStatisticName, version: null, maxResultsCount: 10);
-                            _dailyPlayerFlipViewItem.BindResults(results, expandable: false, friends:false, leagueInfo: null, leagueZoneInfo: null, 3);
+                            _dailyPlayerFlipViewItem.BindResults(results, allTime: false, friends:false, leagueInfo: null, leagueZoneInfo: null, 3);
                         }
 
                         break;
@@ -618,7 +618,7 @@ namespace MatchWords.View
                                     _previousLeagueInfo.StatisticName,
                                     _previousLeagueInfo.StatisticVersion,
                                     10);
-                                _weeklyPlayerFlipViewItem.BindHistoryResults(results, pivotOnSelf: false, leagueInfo: _previousLeagueInfo, leagueZoneInfo: null, 3);
+                                _weeklyPlayerFlipViewItem.BindHistoryResults(results, friends: false, leagueInfo: _previousLeagueInfo, leagueZoneInfo: null, 3);
                             }
                         }
                         else
@@ -631,7 +631,7 @@ namespace MatchWords.View
                                     _currentLeagueInfo.StatisticName,
                                     _currentLeagueInfo.StatisticVersion,
                                     10);
-                                _weeklyPlayerFlipViewItem.BindResults(results, expandable: false, friends: false, leagueInfo: _currentLeagueInfo, leagueZoneInfo: null, 3);
+                                _weeklyPlayerFlipViewItem.BindResults(results, allTime: false, friends: false, leagueInfo: _currentLeagueInfo, leagueZoneInfo: null, 3);
                             }
                         }
 
@@ -641,7 +641,7 @@ namespace MatchWords.View
                     {
                         var results = await PlayFabClient.Instance.GetLeaderboardAroundPlayerAsync("TotalScore", version: null, maxResultsCount: 10);
 
-                        _allTimePlayerFlipViewItem.BindResults(results, expandable: true, friends: false, leagueInfo: null, leagueZoneInfo: null, 10);
+                        _allTimePlayerFlipViewItem.BindResults(results, allTime: true, friends: false, leagueInfo: null, leagueZoneInfo: null, 10);
 
                         break;
                     }
@@ -650,13 +650,13 @@ namespace MatchWords.View
                         if (history)
                         {
                             var results = await PlayFabClient.Instance.GetFriendsLeaderboardAsync(_yesterdayStatisticName, version: null);
-                            _dailyFriendsFlipViewItem.BindHistoryResults(results, pivotOnSelf: true, leagueInfo: null, leagueZoneInfo: null, 0);
+                            _dailyFriendsFlipViewItem.BindHistoryResults(results, friends: true, leagueInfo: null, leagueZoneInfo: null, 0);
                         }
                         else
                         {                           
                             
                             var results = await PlayFabClient.Instance.GetFriendsLeaderboardAsync(_dailyStatisticName, version: null);
-                            _dailyFriendsFlipViewItem.BindResults(results, expandable: false, friends: true, leagueInfo: null, leagueZoneInfo: null, 0);
+                            _dailyFriendsFlipViewItem.BindResults(results, allTime: false, friends: true, leagueInfo: null, leagueZoneInfo: null, 0);
                         }
 
                         break;
@@ -672,7 +672,7 @@ namespace MatchWords.View
                             if (null != _previousLeagueInfo)
                             {
                                 var results = await PlayFabClient.Instance.GetFriendsLeaderboardAsync(_previousLeagueInfo.StatisticName, _previousLeagueInfo.StatisticVersion);
-                                _weeklyFriendsFlipViewItem.BindHistoryResults(results, pivotOnSelf: true, leagueInfo: _previousLeagueInfo, leagueZoneInfo: _previousLeagueZoneInfo, 0);
+                                _weeklyFriendsFlipViewItem.BindHistoryResults(results, friends: true, leagueInfo: _previousLeagueInfo, leagueZoneInfo: _previousLeagueZoneInfo, 0);
                             }
                         }
                         else
@@ -682,7 +682,7 @@ namespace MatchWords.View
                             if (null != _currentLeagueInfo)
                             {
                                 var results = await PlayFabClient.Instance.GetFriendsLeaderboardAsync(_currentLeagueInfo.StatisticName, _currentLeagueInfo.StatisticVersion);
-                                _weeklyFriendsFlipViewItem.BindResults(results, expandable: false, friends: true, leagueInfo: _currentLeagueInfo, leagueZoneInfo: _currentLeagueZoneInfo, 0);
+                                _weeklyFriendsFlipViewItem.BindResults(results, allTime: false, friends: true, leagueInfo: _currentLeagueInfo, leagueZoneInfo: _currentLeagueZoneInfo, 0);
                             }
                         }
 
@@ -691,7 +691,7 @@ namespace MatchWords.View
                 case 5:
                     {
                         var results = await PlayFabClient.Instance.GetFriendsLeaderboardAsync("TotalScore", version: null);
-                        _allTimeFriendsFlipViewItem.BindResults(results, expandable: true, friends: true, leagueInfo: null, leagueZoneInfo: null, 0);
+                        _allTimeFriendsFlipViewItem.BindResults(results, allTime: true, friends: true, leagueInfo: null, leagueZoneInfo: null, 0);
                         break;
                     }
                 case 6:
@@ -724,7 +724,7 @@ namespace MatchWords.View
                                     0,
                                     100);
 
-                                _weeklyWorldFlipViewItem.BindHistoryResults(results, pivotOnSelf: false, leagueInfo: _previousLeagueInfo, leagueZoneInfo: null, 3);
+                                _weeklyWorldFlipViewItem.BindHistoryResults(results, friends: false, leagueInfo: _previousLeagueInfo, leagueZoneInfo: null, 3);
                             }
                         }
                         else
@@ -738,7 +738,7 @@ namespace MatchWords.View
                                     _currentLeagueInfo.StatisticVersion,
                                     0,
                                     100);
-                                _weeklyWorldFlipViewItem.BindResults(results, expandable: false, friends: false, leagueInfo: _currentLeagueInfo, leagueZoneInfo: null, 3);
+                                _weeklyWorldFlipViewItem.BindResults(results, allTime: false, friends: false, leagueInfo: _currentLeagueInfo, leagueZoneInfo: null, 3);
                             }
                         }
 
@@ -751,7 +751,7 @@ namespace MatchWords.View
                             null,
                             0,
                             100);
-                        _allTimeWorldFlipViewItem.BindResults(results, expandable: true, friends: false, leagueInfo: null, leagueZoneInfo: null, 10);
+                        _allTimeWorldFlipViewItem.BindResults(results, allTime: true, friends: false, leagueInfo: null, leagueZoneInfo: null, 10);
                         
                         break;
                     }
