@@ -15,7 +15,7 @@ namespace MatchWords.View
         /// <summary>
         /// Initializes a new instance of the <see cref="DeveloperModeControl"/> class.
         /// </summary>
-        /// <param name="sequence">The tap region where developer mode is shown.</param>
+        /// <param name="sequence">The tap sequence that opens developer mode.</param>
         public DeveloperModeControl(params int[] sequence)
         {
             _gestureRecognizer = new(sequence) { OnSequenceComplete = OnSequenceComplete };
