@@ -191,7 +191,7 @@ namespace MatchWords.View
             {
                 if (this.AnimatedIcon != null)
                 {
-                    context.DrawTexture(this.AnimatedIcon.Texture, new Vector2(center.X, 89), Microsoft.Xna.Framework.Color.White, Angle.Zero, Origin.Center);
+                    context.DrawTexture(this.AnimatedIcon.Texture, new Vector2(center.X, 89), Color.White, Angle.Zero, Origin.Center);
                 }
                 else if (this.Icon != null)
                 {
@@ -210,8 +210,8 @@ namespace MatchWords.View
                     {
                         // With a zone icon, the text shifts left by 15 scaled units to leave room.
                         // At a scale of 1 the text center moves to center minus 15.
-                        var textWidth = 15 * this.textScale.X;
-                        var point = new Vector2(center.X - textWidth, 108);
+                        var textOffset = 15 * this.textScale.X;
+                        var point = new Vector2(center.X - textOffset, 108);
                         context.DrawText(this.textInfo, point, this.ForegroundColor, Origin.Center, this.textScale);
                         if (this.LeagueZone > 0)
                         {
@@ -319,8 +319,7 @@ namespace MatchWords.View
         /// <returns>True if event is handled; otherwise, false.</returns>
         public override bool HandlePointerEvent(PointerEventArgs e)
         {
-            var result = this.tapRecognizer.HandlePointerEvent(e);
-            return result;
+            return this.tapRecognizer.HandlePointerEvent(e);
         }
 
         private void OnTapped(TappedEventArgs e)

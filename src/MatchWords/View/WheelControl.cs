@@ -164,7 +164,7 @@ namespace MatchWords.View
             // A positive seed gives a repeatable letter order; zero or less keeps the given order.
             if (seed > 0)
             {
-                var rnd = new NorreTo.PlatformServices.RandomSequenceGenerator(seed, false);
+                var rnd = new RandomSequenceGenerator(seed, false);
                 rnd.Shuffle(_letterSprites);
             }
 
@@ -217,7 +217,7 @@ namespace MatchWords.View
             // the moved letters.
             _gameTimer.Clear();
 
-            var rnd = new NorreTo.PlatformServices.RandomSequenceGenerator(new Random().Next(), false);
+            var rnd = new RandomSequenceGenerator(new Random().Next(), false);
             rnd.Shuffle(_letterSprites);
 
             float angle = MathHelper.Pi * -0.5f;
@@ -411,16 +411,16 @@ namespace MatchWords.View
 
             // Sizes come from the smaller side of the control; the hit area reaches 1.2 times the
             // wheel radius so a drag slightly past the rim still counts.
-            var d = Math.Min(Size.Width, Size.Height);
-            var letterSize = new Size((int) (d * 0.175f));
+            var diameter = Math.Min(Size.Width, Size.Height);
+            var letterSize = new Size((int) (diameter * 0.175f));
             foreach (var letter in _letterSprites)
             {
                 letter.Size = letterSize;
             }
 
-            _letterPositionRadius = d * 0.36f;
-            _letterHitTargetsRadius = d / 2;
-            _controlHitTestRadius = ((d * 0.5f) * 1.2f);
+            _letterPositionRadius = diameter * 0.36f;
+            _letterHitTargetsRadius = diameter / 2;
+            _controlHitTestRadius = ((diameter * 0.5f) * 1.2f);
             _controlHitTestRadiusSquared = _controlHitTestRadius * _controlHitTestRadius;
 
             _shuffleButton.Size = new Size(120);
@@ -589,13 +589,13 @@ namespace MatchWords.View
                         float minDistance = float.MaxValue;
                         for (int j = 0; j < _letterSprites.Length; j++)
                         {
-                            var letterSprite2 = _letterSprites[j];
-                            var distance = (pos - letterSprite2.Position).LengthSquared();
+                            var candidateSprite = _letterSprites[j];
+                            var distance = (pos - candidateSprite.Position).LengthSquared();
                             if (distance < minDistance)
                             {
                                 minDistance = distance;
                                 index = j;
-                                targetLetterSprite = letterSprite2;
+                                targetLetterSprite = candidateSprite;
                             }
                         }
                         break;
@@ -693,7 +693,7 @@ namespace MatchWords.View
         {
             _helpWord = word;
             var segmentDuration = TimeSpan.FromMilliseconds(500);
-            var letterSprites = new System.Collections.Generic.List<LetterSprite>();
+            var letterSprites = new List<LetterSprite>();
             // Each word character takes the first wheel letter not yet taken whose first
             // character is that character, so a repeated letter is passed once per copy.
             foreach (char letter in word)
@@ -717,7 +717,7 @@ namespace MatchWords.View
                 demoLine.Visible = false;
             }
 
-            var animation = new NorreTo.Game.Animation();
+            var animation = new Animation();
 
             // Needs the word to match at least one wheel letter; an empty match list throws here.
             var lastLetter = letterSprites[0];
