@@ -31,50 +31,50 @@ namespace MatchWords.ViewModel
                 if (this._current != 0)
                     return this._current;
                 var shared = PlayerStatistics.Shared;
-                int lockedNeighborhood1 = this.GetLockedNeighborhood(shared.LevelNumber);
+                int lockedNeighborhood = this.GetLockedNeighborhood(shared.LevelNumber);
                 // True once every area is unlocked, which is level 1950 and above, where
                 // GetLockedNeighborhood returns 42.
-                bool flag = lockedNeighborhood1 > NeighborhoodSelector.MaxNeighborhood;
-                int num1 = Math.Clamp(shared.Neighborhood, 0, lockedNeighborhood1 - 2);
+                bool isAllUnlocked = lockedNeighborhood > NeighborhoodSelector.MaxNeighborhood;
+                int selection = Math.Clamp(shared.Neighborhood, 0, lockedNeighborhood - 2);
                 int neighborhood;
                 // Before all areas are unlocked, a saved selection of 0 means the newest area, the
                 // one just below the locked one.
-                if (!flag && num1 == 0)
+                if (!isAllUnlocked && selection == 0)
                 {
-                    neighborhood = lockedNeighborhood1 - 1;
+                    neighborhood = lockedNeighborhood - 1;
                 }
                 else
                 {
-                    int value = lockedNeighborhood1;
+                    int seed = lockedNeighborhood;
                     string playerId = Settings.Instance.PlayerId;
                     if (!string.IsNullOrEmpty(playerId))
                     {
-                        byte[] bytes1 = System.Text.Encoding.UTF8.GetBytes(playerId);
-                        byte[] bytes2 = BitConverter.GetBytes(lockedNeighborhood1);
-                        using (System.Security.Cryptography.SHA1 shA1 = System.Security.Cryptography.SHA1.Create())
+                        byte[] playerIdBytes = System.Text.Encoding.UTF8.GetBytes(playerId);
+                        byte[] lockedNeighborhoodBytes = BitConverter.GetBytes(lockedNeighborhood);
+                        using (System.Security.Cryptography.SHA1 sha1 = System.Security.Cryptography.SHA1.Create())
                         {
                             // The hash covers the locked count and then the player id, so the
                             // shuffle is fixed for each player and changes at each unlock.
-                            shA1.TransformBlock(bytes2, 0, bytes2.Length, bytes2, 0);
-                            shA1.TransformFinalBlock(bytes1, 0, bytes1.Length);
-                            value = BitConverter.ToInt32(shA1.Hash, 0);
+                            sha1.TransformBlock(lockedNeighborhoodBytes, 0, lockedNeighborhoodBytes.Length, lockedNeighborhoodBytes, 0);
+                            sha1.TransformFinalBlock(playerIdBytes, 0, playerIdBytes.Length);
+                            seed = BitConverter.ToInt32(sha1.Hash, 0);
                         }
                     }
                     int totalCount;
                     int index;
-                    if (flag)
+                    if (isAllUnlocked)
                     {
-                        totalCount = lockedNeighborhood1 - 1;
-                        index = num1;
+                        totalCount = lockedNeighborhood - 1;
+                        index = selection;
                     }
                     else
                     {
                         // Without the full set, the newest area is taken by selection 0, so only
                         // the older areas are shuffled. Selection n maps to slot n - 1.
-                        totalCount = lockedNeighborhood1 - 2;
-                        index = num1 - 1;
+                        totalCount = lockedNeighborhood - 2;
+                        index = selection - 1;
                     }
-                    neighborhood = this.GetShuffledValueAt(value, totalCount, index);
+                    neighborhood = this.GetShuffledValueAt(seed, totalCount, index);
                 }
                 if (neighborhood <= 0)
                     neighborhood = 1;
@@ -145,17 +145,17 @@ namespace MatchWords.ViewModel
         {
             var shared = PlayerStatistics.Shared;
             int lockedNeighborhood = this.GetLockedNeighborhood(shared.LevelNumber);
-            int num = Math.Max(0, shared.Neighborhood + 1);
+            int selection = Math.Max(0, shared.Neighborhood + 1);
             // Wraps back to 0, the newest area, after the last older area.
-            if (num >= lockedNeighborhood - 1 || num > NeighborhoodSelector.MaxNeighborhood)
-                num = 0;
-            PlayerStatistics.SetValue(shared, new int?(), new int?(), new int?(), new int?(), new int?(num), new int?(), new int?(), new int?(), new int?(), new int?(), new ulong?(), new int?(), new int?(), new int?());
+            if (selection >= lockedNeighborhood - 1 || selection > NeighborhoodSelector.MaxNeighborhood)
+                selection = 0;
+            PlayerStatistics.SetValue(shared, new int?(), new int?(), new int?(), new int?(), new int?(selection), new int?(), new int?(), new int?(), new int?(), new int?(), new ulong?(), new int?(), new int?(), new int?());
             this._current = 0;
         }
         
         public bool TryUnlockNext()
         {
-            bool flag = false;
+            bool isUnlocked = false;
             var shared = PlayerStatistics.Shared;
             int lockedNeighborhood = this.GetLockedNeighborhood(shared.LevelNumber);
             if (lockedNeighborhood > shared.LockedNeighborhood)
@@ -164,9 +164,9 @@ namespace MatchWords.ViewModel
                 // unlocked becomes current.
                 PlayerStatistics.SetValue(shared, new int?(), new int?(), new int?(), new int?(), new int?(0), new int?(lockedNeighborhood), new int?(), new int?(), new int?(), new int?(), new ulong?(), new int?(), new int?(), new int?());
                 this._current = 0;
-                flag = true;
+                isUnlocked = true;
             }
-            return flag;
+            return isUnlocked;
         }
         
         /// <summary>
@@ -182,8 +182,8 @@ namespace MatchWords.ViewModel
             else if (index >= count)
                 index = count - 1;
             int[] items = new int[count];
-            for (int index1 = 0; index1 < items.Length; ++index1)
-                items[index1] = index1 + 1;
+            for (int i = 0; i < items.Length; ++i)
+                items[i] = i + 1;
             RandomSequenceGenerator sequenceGenerator = new RandomSequenceGenerator(seed, false);
             sequenceGenerator.Shuffle<int>(items);
             return items[index];
