@@ -149,7 +149,7 @@ namespace MatchWords.ViewModel
             // Wraps back to 0, the newest area, after the last older area.
             if (selection >= lockedNeighborhood - 1 || selection > NeighborhoodSelector.MaxNeighborhood)
                 selection = 0;
-            PlayerStatistics.SetValue(shared, new int?(), new int?(), new int?(), new int?(), new int?(selection), new int?(), new int?(), new int?(), new int?(), new int?(), new ulong?(), new int?(), new int?(), new int?());
+            PlayerStatistics.SetValue(shared, neighborhood: selection);
             this._current = 0;
         }
         
@@ -162,7 +162,7 @@ namespace MatchWords.ViewModel
             {
                 // Saves the new locked count and resets the selection to 0, so the area just
                 // unlocked becomes current.
-                PlayerStatistics.SetValue(shared, new int?(), new int?(), new int?(), new int?(), new int?(0), new int?(lockedNeighborhood), new int?(), new int?(), new int?(), new int?(), new ulong?(), new int?(), new int?(), new int?());
+                PlayerStatistics.SetValue(shared, neighborhood: 0, lockedNeighborhood: lockedNeighborhood);
                 this._current = 0;
                 isUnlocked = true;
             }
