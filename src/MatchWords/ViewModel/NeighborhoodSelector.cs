@@ -28,7 +28,7 @@ namespace MatchWords.ViewModel
             {
                 // A value of 0 means not computed. It is cached until SelectNext or TryUnlockNext
                 // resets it.
-                if (this._current != 0)
+                if (this._current != NoNeighborhood)
                     return this._current;
                 var shared = PlayerStatistics.Shared;
                 int lockedNeighborhood = this.GetLockedNeighborhood(shared.LevelNumber);
@@ -88,12 +88,12 @@ namespace MatchWords.ViewModel
         private int GetLockedNeighborhood(int levelNumber)
         {
             if (levelNumber < 11)
-                return 2;
+                return FirstLockedNeighborhood;
             if (levelNumber < 25)
                 return 3;
             // Past level 25, one more area unlocks every 50 levels. For example, level 120 gives
             // 120 / 50 + 4 = 6, so areas 1 to 5 are open.
-            return Math.Clamp(levelNumber / 50 + 2 + 2, 2, 42);
+            return Math.Clamp(levelNumber / 50 + 2 + 2, FirstLockedNeighborhood, 42);
         }
         
         private int GetNextUnlockLevel(int levelNumber)
@@ -150,7 +150,7 @@ namespace MatchWords.ViewModel
             if (selection >= lockedNeighborhood - 1 || selection > NeighborhoodSelector.MaxNeighborhood)
                 selection = 0;
             PlayerStatistics.SetValue(shared, neighborhood: selection);
-            this._current = 0;
+            this._current = NoNeighborhood;
         }
         
         public bool TryUnlockNext()
@@ -163,7 +163,7 @@ namespace MatchWords.ViewModel
                 // Saves the new locked count and resets the selection to 0, so the area just
                 // unlocked becomes current.
                 PlayerStatistics.SetValue(shared, neighborhood: 0, lockedNeighborhood: lockedNeighborhood);
-                this._current = 0;
+                this._current = NoNeighborhood;
                 isUnlocked = true;
             }
             return isUnlocked;
