@@ -260,10 +260,10 @@ namespace MatchWords.ViewModel
             // Always writes, even when nothing changed, which also drops expired messages before
             // they are counted.
             this.WriteFile();
-            int num = 0;
+            int unreadCount = 0;
             foreach (ActivityMessage message in this._messages)
-                num += message.IsRead ? 0 : 1;
-            this.UnreadCount = num;
+                unreadCount += message.IsRead ? 0 : 1;
+            this.UnreadCount = unreadCount;
         }
         
         private void ReadFile()
