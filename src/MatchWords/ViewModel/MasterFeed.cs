@@ -23,7 +23,7 @@ namespace MatchWords.ViewModel
         private long _expirationTimestamp;
         private bool _isDirty;
         private readonly GameTimer _delayedWriteTimer;
-        private const string SettingsPath = "feed.pbon";
+        private const string FeedPath = "feed.pbon";
         private readonly object _syncObject = new object();
         private readonly List<ActivityMessage> _messages = new List<ActivityMessage>();
         private DateTime _nextUpdateTime = DateTime.MinValue;
@@ -273,9 +273,9 @@ namespace MatchWords.ViewModel
             this.UpdateExpirationTimestamp();
             using (IsolatedStorageFile userStoreForApplication = IsolatedStorageFile.GetUserStoreForApplication())
             {
-                if (!userStoreForApplication.FileExists("feed.pbon"))
+                if (!userStoreForApplication.FileExists(FeedPath))
                     return;
-                using (IsolatedStorageFileStream file = userStoreForApplication.OpenFile("feed.pbon", FileMode.Open))
+                using (IsolatedStorageFileStream file = userStoreForApplication.OpenFile(FeedPath, FileMode.Open))
                 {
                     PortableBinaryObjectReader objectReader = new PortableBinaryObjectReader((Stream) file);
                     if (!objectReader.ReadStartObject())
@@ -332,7 +332,7 @@ namespace MatchWords.ViewModel
                 {
                     // FileMode.Create truncates the file, so the file always holds exactly the
                     // current list.
-                    using (IsolatedStorageFileStream file = userStoreForApplication.OpenFile("feed.pbon", FileMode.Create))
+                    using (IsolatedStorageFileStream file = userStoreForApplication.OpenFile(FeedPath, FileMode.Create))
                     {
                         PortableBinaryObjectWriter objectWriter = new PortableBinaryObjectWriter((Stream) file);
                         objectWriter.WriteStartObject();
@@ -355,8 +355,8 @@ namespace MatchWords.ViewModel
             {
                 using (IsolatedStorageFile userStoreForApplication = IsolatedStorageFile.GetUserStoreForApplication())
                 {
-                    if (userStoreForApplication.FileExists("feed.pbon"))
-                        userStoreForApplication.DeleteFile("feed.pbon");
+                    if (userStoreForApplication.FileExists(FeedPath))
+                        userStoreForApplication.DeleteFile(FeedPath);
                 }
             }
         }
