@@ -49,7 +49,7 @@ namespace MatchWords.ViewModel
         {
             if (message != null)
             {
-                Trace.Write(1571885146u, string.Format("{0} ({1}) {2} {3} {4}", (object) message.SenderId, (object) message.SenderName, (object) message.MessageId, (object) message.MessageData, (object) message.Timestamp));
+                Trace.Write(1571885146u, string.Format("{0} ({1}) {2} {3} {4}", message.SenderId, message.SenderName, message.MessageId, message.MessageData, message.Timestamp));
                 this.EnsureInit();
                 lock (this._syncObject)
                 {
@@ -83,7 +83,7 @@ namespace MatchWords.ViewModel
             }
             catch (Exception ex)
             {
-                Trace.Write(1700826941U, (object) ex);
+                Trace.Write(1700826941U, ex);
             }
             try
             {
@@ -92,7 +92,7 @@ namespace MatchWords.ViewModel
             }
             catch (Exception ex)
             {
-                Trace.Write(3434329989U, (object) ex);
+                Trace.Write(3434329989U, ex);
             }
             try
             {
@@ -101,7 +101,7 @@ namespace MatchWords.ViewModel
             }
             catch (Exception ex)
             {
-                Trace.Write(3144281293U, (object) ex);
+                Trace.Write(3144281293U, ex);
             }
             lock (this._syncObject)
             {
@@ -125,7 +125,7 @@ namespace MatchWords.ViewModel
                 this._delayedWriteTimer.Clear();
                 // Restarts a 2 second delay, so rapid repeated calls lead to one write. The timer
                 // only fires when Update is driven with game time.
-                this._delayedWriteTimer.DelaySeconds(2.0, (Action) (() => this.WriteFileIfDirty()));
+                this._delayedWriteTimer.DelaySeconds(2.0, () => this.WriteFileIfDirty());
             }
         }
         
@@ -196,9 +196,9 @@ namespace MatchWords.ViewModel
         {
             lock (this._syncObject)
             {
-                if (this._messages.RemoveAll((Predicate<ActivityMessage>) (message => message.SenderId == playFabId)) > 0)
+                if (this._messages.RemoveAll(message => message.SenderId == playFabId) > 0)
                     this._isDirty = true;
-                this.UnreadCount = this._messages.FindAll((Predicate<ActivityMessage>) (message => !message.IsRead)).Count;
+                this.UnreadCount = this._messages.FindAll(message => !message.IsRead).Count;
                 this.WriteFileIfDirty();
             }
         }
@@ -217,11 +217,11 @@ namespace MatchWords.ViewModel
                 try
                 {
                     this.ReadFile();
-                    this.UnreadCount = this._messages.FindAll((Predicate<ActivityMessage>) (message => !message.IsRead)).Count;
+                    this.UnreadCount = this._messages.FindAll(message => !message.IsRead).Count;
                 }
                 catch (Exception ex)
                 {
-                    Trace.Write(943228619U, (object) ex);
+                    Trace.Write(943228619U, ex);
                 }
                 finally
                 {
@@ -244,7 +244,7 @@ namespace MatchWords.ViewModel
                 {
                     if (message != null)
                     {
-                        Trace.Write(3271221709U, string.Format("{0} ({1}) {2} {3} {4}", (object) message.SenderId, (object) message.SenderName, (object) message.MessageId, (object) message.MessageData, (object) message.Timestamp));
+                        Trace.Write(3271221709U, string.Format("{0} ({1}) {2} {3} {4}", message.SenderId, message.SenderName, message.MessageId, message.MessageData, message.Timestamp));
                         this._messages.Add(message);
                         this._isDirty = true;
                     }
@@ -256,7 +256,7 @@ namespace MatchWords.ViewModel
         {
             Trace.Write(3636062973U);
             // Read messages sort before unread ones, and each group runs oldest first.
-            this._messages.Sort((Comparison<ActivityMessage>) ((a, b) => a.IsRead != b.IsRead ? (a.IsRead ? -1 : 1) : (a.Timestamp != b.Timestamp ? (a.Timestamp < b.Timestamp ? -1 : 1) : 0)));
+            this._messages.Sort((a, b) => a.IsRead != b.IsRead ? (a.IsRead ? -1 : 1) : (a.Timestamp != b.Timestamp ? (a.Timestamp < b.Timestamp ? -1 : 1) : 0));
             // Always writes, even when nothing changed, which also drops expired messages before
             // they are counted.
             this.WriteFile();
@@ -277,14 +277,14 @@ namespace MatchWords.ViewModel
                     return;
                 using (IsolatedStorageFileStream file = userStoreForApplication.OpenFile(FeedPath, FileMode.Open))
                 {
-                    PortableBinaryObjectReader objectReader = new PortableBinaryObjectReader((Stream) file);
+                    PortableBinaryObjectReader objectReader = new PortableBinaryObjectReader(file);
                     if (!objectReader.ReadStartObject())
                         return;
                     while (objectReader.ReadNextMemberKey())
                     {
                         // Member key 1 holds the message array. Any other key is skipped by the
                         // loop without reading its value.
-                        if (objectReader.MemberKey == (byte) 1)
+                        if (objectReader.MemberKey == 1)
                         {
                             List<ActivityMessage> messages = new List<ActivityMessage>();
                             if (objectReader.ReadStartArray())
@@ -298,7 +298,7 @@ namespace MatchWords.ViewModel
                                 }
                                 objectReader.ReadEndArray();
                             }
-                            this.AddMessages((IEnumerable<ActivityMessage>) messages);
+                            this.AddMessages(messages);
                         }
                     }
                     objectReader.ReadEndObject();
@@ -327,16 +327,16 @@ namespace MatchWords.ViewModel
                 this._isDirty = false;
                 this.UpdateExpirationTimestamp();
                 // Expired messages are removed from memory as well as from the file.
-                this._messages.RemoveAll((Predicate<ActivityMessage>) (message => this.IsExpired(message)));
+                this._messages.RemoveAll(message => this.IsExpired(message));
                 using (IsolatedStorageFile userStoreForApplication = IsolatedStorageFile.GetUserStoreForApplication())
                 {
                     // FileMode.Create truncates the file, so the file always holds exactly the
                     // current list.
                     using (IsolatedStorageFileStream file = userStoreForApplication.OpenFile(FeedPath, FileMode.Create))
                     {
-                        PortableBinaryObjectWriter objectWriter = new PortableBinaryObjectWriter((Stream) file);
+                        PortableBinaryObjectWriter objectWriter = new PortableBinaryObjectWriter(file);
                         objectWriter.WriteStartObject();
-                        objectWriter.WriteStartMember((byte) 1);
+                        objectWriter.WriteStartMember(1);
                         objectWriter.WriteStartArray();
                         foreach (ActivityMessage message in this._messages)
                             message.WriteTo(objectWriter);
