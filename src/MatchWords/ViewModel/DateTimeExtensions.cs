@@ -27,19 +27,16 @@ namespace MatchWords.ViewModel
         internal static int GetGameDayNumber ()
         {
             // Counted from a Monday, so day 0, 7, 14 and so on fall on Mondays.
-            var span1 = GetGameDateOnly () - MondayBaseDateTime;
-            var value1 = (int)span1.TotalDays;
+            var span = GetGameDateOnly () - MondayBaseDateTime;
 
-            return value1;
+            return (int)span.TotalDays;
         }
 
         public static int GetGameWeekNumber ()
         {
-            var span1 = GetGameDateOnly () - MondayBaseDateTime;
+            var span = GetGameDateOnly () - MondayBaseDateTime;
             // Integer division makes each week run Monday to Sunday.
-            var week1 = (int)(span1.TotalDays / 7.0);
-
-            return week1;
+            return (int)(span.TotalDays / 7.0);
         }
 
         #endregion
