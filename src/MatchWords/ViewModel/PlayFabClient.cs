@@ -119,9 +119,9 @@ namespace MatchWords.ViewModel
                 lock (_syncObject)
                 {
                     Trace.Write(TraceId.PlayFab, string.Format("PlayFab Login: {0}", success));
-                    var c = _loginTaskCompletionSource;
+                    var completionSource = _loginTaskCompletionSource;
                     _loginTaskCompletionSource = null;
-                    c.SetResult(success);
+                    completionSource.SetResult(success);
                 }
             }
         }
@@ -322,9 +322,7 @@ namespace MatchWords.ViewModel
             // used again.
             var statisticSequenceVersion = (challengeNumber + 2) % 3;
 
-            int randomSequenceValue = statisticSequenceVersion;
-
-            return "DailyTotalScore_" + (randomSequenceValue).ToString(CultureInfo.InvariantCulture);
+            return "DailyTotalScore_" + statisticSequenceVersion.ToString(CultureInfo.InvariantCulture);
         }
 
         public string GetWeeklyStatisticName()
@@ -343,9 +341,7 @@ namespace MatchWords.ViewModel
             // week number would give a negative suffix, because % keeps the sign.
             var statisticSequenceVersion = weekNumber % 3;
 
-            int randomSequenceValue = statisticSequenceVersion;
-
-            return "WeeklyScore_" + (randomSequenceValue).ToString(CultureInfo.InvariantCulture);
+            return "WeeklyScore_" + statisticSequenceVersion.ToString(CultureInfo.InvariantCulture);
         }
 
         /// <summary>
