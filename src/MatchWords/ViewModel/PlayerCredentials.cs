@@ -143,11 +143,11 @@ namespace MatchWords.ViewModel
                 // Notify waiting tasks, and allow a later attempt if we couldn't generate credentials.
                 lock (_SyncObject)
                 {
-                    var c = _GetCredentialsTaskCompletionSource;
+                    var completionSource = _GetCredentialsTaskCompletionSource;
                     _GetCredentialsTaskCompletionSource = null;
                     // The field is cleared before SetResult. A continuation that runs inline can
                     // then start a new request instead of receiving this finished task.
-                    c.SetResult(credentials);
+                    completionSource.SetResult(credentials);
                 }
             }
         }
@@ -172,14 +172,14 @@ namespace MatchWords.ViewModel
                 }
                 else
                 {
-                    PlayerCredentials description;
+                    PlayerCredentials credentials;
                     // The return value is ignored. Even partial credentials are sent, so the
                     // server knows which device is asking to be linked.
-                    TryGetCachedCredentials(out description);
+                    TryGetCachedCredentials(out credentials);
 
                     _LinkCredentialsTaskCompletionSource = new TaskCompletionSource<PlayerCredentials>();
                     task = _LinkCredentialsTaskCompletionSource.Task;
-                    CompleteLinkTask(description, linkCode);
+                    CompleteLinkTask(credentials, linkCode);
                 }
             }
 
@@ -238,9 +238,9 @@ namespace MatchWords.ViewModel
                 // Notify waiting tasks, and allow a later attempt if we couldn't generate credentials.
                 lock (_SyncObject)
                 {
-                    var c = _LinkCredentialsTaskCompletionSource;
+                    var completionSource = _LinkCredentialsTaskCompletionSource;
                     _LinkCredentialsTaskCompletionSource = null;
-                    c.SetResult(credentials);
+                    completionSource.SetResult(credentials);
                 }
             }
         }
@@ -266,13 +266,13 @@ namespace MatchWords.ViewModel
             {
                 // Compare against the media-backed settings and resolve any differences.
 
-                var accessToken2 = Settings.Instance.AccessToken;
-                var proofKey2 = Settings.Instance.ProofKey;
+                var settingsAccessToken = Settings.Instance.AccessToken;
+                var settingsProofKey = Settings.Instance.ProofKey;
 
                 // The key chain counts as the source of truth. When Settings disagrees, the
                 // identity values in Settings are thrown away, and the method returns false
                 // because the player ID is gone.
-                if (!ByteArrayComparer.Equals(accessToken, accessToken2) || !ByteArrayComparer.Equals(proofKey, proofKey2))
+                if (!ByteArrayComparer.Equals(accessToken, settingsAccessToken) || !ByteArrayComparer.Equals(proofKey, settingsProofKey))
                 {
                     // We cannot use either credentials.
 
