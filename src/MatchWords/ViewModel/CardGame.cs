@@ -355,11 +355,11 @@ namespace MatchWords.ViewModel
                 {
                     for (int j = 0; j < stack.Count; j++)
                     {
-                        var card2 = stack.GetAt (j);
+                        var card = stack.GetAt (j);
                         // Cards deeper in a stack get longer timers: with 3 cards, the bottom one
                         // gets 22.5 s and the top one 7.5 s.
-                        card2.BonusDuration = TimeSpan.FromSeconds (7.5 * (stack.Count - j));
-                        card2.StartBonusTimer ();
+                        card.BonusDuration = TimeSpan.FromSeconds (7.5 * (stack.Count - j));
+                        card.StartBonusTimer ();
                     }
                 }
             }
