@@ -22,20 +22,20 @@ namespace MatchWords.ViewModel
             List<ActivityMessage> messages = new List<ActivityMessage>();
             if (playerFeed != null)
             {
-                foreach (PlayerMessage current in playerFeed.GetMessages())
+                foreach (PlayerMessage playerMessage in playerFeed.GetMessages())
                 {
-                    if (current != null)
+                    if (playerMessage != null)
                     {
                         // Only HighFive and HighFiveBack are mapped. Other ids turn into the
                         // default value and are dropped.
-                        ActivityMessageId activityMessageId = current.MessageId == PlayerMessageId.HighFive ? ActivityMessageId.HighFive : (current.MessageId == PlayerMessageId.HighFiveBack ? ActivityMessageId.HighFiveBack : default(ActivityMessageId));
+                        ActivityMessageId activityMessageId = playerMessage.MessageId == PlayerMessageId.HighFive ? ActivityMessageId.HighFive : (playerMessage.MessageId == PlayerMessageId.HighFiveBack ? ActivityMessageId.HighFiveBack : default(ActivityMessageId));
                         if (activityMessageId != default(ActivityMessageId))
                             messages.Add(new ActivityMessage()
                             {
-                                SenderId = current.SenderId,
-                                SenderName = current.SenderName,
+                                SenderId = playerMessage.SenderId,
+                                SenderName = playerMessage.SenderName,
                                 MessageId = activityMessageId,
-                                Timestamp = current.Timestamp
+                                Timestamp = playerMessage.Timestamp
                             });
                     }
                 }
