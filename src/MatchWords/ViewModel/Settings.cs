@@ -372,7 +372,7 @@ namespace MatchWords.ViewModel
             _upgradeVersion = new Version();
             // Changes to the hint flags call back into this object, so flipping a flag saves the
             // settings too.
-            _hintFlags = new BitArraySetting((NotifySettingChangedDelegate)(() => UpdateAndNotify("HintFlags")));
+            _hintFlags = new BitArraySetting(() => UpdateAndNotify("HintFlags"));
             _isRemoveAdsPurchased = false;
             _isRemoveAdsPurchasedOverride = null;
             _isSoundEnabled = true;
