@@ -34,7 +34,7 @@ namespace MatchWords.ViewModel
             get 
             {
                 // Challenges stay hidden until LevelNumber reaches 2.
-                if (PlayerStatistics.Shared.LevelNumber < 2)
+                if (PlayerStatistics.Shared.LevelNumber < Settings.FirstDailyChallengeLevel)
                 {
                     // Don't show daily challenge until 2nd normal level is completed
                     // so we don't have to deal with tutorial levels
