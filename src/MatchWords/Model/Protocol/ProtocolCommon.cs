@@ -109,15 +109,15 @@ namespace MatchWords.Model.Protocol
 				case MemberKey.CurrentLeagueInfo:
 					// A fresh LeagueInfo is built per read so a later member never overwrites an
 					// instance already handed out.
-					LeagueInfo info = new LeagueInfo();
-					info.ReadFrom(reader);
-					CurrentLeagueInfo = info;
+					LeagueInfo currentLeagueInfo = new LeagueInfo();
+					currentLeagueInfo.ReadFrom(reader);
+					CurrentLeagueInfo = currentLeagueInfo;
 					break;
 
 				case MemberKey.PreviousLeagueInfo:
-					LeagueInfo info2 = new LeagueInfo();
-					info2.ReadFrom(reader);
-					PreviousLeagueInfo = info2;
+					LeagueInfo previousLeagueInfo = new LeagueInfo();
+					previousLeagueInfo.ReadFrom(reader);
+					PreviousLeagueInfo = previousLeagueInfo;
 					break;
 			}
 		}
