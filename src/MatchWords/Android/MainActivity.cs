@@ -251,7 +251,7 @@ namespace MatchWords.Android
             var dm = Resources.DisplayMetrics;
 
             // 1 mm in inches
-            var marginInDp = new Thickness(
+            var minimumMargin = new Thickness(
                 (int)MathF.Round(0.03937008f * dm.Xdpi),
                 (int)MathF.Round(0.03937008f * dm.Ydpi),
                 (int)MathF.Round(0.03937008f * dm.Xdpi),
@@ -278,17 +278,17 @@ namespace MatchWords.Android
 
             // ゲームのマージンとコーナー挿入サイズを更新する
             var margin = new Thickness(
-                Math.Max(marginInDp.Left, _safeMargin.Left + _bannerMargin.Left),
-                Math.Max(marginInDp.Top, _safeMargin.Top + _bannerMargin.Top),
-                Math.Max(marginInDp.Right, _safeMargin.Right + _bannerMargin.Right),
-                Math.Max(marginInDp.Bottom, _safeMargin.Bottom + _bannerMargin.Bottom));
+                Math.Max(minimumMargin.Left, _safeMargin.Left + _bannerMargin.Left),
+                Math.Max(minimumMargin.Top, _safeMargin.Top + _bannerMargin.Top),
+                Math.Max(minimumMargin.Right, _safeMargin.Right + _bannerMargin.Right),
+                Math.Max(minimumMargin.Bottom, _safeMargin.Bottom + _bannerMargin.Bottom));
 
             // 5 mm in inches
-            var cornerInsertSize = new Size(
+            var cornerInsetsSize = new Size(
                 (int)MathF.Ceiling(0.19685039f * dm.Xdpi),
                 (int)MathF.Ceiling(0.19685039f * dm.Ydpi));
 
-            _game.CornerInsetsSize = cornerInsertSize;
+            _game.CornerInsetsSize = cornerInsetsSize;
             _game.Margin = margin;
             // A new layout pass is requested so the changed container parameters and game margins
             // take effect.
