@@ -152,11 +152,11 @@ namespace MatchWords.Controls
 		public override bool HitTest(Vector2 point)
 		{
 			var renderBounds = RenderBounds;
-			var circleCenter = point - renderBounds.Center.ToVector2();
-			var distance = circleCenter.LengthSquared();
+			var offset = point - renderBounds.Center.ToVector2();
+			var distanceSquared = offset.LengthSquared();
 			// Scale.X is included so the hit area shrinks and grows with Show and Hide.
 			var radius = ((renderBounds.Width * 0.5f) * Scale.X * HitTestScale);
-			return distance <= radius * radius;
+			return distanceSquared <= radius * radius;
 		}
 
 		public override void Update(GameTime gameTime)
@@ -190,9 +190,9 @@ namespace MatchWords.Controls
 				if (backgroundImage != null)
 				{
 					var renderBounds = RenderBounds;
-					var iconScale = new Vector2(Math.Min((float)renderBounds.Width / backgroundImage.Width, (float)renderBounds.Height / backgroundImage.Height));
-					iconScale *= _animationScale;
-					context.DrawTexture(backgroundImage, center, Color.White * this.Opacity, Angle.Zero, Origin.Center, iconScale, FlipOptions.None);
+					var backgroundScale = new Vector2(Math.Min((float)renderBounds.Width / backgroundImage.Width, (float)renderBounds.Height / backgroundImage.Height));
+					backgroundScale *= _animationScale;
+					context.DrawTexture(backgroundImage, center, Color.White * this.Opacity, Angle.Zero, Origin.Center, backgroundScale, FlipOptions.None);
 				}
 
 				if (PercentComplete > 0)

@@ -99,12 +99,12 @@ namespace MatchWords.Controls
 			if (HitTestShapeIsRound)
 			{
 				var renderBounds = RenderBounds;
-				var circleCenter = point - renderBounds.Center.ToVector2();
+				var offset = point - renderBounds.Center.ToVector2();
 				// Squared distance is compared with squared radius to avoid a square root; for a
 				// 100 px wide button at scale 1 the limit is 50 squared, 2500.
-				var distance = circleCenter.LengthSquared();
+				var distanceSquared = offset.LengthSquared();
 				var radius = ((renderBounds.Width * 0.5f) * HitTestScale);
-				return distance <= radius * radius;
+				return distanceSquared <= radius * radius;
 			}
 			else
 			{

@@ -30,7 +30,7 @@ namespace MatchWords.Controls
 		public Action LongPressed;
 
 		private static readonly TimeSpan LongPressDelay = TimeSpan.FromMilliseconds(500);
-		private readonly Control _delegate;
+		private readonly Control _control;
 		private bool _isGesturePossible;
 		private DateTime _gestureEndTime;
 		private int _capturedPointerId;
@@ -45,7 +45,7 @@ namespace MatchWords.Controls
 				throw new ArgumentNullException("control");
 			}
 
-			_delegate = control;
+			_control = control;
 			_gestureEndTime = DateTime.MinValue;
 			MinimumTapTime = TimeSpan.FromMilliseconds(250.0f);
 		}
@@ -62,7 +62,7 @@ namespace MatchWords.Controls
 					if ((e.TouchIndex == 0 || !_isGesturePossible) && DateTime.UtcNow >= _gestureEndTime)
 					{
 						_capturedPointerId = e.PointerId;
-						_delegate.CapturePointer(e.PointerId);
+						_control.CapturePointer(e.PointerId);
 
 						_gestureScreenPosition = e.ScreenPosition;
 						_isGesturePossible = true;
@@ -80,13 +80,13 @@ namespace MatchWords.Controls
 						if (_isGesturePossible)
 						{
 							_lastPointerEventArgs = e;
-							var distance = Vector2.DistanceSquared(e.ScreenPosition, _gestureScreenPosition);
+							var distanceSquared = Vector2.DistanceSquared(e.ScreenPosition, _gestureScreenPosition);
 							// Leaving the control or the slop radius ends the gesture and releases
 							// capture, so no tap or long press follows.
-							if (!_delegate.HitTest(e) || distance > TouchSlopDistanceSquared)
+							if (!_control.HitTest(e) || distanceSquared > TouchSlopDistanceSquared)
 							{
 								_isGesturePossible = false;
-								_delegate.ReleasePointer(e.PointerId);
+								_control.ReleasePointer(e.PointerId);
 								OnEndGesture(e);
 							}
 						}
@@ -97,7 +97,7 @@ namespace MatchWords.Controls
 					if (e.PointerId == _capturedPointerId)
 					{
 						_lastPointerEventArgs = e;
-						_delegate.ReleasePointer(e.PointerId);
+						_control.ReleasePointer(e.PointerId);
 
 						// The pointer is released even if the gesture was already cancelled.
 						if (_isGesturePossible)
@@ -140,7 +140,7 @@ namespace MatchWords.Controls
 		private void OnTapped(PointerEventArgs e)
 		{
 			// The release point is tested again, so a release outside the control fires no tap.
-			if (_delegate.HitTest(e))
+			if (_control.HitTest(e))
 			{
 				Tapped?.Invoke(new TappedEventArgs(1, e));
 			}

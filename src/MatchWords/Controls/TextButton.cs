@@ -311,10 +311,10 @@ public sealed class TextButton : Control
                 }
                 // The main text takes the top 60% of the text area, and the caption takes the rest
                 // minus a 16 pixel bottom gap.
-                var textRectA = new Rectangle(textRect.X, textRect.Y, textRect.Width, textRect.Height * 6 / 10);
-                var textRectB = new Rectangle(textRect.X, textRectA.Bottom, textRect.Width, textRect.Bottom - textRectA.Bottom - 16);
-                context.DrawText(_parent._textDrawInfo, textRectA, foregroundColor, _parent.TextOrigin);
-                context.DrawText(_parent._captionDrawInfo, textRectB, foregroundColor, _parent.TextOrigin);
+                var mainTextRect = new Rectangle(textRect.X, textRect.Y, textRect.Width, textRect.Height * 6 / 10);
+                var captionRect = new Rectangle(textRect.X, mainTextRect.Bottom, textRect.Width, textRect.Bottom - mainTextRect.Bottom - 16);
+                context.DrawText(_parent._textDrawInfo, mainTextRect, foregroundColor, _parent.TextOrigin);
+                context.DrawText(_parent._captionDrawInfo, captionRect, foregroundColor, _parent.TextOrigin);
             }
         }
     }

@@ -13,7 +13,7 @@ namespace MatchWords.Controls
         private Vector2 _a;
         private Vector2 _b;
         private Angle _angle;
-        private float _length;
+        private float _horizontalScale;
         private bool _isDirty;
         public TextureAsset Texture;
         public Color Color;
@@ -62,13 +62,13 @@ namespace MatchWords.Controls
                     _angle = Angle.FromRadians(System.MathF.Atan2(direction.Y, direction.X));
                     // Horizontal scale is the segment length over the texture width, so a 200-long
                     // line with a 50-wide texture scales by 4.
-                    _length = direction.Length() / Texture.Width;
+                    _horizontalScale = direction.Length() / Texture.Width;
                     _isDirty = false;
                 }
 
                 // Origin at the vertical middle of the left edge keeps the line centred on the
                 // segment from A.
-                context.DrawTexture(Texture, _a, Color, _angle, new Origin(0, 0.5f), new Vector2(_length, 1));
+                context.DrawTexture(Texture, _a, Color, _angle, new Origin(0, 0.5f), new Vector2(_horizontalScale, 1));
             }
         }
     }
