@@ -85,7 +85,7 @@ namespace MatchWords.Analytics
             _firebaseProvider?.LogEvent(
                 new FirebaseAnalyticsEvent("level_end")
                 .SetParameter("level_name", GetLevelName(level))
-                .SetParameter("success", success ? 1 : (long)0));
+                .SetParameter("success", success ? 1 : 0));
 
             _alternateAnalyticsProvider?.EndLevel(level, success);
         }

@@ -69,8 +69,7 @@ namespace MatchWords.Controls
             var direction = Vector2.Normalize(offset);
             // The quarter-circle shift aligns the texture, drawn pointing along an axis, with the
             // direction vector.
-            var rotation = Angle.FromVector(direction) - Angle.QuarterCircle;
-            Rotation = rotation;
+            Rotation = Angle.FromVector(direction) - Angle.QuarterCircle;
             // Bounce distance is 20 units along the pointing direction.
             _translateBy = direction * 20;
 
@@ -135,7 +134,7 @@ namespace MatchWords.Controls
         public override void Draw(DrawContext context, GameTime gameTime)
         {
             base.Draw(context, gameTime);
-            context.DrawTexture(Theme.ArrowIconTexture, new Vector2((float) Size.Width * 0.5f, 0), ForegroundColor, Angle.Zero, Origin.TopCenter, Vector2.One);
+            context.DrawTexture(Theme.ArrowIconTexture, new Vector2(Size.Width * 0.5f, 0), ForegroundColor, Angle.Zero, Origin.TopCenter, Vector2.One);
         }
     }
 }

@@ -108,7 +108,7 @@ namespace MatchWords.Controls
         {
             base.Draw(context, gameTime);
 
-            var position = new Vector2(_translation.X, (float) Size.Height * 0.5f);
+            var position = new Vector2(_translation.X, Size.Height * 0.5f);
             var foregroundColorDim = ForegroundColor * 0.5f;
             for (int i = 0; i < _textDrawItems.Length; i++)
             {
@@ -123,8 +123,7 @@ namespace MatchWords.Controls
 
         public override bool HandlePointerEvent(PointerEventArgs e)
         {
-            var press = _tapRecognizer.HandlePointerEvent(e);
-            return press;
+            return _tapRecognizer.HandlePointerEvent(e);
         }
 
         private void OnBeginGesture(PointerEventArgs e)
@@ -167,7 +166,7 @@ namespace MatchWords.Controls
             float center = offset + width * 0.5f;
             // Centres the chosen item, clamped so the strip never scrolls past its first item or
             // beyond its overflow; e.g. width 300, centre 400 and overflow 200 give -200.
-            float end = MathHelper.Clamp((float) Size.Width * 0.5f - center, -_overflowSize.Width, 0);
+            float end = MathHelper.Clamp(Size.Width * 0.5f - center, -_overflowSize.Width, 0);
             _translationAnimation.Start(_translation, new Vector2(end, 0), TimeSpan.Zero, TimeSpan.FromMilliseconds(250));
         }
     }

@@ -192,8 +192,7 @@ namespace MatchWords.Controls
         /// </summary>
         public override bool HandlePointerEvent(PointerEventArgs e)
         {
-            var handled = _tapRecognizer.HandlePointerEvent(e);
-            return handled;
+            return _tapRecognizer.HandlePointerEvent(e);
         }
 
         private void OnBeginGesture(PointerEventArgs e)
