@@ -10,7 +10,7 @@ namespace MatchWords.Controls
     /// </summary>
     public sealed class ArrowView : Control
     {
-        private MatchWords.View.ThemeManager Theme => MatchWords.View.ThemeManager.Instance;
+        private ThemeManager Theme => ThemeManager.Instance;
         private Animation _currentAnimation;
         private Vector2 _translateBy;
 

@@ -8,12 +8,12 @@ namespace MatchWords.Controls
     // Control that displays a label with an outline
     internal sealed class OutlineLabel : Control
     {
+        private MatchWords.View.ThemeManager Theme => MatchWords.View.ThemeManager.Instance;
         /// <summary>
         /// Same layering as OutlineTextBlock but built on labels.
         /// </summary>
-        private MatchWords.View.ThemeManager Theme => MatchWords.View.ThemeManager.Instance;
-        private NorreTo.Game.Controls.Label _outlineLabel;
-        private NorreTo.Game.Controls.Label _foregroundLabel;
+        private Label _outlineLabel;
+        private Label _foregroundLabel;
 
         private readonly TapGestureRecognizer _tapRecognizer;
         private string _text;
@@ -127,14 +127,14 @@ namespace MatchWords.Controls
             base.Load();
 
             // The outline label is added first so the foreground label draws over it.
-            _outlineLabel = new NorreTo.Game.Controls.Label
+            _outlineLabel = new Label
             {
                 Origin = Origin.TopLeft,
                 TextOrigin = Origin.Center
             };
             AddChild(_outlineLabel);
 
-            _foregroundLabel = new NorreTo.Game.Controls.Label
+            _foregroundLabel = new Label
             {
                 Origin = Origin.TopLeft,
                 TextOrigin = Origin.Center

@@ -12,8 +12,8 @@ namespace MatchWords.Controls
         /// Two stacked text blocks of the same size: the outline drawn first, the foreground on
         /// top.
         /// </summary>
-        private NorreTo.Game.Controls.TextBlock _outlineTextBlock;
-        private NorreTo.Game.Controls.TextBlock _foregroundTextBlock;
+        private TextBlock _outlineTextBlock;
+        private TextBlock _foregroundTextBlock;
 
         private readonly TapGestureRecognizer _tapRecognizer;
         private string _text;
@@ -147,7 +147,7 @@ namespace MatchWords.Controls
 
             // Both children use the same origin and size, so their centred text lines up and the
             // outline shows only where its font is larger.
-            _outlineTextBlock = new NorreTo.Game.Controls.TextBlock
+            _outlineTextBlock = new TextBlock
             {
                 Origin = Origin.TopLeft,
                 TextOrigin = Origin.Center
@@ -155,7 +155,7 @@ namespace MatchWords.Controls
             // Added before the foreground so it draws underneath.
             AddChild(_outlineTextBlock);
 
-            _foregroundTextBlock = new NorreTo.Game.Controls.TextBlock
+            _foregroundTextBlock = new TextBlock
             {
                 Origin = Origin.TopLeft,
                 TextOrigin = Origin.Center

@@ -7,7 +7,7 @@ namespace MatchWords.Controls
 {
     public sealed class ScreenTextBox : TextBox
     {
-        private MatchWords.View.ThemeManager Theme => MatchWords.View.ThemeManager.Instance;
+        private ThemeManager Theme => ThemeManager.Instance;
         private Rectangle _backgroundBounds;
         public Scale9TextureAsset BackgroundTexture;
 
