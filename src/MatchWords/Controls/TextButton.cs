@@ -169,7 +169,7 @@ public sealed class TextButton : Control
     public override void Update(GameTime gameTime)
     {
         base.Update(gameTime);
-        // The recognizer needs per-frame updates, likely for long-press timing.
+        // The recognizer needs per-frame updates for its long-press timing.
         _tapRecognizer.Update(gameTime);
     }
 
