@@ -31,7 +31,7 @@ namespace NorreTo.Game
 			Navigation = new NavigationService();
 			TouchPoints = new TouchPoints();
 			Assets = new AssetManager(this);
-			// MonoGame for Android registers the view the game draws in; an AndroidGameView plays that part here.
+			// MonoGame for Android registers the view the game draws in; the Android stand-in's view plays it here.
 			Services.AddService(typeof(Android.Views.View), new AndroidGameView(this));
 			LetterboxColor = Color.Black;
 			IsMouseVisible = true;

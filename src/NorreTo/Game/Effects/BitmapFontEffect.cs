@@ -1,4 +1,4 @@
-// The msdf font shader is not built, so this only keeps its settings and fonts draw with SpriteBatch's default effect.
+// Stand-in: the msdf font shader cannot be compiled here, so this only keeps its settings and fonts draw with SpriteBatch's default effect.
 namespace NorreTo.Game.Effects
 {
 	/// <summary>

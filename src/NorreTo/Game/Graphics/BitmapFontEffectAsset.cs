@@ -1,4 +1,4 @@
-// The msdf font shader is not built, so nothing is loaded and fonts draw with SpriteBatch's default effect.
+// Stand-in: the msdf font shader cannot be compiled here, so nothing is loaded and fonts draw with SpriteBatch's default effect.
 using NorreTo.Content;
 using NorreTo.Game.Effects;
 
